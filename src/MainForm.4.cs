@@ -9,7 +9,6 @@ using System.Security.Cryptography;
 using System.Net.Mail;
 using System.Windows.Forms;
 using FileInspectionLibrary;
-using CLImport.IFIServer;
 using Ionic.Zip;
 using Microsoft.Win32;
 using MonitoringProcess;

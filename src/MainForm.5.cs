@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 
-using DataConnectionLibrary;
 using Ionic.Zip;
 using System.Data.SqlClient;
 
