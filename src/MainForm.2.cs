@@ -230,9 +230,7 @@ namespace FileInspection
                         strMissingSettings += "NONFWHCPATH, ";
                     }
                     if (isDebugMode) txtToDt.WriteToAppLogFile("startProcess ", " Value of settings NONFWHCPATH - " + NONFWHCPATH);
-                    // This checks ImportPath again but reports NONFWHCPATH, so NONFWHCPATH itself
-                    // is never checked for existence here.
-                    if (!Directory.Exists(ImportPath))
+                    if (!Directory.Exists(NONFWHCPATH))
                     {
                         flagAllFoldersExist = false;
                         strMissingFolders = strMissingFolders + "," + NONFWHCPATH;
@@ -552,10 +550,7 @@ namespace FileInspection
                         flagAllSettings = false;
                         strMissingSettings += "TemplateImportPath, ";
                     }
-                    // This checks RejectedFilePath but reports TemplateImportPath and, further
-                    // down, InactiveDistributorPath. Neither of those two folders is actually
-                    // checked for existence.
-                    if (!Directory.Exists(RejectedFilePath))
+                    if (!Directory.Exists(TemplateImportPath))
                     {
                         flagAllFoldersExist = false;
                         strMissingFolders = strMissingFolders + "," + TemplateImportPath;
@@ -574,7 +569,7 @@ namespace FileInspection
                         flagAllSettings = false;
                         strMissingSettings += "InactiveDistributorPath, ";
                     }
-                    if (!Directory.Exists(RejectedFilePath))
+                    if (!Directory.Exists(InactiveDistributorPath))
                     {
                         flagAllFoldersExist = false;
                         strMissingFolders = strMissingFolders + "," + InactiveDistributorPath;

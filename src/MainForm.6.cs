@@ -90,7 +90,7 @@ namespace FileInspection
                     string csvFormat = "";
                     // StreamReader still detects a byte order mark, so a file with a BOM reports a
                     // different CurrentEncoding than the ANSI default passed here.
-                    using (r = new StreamReader(FOLDERPATH + "/" + filename, Encoding.Default))
+                    using (r = new StreamReader(FOLDERPATH + "/" + filename, Encoding.GetEncoding(1252)))
                     {
                         // The first line is read on its own so its field count can decide whether
                         // it is a date-range header. ReadToEnd then appends the rest without the
@@ -634,7 +634,7 @@ namespace FileInspection
                 txtToDt.iniFileCreationBILLCSV(FOLDERPATH, filename, FIELDSEPARATOR);
 
                 string csvFormat = "";
-                using (r = new StreamReader(FOLDERPATH + "/" + filename, Encoding.Default))
+                using (r = new StreamReader(FOLDERPATH + "/" + filename, Encoding.GetEncoding(1252)))
                 {
                     // The whole file is read only so the reader settles its encoding. The text
                     // itself is discarded.

@@ -71,7 +71,7 @@ namespace FileInspection
                         double CMPurchase = 0, LMPurchase = 0;
                         FileInfo fInfo = new FileInfo(ReceivePath + filename);
 
-                        using (r = new StreamReader(ReceivePath + filename, Encoding.Default))
+                        using (r = new StreamReader(ReceivePath + filename, Encoding.GetEncoding(1252)))
                         {
                             strDistFileData = r.ReadToEnd();
                             _Detected = r.CurrentEncoding;

@@ -49,8 +49,8 @@ namespace FileInspection
                     string strCharSet = "";
                     // The whole file is read once only to learn its encoding. StreamReader reports
                     // the encoding from a byte-order mark only after reading; without one it keeps
-                    // Encoding.Default. The reader chosen below depends on this.
-                    using (r = new StreamReader(FOLDERPATH + "/" + filename, Encoding.Default))
+                    // code page 1252. The reader chosen below depends on this.
+                    using (r = new StreamReader(FOLDERPATH + "/" + filename, Encoding.GetEncoding(1252)))
                     {
                         strCharSet = r.ReadToEnd();
                         _Detected = r.CurrentEncoding;
@@ -60,8 +60,7 @@ namespace FileInspection
                     r.Dispose();
                     strCharSet = "";
 
-                    // Windows-1252 means no byte-order mark was found on a machine whose default
-                    // code page is 1252. Every other result, including a BOM-marked UTF-8 or
+                    // Windows-1252 means no byte-order mark was found. Every other result, including a BOM-marked UTF-8 or
                     // UTF-16 file, goes to the Unicode reader.
                     if (strFileEncoding == "Windows-1252")
                     {

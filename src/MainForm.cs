@@ -594,7 +594,7 @@ namespace FileInspection
             string strcurrentMainPath = current.MainModule.FileName;
             // Skips the first three characters, the drive root such as C:\.
             string strcurrentSubPath = strcurrentMainPath.Substring(3, strcurrentMainPath.Length - 3);
-            string strCurrentClientFolder1 = strcurrentSubPath.Substring(0, strcurrentSubPath.LastIndexOf("\\"));
+            string strCurrentClientFolder1 = strcurrentSubPath.Substring(0, strcurrentSubPath.LastIndexOf(Path.DirectorySeparatorChar));
 
 
             //Loop through the running processes with the same name
@@ -608,7 +608,7 @@ namespace FileInspection
                     strrunningMainPath = process.MainModule.FileName;
                     string strrunningSubPath = strrunningMainPath.Substring(3, strrunningMainPath.Length - 3);
 
-                    string strRunningClientFolder1 = strrunningSubPath.Substring(0, strrunningSubPath.IndexOf("\\"));
+                    string strRunningClientFolder1 = strrunningSubPath.Substring(0, strrunningSubPath.IndexOf(Path.DirectorySeparatorChar));
 
                     txtToDt.WriteToLogFile("strRunningClientFolder ", strRunningClientFolder1);
                     txtToDt.WriteToLogFile("strCurrentClientFolder ", strCurrentClientFolder1);

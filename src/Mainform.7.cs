@@ -60,7 +60,7 @@ namespace FileInspection
 
                 // CurrentEncoding only reflects a byte order mark after the reader has read, so
                 // ReadToEnd has to come first. The content itself is discarded.
-                using (StreamReader sr = r = new StreamReader(FOLDERPATH + "/" + filename, Encoding.Default))
+                using (StreamReader sr = r = new StreamReader(FOLDERPATH + "/" + filename, Encoding.GetEncoding(1252)))
                 {
                     s = r.ReadToEnd();
                     _Detected = r.CurrentEncoding;
@@ -264,7 +264,7 @@ namespace FileInspection
             strReadLine = "";
             _Encoding = "";
 
-            using (StreamReader sr = r = new StreamReader(FOLDERPATH + "/" + filename, Encoding.Default))
+            using (StreamReader sr = r = new StreamReader(FOLDERPATH + "/" + filename, Encoding.GetEncoding(1252)))
             {
 
                 strReadLine = r.ReadToEnd();
@@ -604,7 +604,7 @@ namespace FileInspection
 
                 string _Encoding = "";
                 string s;
-                using (StreamReader sr = r = new StreamReader(FOLDERPATH + "/" + filename, Encoding.Default))
+                using (StreamReader sr = r = new StreamReader(FOLDERPATH + "/" + filename, Encoding.GetEncoding(1252)))
                 {
                     s = r.ReadToEnd();
 
