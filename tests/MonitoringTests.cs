@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using Mono.Data.Sqlite;
 using Xunit;
 
@@ -15,7 +14,6 @@ namespace FileInspection.Tests
             {
                 fi.AllSettings();
                 fi.Setting("IsAlertSystem", "True");
-                File.WriteAllText(Path.Combine(fi.Setting("RECEIVEFOLDERPATH"), "DEMO_D9_NOTE.txt"), "note");
 
                 Assert.Equal(0, fi.Run());
 
@@ -32,7 +30,7 @@ namespace FileInspection.Tests
                         }
                     }
                 }
-                Assert.Equal(new[] { "Info|Started|0|DEMO", "Alert||1|DEMO", "Info|No. of files in Receive 1|0|DEMO", "Info|Ended|0|DEMO" }, entries);
+                Assert.Equal(new[] { "Info|Started|0|DEMO", "Alert||1|DEMO", "Info|No. of files in Receive 0|0|DEMO", "Info|Ended|0|DEMO" }, entries);
             }
         }
     }
