@@ -2843,10 +2843,7 @@ namespace FileInspection
 
                                                 if (File.Exists(file))
                                                 {
-                                                    // The name is everything after the last backslash.
-                                                    // Entries added with "/" would yield the full path
-                                                    // and fail the copy.
-                                                    string fileName = file.Substring(file.LastIndexOf("\\") + 1);
+                                                    string fileName = Path.GetFileName(file);
                                                     File.Copy(file, MovedOtherFiles + "\\" + fileName, true);
                                                     File.Delete(file);
                                                     MailErrorBody = MailErrorBody + fileName + " <br/> ";
@@ -2896,6 +2893,7 @@ namespace FileInspection
                                     FILETYPE = dtDistXML.Rows[0]["FILETYPE"].ToString();
                                     FILEEXTENSION = dtDistXML.Rows[0]["FILEEXTENSION"].ToString();
                                     DISTDATEFORMAT = dtDistXML.Rows[0]["DATEFORMAT"].ToString();
+                                    strDistDateFormat = dtDistXML.Rows[0]["DATEFORMAT"].ToString();
                                     FILENAMING = dtXML.Rows[0]["FILENAMING"].ToString();
                                     CHECKFILESEQUENCE = dtXML.Rows[0]["CHECKFILESEQUENCE"].ToString();
                                     CHECKBYPRODUCT = dtDistXML.Rows[0]["CHECKBYPRODUCT"].ToString();

@@ -592,10 +592,6 @@ namespace FileInspection
             {
                 flag = validateBILLFileCSV(folderpath, sales, filename, dtCommon, strFileType);
             }
-            if (flag)
-            {
-                dtBILL = dt;
-            }
             return flag;
 
 
