@@ -265,6 +265,7 @@ namespace FileInspection.Tests
             {
                 info.EnvironmentVariables["MONO_IOMAP"] = ioMap;
             }
+            info.EnvironmentVariables["DOTNET_EnableDiagnostics"] = "0";
             Process process = Process.Start(info);
             process.OutputDataReceived += (s, e) => { };
             process.ErrorDataReceived += (s, e) => { };
