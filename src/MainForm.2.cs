@@ -1625,11 +1625,10 @@ namespace FileInspection
                                                     cmd.ExecuteNonQuery();
                                                     conn1.Close();
 
-                                                    // In "yyyymmddhhmmss", "mm" is minutes and "hh" is
-                                                    // the 12-hour clock. Two files with the same name
-                                                    // within a second map to the same target, and the
-                                                    // later one replaces the earlier.
-                                                    strDestinationFilePath = System.IO.Path.Combine(strExceptionFilesLocation, strTextFileName + "_" + DateTime.Now.ToString("yyyymmddhhmmss") + strReceiveFilesName);
+                                                    // Two files with the same name within a second map
+                                                    // to the same target, and the later one replaces
+                                                    // the earlier.
+                                                    strDestinationFilePath = System.IO.Path.Combine(strExceptionFilesLocation, strTextFileName + "_" + DateTime.Now.ToString("yyyyMMddhhmmss") + strReceiveFilesName);
                                                     File.Delete(strDestinationFilePath);
                                                     File.Copy(file.FullName, strDestinationFilePath, true);
                                                     File.Delete(file.FullName);
@@ -1690,7 +1689,7 @@ namespace FileInspection
                                                 // Any failed file ends up in the exception folder as
                                                 // "<name>.<ext>_<timestamp>", so its original
                                                 // extension is no longer the last one.
-                                                strDestinationFilePath = System.IO.Path.Combine(strExceptionFilesLocation , file.Name + "_" + DateTime.Now.ToString("yyyymmddhhmmss"));
+                                                strDestinationFilePath = System.IO.Path.Combine(strExceptionFilesLocation , file.Name + "_" + DateTime.Now.ToString("yyyyMMddhhmmss"));
                                                 File.Delete(strDestinationFilePath);
                                                 File.Copy(file.FullName, strDestinationFilePath, true);
                                                 File.Delete(file.FullName);
@@ -1833,7 +1832,7 @@ namespace FileInspection
                                                         // subFileName[1] is the text after the first '.'. A
                                                         // name without a dot throws here and is left in
                                                         // place.
-                                                        strDestinationFilePath = System.IO.Path.Combine(strSelsalix80HistoricalFileBackupLocation, strTextFileName + "_" + DateTime.Now.ToString("yyyymmddhhmmss") + "." + subFileName[1].ToString());
+                                                        strDestinationFilePath = System.IO.Path.Combine(strSelsalix80HistoricalFileBackupLocation, strTextFileName + "_" + DateTime.Now.ToString("yyyyMMddhhmmss") + "." + subFileName[1].ToString());
                                                         File.Delete(strDestinationFilePath);
                                                         File.Copy(file1.FullName, strDestinationFilePath, true);
                                                         File.Delete(file1.FullName);
@@ -2032,7 +2031,7 @@ namespace FileInspection
                                                 string distName = qresult.ToString();
                                                 if (!string.IsNullOrEmpty(distName))
                                                 {
-                                                    CLFileBackup(FOLDERPATH + "/" + file.Name);
+                                                    CLFileBackup(FOLDERPATH + "\\" + file.Name);
                                                     txtToDt.WriteToLogFile("MainForm_Load ", distName);
                                                 }
                                             }
@@ -2580,6 +2579,7 @@ namespace FileInspection
                                                         if (FILETYPE != "" && FILETYPE != null && FILETYPE != "UNKNOWN")
                                                         {
                                                             CHECKBYPRODUCT = dtXML.Rows[0]["CHECKBYPRODUCT"].ToString();
+                                                            CHECKFILESEQUENCE = dtXML.Rows[0]["CHECKFILESEQUENCE"].ToString();
                                                             DATEPERIOD = dtXML.Rows[0]["DATEPERIOD"].ToString();
                                                             SENDMAILFLAG = dtXML.Rows[0]["SENDMAILFLAG"].ToString();
                                                             SMTPSERVER = dtXML.Rows[0]["SMTPSERVER"].ToString();
@@ -2783,10 +2783,10 @@ namespace FileInspection
                                                                         }
                                                                         else
                                                                         {
-                                                                            if (File.Exists(ReceivePath + "\\" + COMPANYALIAS + "_" + DIST_ERPCODE + "_" + strArrFileSequence[rr] + "." + FILEEXTENSION))
+                                                                            if (File.Exists(FOLDERPATH + "\\" + COMPANYALIAS + "_" + DIST_ERPCODE + "_" + strArrFileSequence[rr] + "." + FILEEXTENSION))
                                                                             {
-                                                                                File.Copy(ReceivePath + "\\" + COMPANYALIAS + "_" + DIST_ERPCODE + "_" + strArrFileSequence[rr] + "." + FILEEXTENSION, MovedReceiveIncompleteSets + "\\" + COMPANYALIAS + "_" + DIST_ERPCODE + "_" + strArrFileSequence[rr] + "." + FILEEXTENSION, true);
-                                                                                File.Delete(ReceivePath + "\\" + COMPANYALIAS + "_" + DIST_ERPCODE + "_" + strArrFileSequence[rr] + "." + FILEEXTENSION);
+                                                                                File.Copy(FOLDERPATH + "\\" + COMPANYALIAS + "_" + DIST_ERPCODE + "_" + strArrFileSequence[rr] + "." + FILEEXTENSION, MovedReceiveIncompleteSets + "\\" + COMPANYALIAS + "_" + DIST_ERPCODE + "_" + strArrFileSequence[rr] + "." + FILEEXTENSION, true);
+                                                                                File.Delete(FOLDERPATH + "\\" + COMPANYALIAS + "_" + DIST_ERPCODE + "_" + strArrFileSequence[rr] + "." + FILEEXTENSION);
                                                                                 list.Remove(ReceivePath + COMPANYALIAS + "_" + DIST_ERPCODE + "_" + strArrFileSequence[rr] + ".txt");
                                                                             }
                                                                         }
@@ -2818,7 +2818,7 @@ namespace FileInspection
 
                                         //move closing stock file to backup folder
                                         //also move other file which doesnt exists
-                                        foreach (System.IO.FileInfo item in di.GetFileSystemInfos("*_CLOSINGSTOCK.txt"))
+                                        foreach (System.IO.FileInfo item in new DirectoryInfo(ReceivePath).GetFileSystemInfos("*_CLOSINGSTOCK.txt"))
                                         {
                                             if (File.Exists(ReceivePath + "\\" + item.Name))
                                             {
@@ -2831,9 +2831,9 @@ namespace FileInspection
                                         // left out of the unknown-file list.
                                         File.Delete(ReceivePath + "\\schema.ini");
                                         list.Remove(ReceivePath + "\\schema.ini");
-                                        // Anything still in list was not handled by any rule above
-                                        // and is moved to MovedOtherFiles.
-                                        if (list.Count > 0)
+                                        // Any file of list still in its folder was not handled by any
+                                        // rule above and is moved to MovedOtherFiles.
+                                        if (list.Exists(File.Exists))
                                         {
                                             MailErrorBody = MailErrorBody + "Following File Moved to MovedOtherFiles folder <br/> ";
                                             txtToDt.WriteToLogFile("MainForm_Load ", "Following File Moved to MovedOtherFiles folder " + Environment.NewLine);
@@ -3192,7 +3192,7 @@ namespace FileInspection
                         sqlCmdIsrunning.ExecuteNonQuery();
                     }
 
-                    if (isExecuteFITDataToDBTransfer.ToUpper() != "TRUE")
+                    if (isExecuteFITDataToDBTransfer.ToUpper() == "TRUE")
                     {
                         txtToDt.WriteToLogFile("startProcess() ", " FIT Tool run for FITBulkImport - ***End***");
                     }

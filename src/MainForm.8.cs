@@ -69,9 +69,9 @@ namespace FileInspection
                         string strLastHashCode = "";
                         string strFileSize = "";
                         double CMPurchase = 0, LMPurchase = 0;
-                        FileInfo fInfo = new FileInfo(ReceivePath + filename);
+                        FileInfo fInfo = new FileInfo(Path.Combine(ReceivePath, filename));
 
-                        using (r = new StreamReader(ReceivePath + filename, Encoding.GetEncoding(1252)))
+                        using (r = new StreamReader(Path.Combine(ReceivePath, filename), Encoding.GetEncoding(1252)))
                         {
                             strDistFileData = r.ReadToEnd();
                             _Detected = r.CurrentEncoding;
@@ -173,8 +173,8 @@ namespace FileInspection
                                                     dtData.Columns.Add("SQty", typeof(decimal));
                                                     foreach (DataRow row in dtData.Rows)
                                                     {
-                                                        DateTime dt = new DateTime();
-                                                        row["DateStr"] = row["voucherdate"].ToString();
+                                                        DateTime dt = DateTime.ParseExact(row["voucherdate"].ToString(), new[] { DISTDATEFORMAT, strCommonDateFormat }, CultureInfo.InvariantCulture, DateTimeStyles.None);
+                                                        row["DateStr"] = dt;
                                                         row["DateStrMonth"] = dt.ToString("MM/yyyy", CultureInfo.InvariantCulture);
                                                         row["SQty"] = decimal.Parse(row["salequantity"].ToString());
                                                     }
@@ -202,8 +202,8 @@ namespace FileInspection
                                                         CMPurchase = double.Parse(CMMDStr);
                                                     else
                                                         CMPurchase = 0;
-                                                    int month = DateTime.Today.Month - 1;
-                                                    strExcep = "DateStrMonth = '" + month.ToString().PadLeft(2, '0') + "/" + DateTime.Today.Year.ToString() + "'  ";
+                                                    DateTime month = DateTime.Today.AddMonths(-1);
+                                                    strExcep = "DateStrMonth = '" + month.ToString("MM/yyyy", CultureInfo.InvariantCulture) + "'  ";
                                                     LMMDStr = (dtData.Compute("sum(SQty)", strExcep)).ToString();
 
                                                     if (LMMDStr != "")

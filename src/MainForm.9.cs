@@ -400,6 +400,11 @@ namespace FileInspection
             txtToDt.WriteToLogFile("splitFileDaywise ", " called ");
             DataTable dtble = new DataTable();
             dtble = txtToDt.returnTable(FOLDERPATH, filename, DIST_ID, selection, DISTDATEFORMAT);
+            // voucherdate is text in DISTDATEFORMAT. DateStr holds it as a date so the month
+            // filter below compares dates, not text.
+            dtble.Columns.Add("DateStr", typeof(DateTime));
+            foreach (DataRow dateRow in dtble.Rows)
+                dateRow["DateStr"] = DateTime.ParseExact(dateRow["voucherdate"].ToString(), DISTDATEFORMAT, CultureInfo.InvariantCulture);
             DateTime StartDate = new DateTime();
             StartDate = new DateTime();
             StartDate = DateTime.Parse(FINYEARMONTH);
@@ -418,16 +423,16 @@ namespace FileInspection
                 // FirstState is the last day of the month that starts at day. For 01-02-2024 it is
                 // 29-02-2024.
                 DateTime FirstState = day.AddMonths(1).AddDays(-1);
-                if (!File.Exists(VERIFIEDFOLDERPATH + "\\" + filename + "_" + FirstState.Date.ToString("dd/MM/yyyy") + ".txt"))
-                    fs = File.Create(VERIFIEDFOLDERPATH + "\\" + filename + "_" + FirstState.Date.ToString("dd/MM/yyyy") + ".txt");
+                if (!File.Exists(VERIFIEDFOLDERPATH + "\\" + filename + "_" + FirstState.Date.ToString("dd-MM-yyyy") + ".txt"))
+                    fs = File.Create(VERIFIEDFOLDERPATH + "\\" + filename + "_" + FirstState.Date.ToString("dd-MM-yyyy") + ".txt");
                 else
                 {
-                    File.Delete(VERIFIEDFOLDERPATH + "\\" + filename + "_" + FirstState.Date.ToString("dd/MM/yyyy") + ".txt");
-                    fs = File.Create(VERIFIEDFOLDERPATH + "\\" + filename + "_" + FirstState.Date.ToString("dd/MM/yyyy") + ".txt");
+                    File.Delete(VERIFIEDFOLDERPATH + "\\" + filename + "_" + FirstState.Date.ToString("dd-MM-yyyy") + ".txt");
+                    fs = File.Create(VERIFIEDFOLDERPATH + "\\" + filename + "_" + FirstState.Date.ToString("dd-MM-yyyy") + ".txt");
                 }
 
                 streamWriter = new StreamWriter(fs);
-                string filter = " voucherdate >= '" + day.Date.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture) + "' and  voucherdate <= '" + FirstState.Date.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture) + "'";
+                string filter = " DateStr >= #" + day.Date.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture) + "# and  DateStr <= #" + FirstState.Date.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture) + "#";
                 // The filtered rows are copied sorted by voucherdate, so each month file lists its
                 // rows in that order.
                 DataTable dt_copy = new DataView(dtble, filter, "voucherdate", DataViewRowState.CurrentRows).ToTable();
@@ -449,12 +454,12 @@ namespace FileInspection
                 streamWriter.Close();
                 fs.Close();
                 fileMD5Hashname = getMd5Hash(content);
-                File.Move(VERIFIEDFOLDERPATH + "\\" + filename + "_" + FirstState.Date.ToString("dd/MM/yyyy") + ".txt", VERIFIEDFOLDERPATH + "\\" + filename + "_" + FirstState.Date.ToString("dd/MM/yyyy") + "_" + fileMD5Hashname + ".txt");
+                File.Move(VERIFIEDFOLDERPATH + "\\" + filename + "_" + FirstState.Date.ToString("dd-MM-yyyy") + ".txt", VERIFIEDFOLDERPATH + "\\" + filename + "_" + FirstState.Date.ToString("dd-MM-yyyy") + "_" + fileMD5Hashname + ".txt");
                 content = "";
                 row = "";
                 // The renamed file is read back and hashed again with line breaks removed. This
                 // matches how the first hash was built.
-                StreamReader r = File.OpenText(VERIFIEDFOLDERPATH + "\\" + filename + "_" + FirstState.Date.ToString("dd/MM/yyyy") + "_" + fileMD5Hashname + ".txt");
+                StreamReader r = File.OpenText(VERIFIEDFOLDERPATH + "\\" + filename + "_" + FirstState.Date.ToString("dd-MM-yyyy") + "_" + fileMD5Hashname + ".txt");
                 while ((row = r.ReadLine()) != null)
                 {
                     content += row;

@@ -320,7 +320,7 @@ namespace FileInspection
                             }
                         }
 
-                        if (blIsValid)
+                        if (!blIsValid)
                         {
                             break;
                         }
