@@ -2,7 +2,9 @@
 # Stand-in for the mail server that sendMail (src/Mainform.7.cs) sends through.
 # Debian's python3-aiosmtpd does the SMTP work: it listens on 127.0.0.1:<port>, offers STARTTLS
 # with the localhost certificate that make_cert.sh makes, accepts any AUTH LOGIN/PLAIN login
-# (only after STARTTLS), and writes each message as a .eml file into <mail folder>.
+# (only after STARTTLS), and writes each message as a .eml file into <mail folder>, headed by an
+# X-Rcpt-To line with the envelope's recipients (the RCPT TO addresses), as a delivering server
+# records them.
 # Run it with Debian's Python, which has the package:
 #   /usr/bin/python3 smtp_standin.py <port> <mail folder> <cert folder>
 # It prints "listening on 127.0.0.1:<port>" when ready and stops on SIGTERM or SIGINT.
@@ -32,6 +34,7 @@ class SaveToFolder:
         name = "%d-%04d" % (time.time_ns(), next(self.counter))
         temp_path = os.path.join(self.folder, name + ".tmp")
         with open(temp_path, "wb") as f:
+            f.write(("X-Rcpt-To: %s\r\n" % ", ".join(envelope.rcpt_tos)).encode("ascii"))
             f.write(envelope.original_content)
         # Renamed only when complete, so a reader never sees half a message.
         os.replace(temp_path, os.path.join(self.folder, name + ".eml"))
