@@ -866,10 +866,9 @@ namespace FileInspection
             }
             catch (Exception ex)
             {
-                // An exception from any file ends this distributor's import, also when a stray file
-                // ran the loop past the end of the sequence. Files already moved stay moved and the
-                // rest remain in FOLDERPATH.
-                txtToDt.WriteToAppLogFile("importFiles " + strArrFileSequenceDist.ElementAtOrDefault(CountRETAILER) + " : " + DIST_ERPCODE + " ", ex.Message);
+                // An exception from any file ends the whole run. Files already moved stay moved
+                // and the rest remain in FOLDERPATH.
+                txtToDt.WriteToAppLogFile("importFiles " + strArrFileSequenceDist[CountRETAILER] + " : " + DIST_ERPCODE + " ", ex.Message);
 
                 if (IsAlertSystem)
                 {

@@ -60,8 +60,8 @@ namespace FileInspection
                     r.Dispose();
                     strCharSet = "";
 
-                    // Windows-1252 means no byte-order mark was found. Every other result, including a BOM-marked UTF-8 or
-                    // UTF-16 file, goes to the Unicode reader.
+                    // Windows-1252 means no byte-order mark was found. Every other result,
+                    // including a BOM-marked UTF-8 or UTF-16 file, goes to the Unicode reader.
                     if (strFileEncoding == "Windows-1252")
                     {
                         dtble = txtToDt.ReadCSVToTable(FOLDERPATH, filename, selection, DISTDATEFORMAT);
