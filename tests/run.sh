@@ -15,5 +15,5 @@ set +e
 status=${PIPESTATUS[0]}
 set -e
 # The runner's summary as a plain "N passed, N failed" line.
-awk -F'[:,]' '/Total: [0-9]+, Errors/ { t=$3; e=$5; f=$7; s=$9 } END { if (t != "") printf "%d passed, %d failed, %d skipped\n", t-e-f-s, e+f, s }' /tmp/fileinspection-tests.out
+awk -F'[:,]' '/Total: [0-9]+, Errors/ { t=$2; e=$4; f=$6; s=$8 } END { if (t != "") printf "%d passed, %d failed, %d skipped\n", t-e-f-s, e+f, s }' /tmp/fileinspection-tests.out
 exit "$status"
