@@ -404,8 +404,8 @@ namespace FileInspection
                 string str = "";
                 // The whole file is read only so that StreamReader can detect a byte order mark.
                 // Without a BOM, CurrentEncoding stays code page 1252, the ANSI code page the
-                // distributors' files are written in. With a UTF-8 or UTF-16 BOM it switches to that encoding, and the file is
-                // rejected at the else branch further down.
+                // distributors' files are written in. With a UTF-8 or UTF-16 BOM it switches to
+                // that encoding, and the file is rejected at the else branch further down.
                 using (r = new StreamReader(folderpath + "/" + filename, Encoding.GetEncoding(1252)))
                 {
                     
