@@ -3,17 +3,13 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using Xunit;
+using static FileInspection.Tests.Installation;
 
 namespace FileInspection.Tests
 {
     /// <summary>The FIT bulk import: receive files staged into the database (issue: FIT bulk import).</summary>
     public class BulkImportTests
     {
-        static string Line(params string[] fields)
-        {
-            return "\"" + string.Join("\",\"", fields) + "\"";
-        }
-
         /// <summary>
         /// A SERVER pass with FITBulkImport on, the folders of its settings made, distributors D001
         /// and D002 active and the tool's HelpDesk row; the receive folder.
@@ -64,8 +60,8 @@ namespace FileInspection.Tests
             {
                 string receive = Bulk(fi, "False");
                 File.WriteAllText(Path.Combine(receive, "DEMO_D001_SALES.txt"), "DATERANGE,\"01/04/2026\",\"02/04/2026\"\r\n"
-                    + Line("V1", "01/04/2026", "C1", "P1", "5") + "\r\n" + Line("V2", "02/04/2026", "C2", "P1", "3") + "\r\n");
-                File.WriteAllText(Path.Combine(receive, "DEMO_D002_RETAILER.txt"), Line("C1", "Shop", "Town", "") + "\r\n" + Line("C2", "Cafe", "", "x") + "\r\n");
+                    + Line("V1", "01/04/2026", "C1", "P1", "5") + Line("V2", "02/04/2026", "C2", "P1", "3"));
+                File.WriteAllText(Path.Combine(receive, "DEMO_D002_RETAILER.txt"), Line("C1", "Shop", "Town", "") + Line("C2", "Cafe", "", "x"));
                 File.WriteAllText(Path.Combine(receive, "DEMO_D001_NOTES.xls"), "notes");
 
                 Assert.Equal(0, fi.Run());
@@ -96,7 +92,7 @@ namespace FileInspection.Tests
 
                 // A second pass while an import is running stages nothing and leaves the file.
                 fi.Setting("IMPORTINGPROCESS", "1");
-                File.WriteAllText(Path.Combine(receive, "DEMO_D002_SALES.txt"), Line("V9", "03/04/2026", "C1", "P1", "1") + "\r\n");
+                File.WriteAllText(Path.Combine(receive, "DEMO_D002_SALES.txt"), Line("V9", "03/04/2026", "C1", "P1", "1"));
 
                 fi.Run();
 
@@ -120,8 +116,8 @@ namespace FileInspection.Tests
                 File.WriteAllText(Path.Combine(ready, "DEMO_D008_SALES.txt"), "old");
                 fi.Sql("insert into IMP_IFI_BulkImportingLogCompleted (SessionId, ClientAlias, ERPCode, FileName, IsValid, IsImportCompleted, IsFilesMovedInWholeFileBackup)"
                     + " values (7, 'DEMO', 'D009', 'SALES', 1, 0, 0), (7, 'DEMO', 'D008', 'SALES', 0, 0, 0)");
-                File.WriteAllText(Path.Combine(receive, "DEMO_D001_SALES.txt"), Line("V1", "01/04/2026", "C1", "P1", "5") + "\r\n");
-                File.WriteAllText(Path.Combine(receive, "DEMO_D003_SALES.txt"), Line("V1", "01/04/2026", "C1", "P1", "5") + "\r\n");
+                File.WriteAllText(Path.Combine(receive, "DEMO_D001_SALES.txt"), Line("V1", "01/04/2026", "C1", "P1", "5"));
+                File.WriteAllText(Path.Combine(receive, "DEMO_D003_SALES.txt"), Line("V1", "01/04/2026", "C1", "P1", "5"));
                 File.WriteAllText(Path.Combine(backup80, "DEMO_D001_20241127093000.txt"), "data");
                 File.WriteAllText(Path.Combine(backup80, "upload.txt"), "data");
 
@@ -155,9 +151,9 @@ namespace FileInspection.Tests
                 // D001's files of an earlier session are still waiting for their import.
                 fi.Sql("insert into IMP_DistributorFilesForImport (ClientAlias, DistributorErpCode, FileName, SessionId) values ('DEMO', 'D001', 'SALES', 3)");
                 fi.Sql("insert into IMP_StagingData (SessionId, ClientAlias) values (3, 'DEMO')");
-                File.WriteAllText(Path.Combine(receive, "DEMO_D001_SALES.txt"), Line("V1", "01/04/2026", "C1", "P1", "5") + "\r\n");
-                File.WriteAllText(Path.Combine(receive, "DEMO_D002_SALES.txt"), Line("V1", "01/04/2026", "C1", "P1", "5") + "\r\n"
-                    + Line(Enumerable.Range(1, 21).Select(n => "F" + n).ToArray()) + "\r\n");
+                File.WriteAllText(Path.Combine(receive, "DEMO_D001_SALES.txt"), Line("V1", "01/04/2026", "C1", "P1", "5"));
+                File.WriteAllText(Path.Combine(receive, "DEMO_D002_SALES.txt"), Line("V1", "01/04/2026", "C1", "P1", "5")
+                    + Line(Enumerable.Range(1, 21).Select(n => "F" + n).ToArray()));
                 File.WriteAllText(Path.Combine(receive, "readme.txt"), "notes");
 
                 Assert.Equal(0, fi.Run());
@@ -198,7 +194,7 @@ namespace FileInspection.Tests
             {
                 string receive = Bulk(fi, "False");
                 fi.Sql("delete from SETTINGS where ID = 'ExceptionFilesPath'");
-                File.WriteAllText(Path.Combine(receive, "DEMO_D001_SALES.txt"), Line("V1", "01/04/2026", "C1", "P1", "5") + "\r\n");
+                File.WriteAllText(Path.Combine(receive, "DEMO_D001_SALES.txt"), Line("V1", "01/04/2026", "C1", "P1", "5"));
 
                 Assert.Equal(0, fi.Run());
 

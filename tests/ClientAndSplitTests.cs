@@ -2,8 +2,6 @@ using System;
 using System.Data;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
 using FileInspectionLibrary;
 using Xunit;
 
@@ -17,14 +15,6 @@ namespace FileInspection.Tests
     {
         const string Dist = "000000000000007";
         const string Empty = "d41d8cd98f00b204e9800998ecf8427e";
-
-        static string Md5(string text)
-        {
-            using (MD5 md5 = MD5.Create())
-            {
-                return string.Concat(md5.ComputeHash(Encoding.UTF8.GetBytes(text)).Select(b => b.ToString("x2")));
-            }
-        }
 
         static string Line(params string[] fields)
         {
@@ -67,7 +57,7 @@ namespace FileInspection.Tests
 
                 string verified = Path.Combine(fi.Dir, "DistVerified");
                 string day1 = Sale("V1", "01/Apr/2026", "C1", "5"), day2 = Sale("V2", "02/Apr/2026", "C2", "3");
-                Assert.Equal(new[] { "CP_7_20260401_" + Md5(day1) + ".txt", "CP_7_20260402_" + Md5(day2) + ".txt" }, fi.Files(verified));
+                Assert.Equal(new[] { "CP_7_20260401_" + Installation.Md5(day1) + ".txt", "CP_7_20260402_" + Installation.Md5(day2) + ".txt" }, fi.Files(verified));
                 Assert.Equal(day1 + Environment.NewLine, File.ReadAllText(Path.Combine(verified, fi.Files(verified)[0])));
                 Assert.Equal(new[] { "DEMO_D001.txt" }, fi.Files(fi.Folder("WholeFile")));
                 Assert.False(File.Exists(Path.Combine(dist, "DEMO_D001.txt")));
@@ -154,14 +144,14 @@ namespace FileInspection.Tests
                 Assert.Equal(365, days.Length);
                 string[] june10 = { Line("V1", "10/Jun/2025", "C2", "P1", "2.0000", "0.0000", "", "", "12", "10.00"), Line("V2", "10/Jun/2025", "C1", "P1", "5.0000", "0.0000", "", "", "12", "10.00") };
                 string[] june11 = { Line("V3", "11/Jun/2025", "C1", "P1", "4.0000", "0.0000", "", "", "12", "10.00"), Line("V4", "11/Jun/2025", "C1", "Q1", "1.0000", "0.0000", "", "", "12", "4.50") };
-                Assert.Equal(june10, File.ReadAllLines(Path.Combine(verified, "IN_7_20250610_" + Md5(string.Concat(june10)) + ".TXT")));
-                Assert.Equal(june11, File.ReadAllLines(Path.Combine(verified, "IN_7_20250611_" + Md5(string.Concat(june11)) + ".TXT")));
+                Assert.Equal(june10, File.ReadAllLines(Path.Combine(verified, "IN_7_20250610_" + Installation.Md5(string.Concat(june10)) + ".TXT")));
+                Assert.Equal(june11, File.ReadAllLines(Path.Combine(verified, "IN_7_20250611_" + Installation.Md5(string.Concat(june11)) + ".TXT")));
                 Assert.Equal(363, days.Count(d => d.EndsWith("_" + Empty + ".TXT") && new FileInfo(Path.Combine(verified, d)).Length == 0));
                 Assert.Equal("IN_7_20250401_" + Empty + ".TXT", days[0]);
                 Assert.Equal("IN_7_20260331_" + Empty + ".TXT", days[364]);
 
                 string product = Line("P1", "Soap", "", "");
-                Assert.Equal(new[] { "PR_7_" + DateTime.Today.ToString("yyyyMMdd") + "_" + Md5(product) + ".TXT" }, fi.Files(verified, "PR_*"));
+                Assert.Equal(new[] { "PR_7_" + DateTime.Today.ToString("yyyyMMdd") + "_" + Installation.Md5(product) + ".TXT" }, fi.Files(verified, "PR_*"));
                 Assert.Equal(new[] { "DEMO_D007_PRODUCT.TXT", "DEMO_D007_SALE.TXT" }, fi.Files(fi.Folder("WholeFile")));
             }
         }
@@ -186,8 +176,8 @@ namespace FileInspection.Tests
 
                 string purchase = Line("B1", "01/Jul/2025", "S1", "P1", "6.0000", "0.0000", "BL1", "30/Jun/2025", "12", "10.00");
                 string adjustment = Line("V7", "02/Jul/2025", "C1", "P1", "3.0000", "0.0000", "", "", "12", "10.00");
-                Assert.Equal(purchase + Environment.NewLine, File.ReadAllText(Path.Combine(verified, "DN_7_20250701_" + Md5(purchase) + ".TXT")));
-                Assert.Equal(adjustment + Environment.NewLine, File.ReadAllText(Path.Combine(verified, "OT_7_20250702_" + Md5(adjustment) + ".TXT")));
+                Assert.Equal(purchase + Environment.NewLine, File.ReadAllText(Path.Combine(verified, "DN_7_20250701_" + Installation.Md5(purchase) + ".TXT")));
+                Assert.Equal(adjustment + Environment.NewLine, File.ReadAllText(Path.Combine(verified, "OT_7_20250702_" + Installation.Md5(adjustment) + ".TXT")));
                 Assert.Equal(365, fi.Files(verified, "DN_7_*").Length);
                 Assert.Equal(365, fi.Files(verified, "OT_7_*").Length);
                 Assert.Equal(730, fi.Files(verified).Length);

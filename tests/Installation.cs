@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 
@@ -193,7 +194,7 @@ namespace FileInspection.Tests
             StringBuilder config = new StringBuilder("<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<configuration>\n  <appSettings>\n");
             foreach (KeyValuePair<string, string> setting in AppSettings)
             {
-                config.AppendFormat("    <add key=\"{0}\" value=\"{1}\" />\n", setting.Key, SecurityElementEscape(setting.Value));
+                config.AppendFormat("    <add key=\"{0}\" value=\"{1}\" />\n", setting.Key, System.Security.SecurityElement.Escape(setting.Value));
             }
             config.Append("  </appSettings>\n</configuration>\n");
             File.WriteAllText(Path.Combine(AppDir, "FileInspection.exe.config"), config.ToString());
@@ -219,6 +220,21 @@ namespace FileInspection.Tests
                     return "";
                 }
                 return string.Join("\n", Directory.GetFiles(logDir).OrderBy(f => f).Select(File.ReadAllText));
+            }
+        }
+
+        /// <summary>One line of a data file: the fields qualified with '"', joined by ','.</summary>
+        public static string Line(params string[] fields)
+        {
+            return "\"" + string.Join("\",\"", fields) + "\"\r\n";
+        }
+
+        /// <summary>The MD5 of the text as the day files' names carry it.</summary>
+        public static string Md5(string text)
+        {
+            using (MD5 md5 = MD5.Create())
+            {
+                return string.Concat(md5.ComputeHash(Encoding.UTF8.GetBytes(text)).Select(b => b.ToString("x2")));
             }
         }
 
@@ -310,11 +326,6 @@ namespace FileInspection.Tests
         static string Quote(string path)
         {
             return "\"" + path + "\"";
-        }
-
-        static string SecurityElementEscape(string value)
-        {
-            return System.Security.SecurityElement.Escape(value);
         }
 
         static string FindRoot()

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Xunit;
+using static FileInspection.Tests.Installation;
 using static FileInspection.Tests.ReceiveInspectionTests;
 
 namespace FileInspection.Tests

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Xunit;
+using static FileInspection.Tests.Installation;
 
 namespace FileInspection.Tests
 {
@@ -14,11 +15,6 @@ namespace FileInspection.Tests
     /// </summary>
     public class OtherFileTypesTests
     {
-        internal static string Line(params string[] fields)
-        {
-            return "\"" + string.Join("\",\"", fields) + "\"\r\n";
-        }
-
         internal static string Day(DateTime day)
         {
             return day.ToString("dd/MM/yyyy");

@@ -2,9 +2,9 @@ using System;
 using System.Data;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Text;
 using Xunit;
+using static FileInspection.Tests.Installation;
 
 namespace FileInspection.Tests
 {
@@ -16,11 +16,6 @@ namespace FileInspection.Tests
     {
         const string Sequence = "PRODUCT,RETAILER,SALE,PURCHASE,ADJUSTMENT";
         static readonly DateTime Today = DateTime.Today;
-
-        internal static string Line(params string[] fields)
-        {
-            return "\"" + string.Join("\",\"", fields) + "\"\r\n";
-        }
 
         internal static string Trans(string number, DateTime day, string customer, string quantity, string product = "P1")
         {
@@ -59,14 +54,6 @@ namespace FileInspection.Tests
             Write(fi, erpCode, "SALE", Range(from, to) + sales);
             Write(fi, erpCode, "PURCHASE", Range(from, to) + Trans("B1", from, "S1", "40") + Trans("B2", to, "S1", "4"));
             Write(fi, erpCode, "ADJUSTMENT", Range(from, to) + Trans("A1", from, "C1", "1") + Trans("A2", to, "C2", "1"));
-        }
-
-        static string Md5(string text)
-        {
-            using (MD5 md5 = MD5.Create())
-            {
-                return string.Concat(md5.ComputeHash(Encoding.UTF8.GetBytes(text)).Select(b => b.ToString("x2")));
-            }
         }
 
         static DataRow Row(Installation fi, string fileName)

@@ -34,7 +34,6 @@ namespace FileInspectionLibrary
 
         private static readonly string[] TransactionLayout = { "vouchernumber", "voucherdate", "vendorcode", "productcode", "salequantity", "freequantity", "chalannumber", "chalandate", "packing", "prst" };
         private static readonly string[] MasterLayout = { "CODE", "NAME", "COL3", "COL4" };
-        private static readonly string[] ClosingStockLayout = { "CODE", "NAME", "COL3", "COL4" };
         // Format 2 closing stock carries the date the stock was taken, after NAME.
         private static readonly string[] ClosingStockFormat2Layout = { "CODE", "NAME", "STOCKDATE", "COL4", "COL5" };
         private static readonly string[] BillLayout = { "vouchernumber", "voucherdate", "COL3", "COL4" };
@@ -125,7 +124,7 @@ namespace FileInspectionLibrary
 
         public void iniFileCreationCLCSV(string folderPath, string fileName, string fieldSeparator)
         {
-            WriteSchema(folderPath, fileName, fieldSeparator, ClosingStockLayout);
+            WriteSchema(folderPath, fileName, fieldSeparator, MasterLayout);
         }
 
         public void iniFileCreationCLCSVFormat2(string folderPath, string fileName, string fieldSeparator)
@@ -182,9 +181,8 @@ namespace FileInspectionLibrary
                 case "AD":
                 case "PR":
                 case "OS":
-                    return MasterLayout;
                 case "CL":
-                    return ClosingStockLayout;
+                    return MasterLayout;
                 case "BL":
                     return BillLayout;
                 default:
