@@ -83,6 +83,7 @@ namespace FileInspection
         private void MainForm_Load(object sender, EventArgs e)
         {
             sqlConString = System.Configuration.ConfigurationSettings.AppSettings["SqlConnectionString"].ToString();
+            logFile = "Log_" + DateTime.Now.ToString("yyyyMMdd") + ".txt";
             startProcess();
         }
     }

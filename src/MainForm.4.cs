@@ -46,7 +46,8 @@ namespace FileInspection
                         // pattern moves CountRETAILER to the Nth entry of strArrFileSequenceDist,
                         // and this inner search finds the files of that type. With nine matching
                         // files, entries 0 to 8 are processed in that order, so the order of the
-                        // sequence array decides which flags each later type sees.
+                        // sequence array decides which flags each later type sees. The loop stops
+                        // at the end of the sequence, whatever other files match the pattern.
                         foreach (FileSystemInfo fsiNew in di.GetFileSystemInfos(COMPANYALIAS + "_" + DIST_ERPCODE + "_" + strArrFileSequenceDist[CountRETAILER] + "*." + FILEEXTENSION))
                         {
                             // The wildcard search ignores letter case but Contains does not. The
@@ -815,6 +816,8 @@ namespace FileInspection
                             }
                         }
                         CountRETAILER++;
+                        if (CountRETAILER == strArrFileSequenceDist.Length)
+                            break;
                     }
                     foreach (FileSystemInfo fsi in di.GetFileSystemInfos(COMPANYALIAS + "_" + DIST_ERPCODE + "_*." + FILEEXTENSION))
                     {
@@ -866,9 +869,10 @@ namespace FileInspection
             }
             catch (Exception ex)
             {
-                // An exception from any file ends the whole run. Files already moved stay moved
-                // and the rest remain in FOLDERPATH.
-                txtToDt.WriteToAppLogFile("importFiles " + strArrFileSequenceDist[CountRETAILER] + " : " + DIST_ERPCODE + " ", ex.Message);
+                // An exception from any file ends this distributor's import, and the pass goes on
+                // with the next distributor. Files already moved stay moved and the rest remain in
+                // FOLDERPATH.
+                txtToDt.WriteToAppLogFile("importFiles " + (CountRETAILER < strArrFileSequenceDist.Length ? strArrFileSequenceDist[CountRETAILER] : "") + " : " + DIST_ERPCODE + " ", ex.Message);
 
                 if (IsAlertSystem)
                 {

@@ -21,16 +21,17 @@ namespace FileInspection.Tests
                 using (SqliteConnection connection = new SqliteConnection(fi.AppSettings["SQLiteConnectionString"]))
                 {
                     connection.Open();
-                    SqliteCommand command = new SqliteCommand("select EntryType, Message, EndTime is not null, CompanyAlias from MonitoringEntry order by ID", connection);
+                    SqliteCommand command = new SqliteCommand("select EntryType, Message, EndTime is not null, CompanyAlias, LogFile from MonitoringEntry order by ID", connection);
                     using (SqliteDataReader reader = command.ExecuteReader())
                     {
                         while (reader.Read())
                         {
-                            entries.Add(reader.GetString(0) + "|" + reader.GetValue(1) + "|" + reader.GetValue(2) + "|" + reader.GetString(3));
+                            entries.Add(reader.GetString(0) + "|" + reader.GetValue(1) + "|" + reader.GetValue(2) + "|" + reader.GetString(3) + "|" + reader.GetValue(4));
                         }
                     }
                 }
-                Assert.Equal(new[] { "Info|Started|0|DEMO", "Alert||1|DEMO", "Info|No. of files in Receive 0|0|DEMO", "Info|Ended|0|DEMO" }, entries);
+                string log = "|Log_" + System.DateTime.Now.ToString("yyyyMMdd") + ".txt";
+                Assert.Equal(new[] { "Info|Started|0|DEMO" + log, "Alert||1|DEMO" + log, "Info|No. of files in Receive 0|0|DEMO" + log, "Info|Ended|0|DEMO" + log }, entries);
             }
         }
     }

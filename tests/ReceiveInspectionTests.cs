@@ -193,5 +193,26 @@ namespace FileInspection.Tests
                 Assert.Equal(0, fi.Query("select * from FileWiseHashCode").Rows.Count);
             }
         }
+
+        [Fact]
+        public void StrayFileOfOneDistributorLeavesTheNextSetInspected()
+        {
+            using (Installation fi = new Installation())
+            {
+                fi.AllSettings();
+                Distributor(fi, 1, "D001", "SALE");
+                Distributor(fi, 2, "D002");
+                Write(fi, "D001", "SALE", Range(Today, Today) + Trans("V1", Today, "C1", "5"));
+                Write(fi, "D001", "REMARKS", "checked\r\n");
+                ValidSet(fi, "D002", Today, Today, Trans("V1", Today, "C1", "3"));
+                File.WriteAllText(Path.Combine(fi.Setting("RECEIVEFOLDERPATH"), "memo.csv"), "note");
+
+                Assert.Equal(0, fi.Run());
+
+                Assert.DoesNotContain("Index was outside", fi.Log);
+                Assert.Equal("1 IN,2 AD,2 DN,2 IN,2 OT,2 PR", string.Join(",", fi.Query("select DistributorId, FileType from FileWiseHashCode order by DistributorId, FileType").Rows.Cast<DataRow>().Select(r => int.Parse((string)r[0]) + " " + r[1])));
+                Assert.Equal(new[] { "memo.csv" }, fi.Files(fi.Setting("MovedOtherFiles")));
+            }
+        }
     }
 }
