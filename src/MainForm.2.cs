@@ -21,9 +21,10 @@ namespace FileInspection
         
         /// <summary>
         /// Runs one full inspection pass and always ends the process through Application.Exit in
-        /// the finally block. When IMPORTAT ends as "SERVER", the finally block also writes
-        /// Running_Status = 0. An early return from the bulk-import branch still passes through
-        /// that finally block, so the status is cleared even when a folder setting is missing.
+        /// the finally block. When IMPORTAT ends as "SERVER", or a missing setting or folder
+        /// stopped the pass, the finally block also writes Running_Status = 0. An early return
+        /// from the bulk-import branch still passes through that finally block, so the status is
+        /// cleared even when a folder setting is missing.
         /// </summary>
         public void startProcess()
         {
@@ -1306,7 +1307,7 @@ namespace FileInspection
                                         fileList = Directory.GetFiles(FOLDERPATH, "*.*", SearchOption.TopDirectoryOnly);
                                         list = new List<string>(fileList);
 
-                                        foreach (FileInfo file in di.GetFileSystemInfos("*.*"))
+                                        foreach (FileInfo file in di.GetFiles("*.*"))
                                         {
                                             iTotalLineCount = 0; strDestinationFilePath = string.Empty; strReceiveFilesName = string.Empty;
                                             string[] Temparr = null;
@@ -1498,6 +1499,7 @@ namespace FileInspection
                                                         objbulk.BatchSize = dtFilenameFolder.Rows.Count;
                                                         objbulk.DestinationTableName = "dbo.IMP_StagingData";
                                                         objbulk.WriteToServer(dtFilenameFolder);
+                                                        objbulk.Close();
 
                                                         txtToDt.WriteToLogFile("startProcess ", " FileName - " + strTextFileName + " import DateTime -" + DateTime.Now.ToString());
                                                         List<string> insertValues = new List<string> { strClientAlias, strDistributorErpCode, strTextFileName, len.ToString() + Suffix[i], file.Extension, file.LastWriteTime.ToString() };
@@ -1628,7 +1630,7 @@ namespace FileInspection
                                                     // Two files with the same name within a second map
                                                     // to the same target, and the later one replaces
                                                     // the earlier.
-                                                    strDestinationFilePath = System.IO.Path.Combine(strExceptionFilesLocation, strTextFileName + "_" + DateTime.Now.ToString("yyyyMMddhhmmss") + strReceiveFilesName);
+                                                    strDestinationFilePath = System.IO.Path.Combine(strExceptionFilesLocation, strTextFileName + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + strReceiveFilesName);
                                                     File.Delete(strDestinationFilePath);
                                                     File.Copy(file.FullName, strDestinationFilePath, true);
                                                     File.Delete(file.FullName);
@@ -1639,60 +1641,77 @@ namespace FileInspection
                                                 txtToDt.WriteToAppLogFile("startProcess : " + file.FullName.ToString() + " ", e2.Message);
                                                 txtToDt.WriteToAppLogFile("startProcess :Details - ", e2.StackTrace);
 
-                                                // A file that fails after passing the staging test
-                                                // is recorded with IsAnyException set to the error
-                                                // message, unless its import record was already
-                                                // written.
-                                                if (!isFileImport && strReceiveFilesName.Length > 0 && strFileExt.ToUpper().Contains(strReceiveFilesName.Substring(1, strReceiveFilesName.Length - 1)) && file.Name.ToString().StartsWith(COMPANYALIAS + "_"))
+                                                // A failure here, such as a file that cannot be read
+                                                // again, is logged and the loop goes on with the next
+                                                // file.
+                                                try
                                                 {
-                                                    string[] linesException = File.ReadAllLines(file.FullName);
-                                                    List<string> insertValues = new List<string> { strClientAlias, strDistributorErpCode, strTextFileName, len.ToString() + Suffix[i], file.Extension, file.LastWriteTime.ToString() };
-                                                    strQuery = "Insert into IMP_DistributorFilesForImport(ClientAlias,DistributorErpCode,FileName,FileSize,FileExtension,FileCreatedDate,IsApplicableDateRange,DateRangeMinDate,DateRangeMaxDate,TextFileRecordCount,InsertedDateTime,SessionId,IsAnyException,FileColumnCount)";
-                                                    strQuery = strQuery + " Values(?,?,?,?,?,?";
-                                                    if (isRow)
+                                                    // A file that fails after passing the staging test
+                                                    // is recorded with IsAnyException set to the error
+                                                    // message, unless its import record was already
+                                                    // written.
+                                                    if (!isFileImport && strReceiveFilesName.Length > 0 && strFileExt.ToUpper().Contains(strReceiveFilesName.Substring(1, strReceiveFilesName.Length - 1)) && file.Name.ToString().StartsWith(COMPANYALIAS + "_"))
                                                     {
-                                                        strQuery = strQuery + ",1,?,? ";
-                                                        // This assumes the range line has at least three
-                                                        // comma parts. A shorter line throws inside the
-                                                        // catch, and that exception reaches the outer
-                                                        // handler, ending the run.
-                                                        insertValues.Add(linesException[0].Split(',')[1].Substring(1, linesException[0].Split(',')[1].Length - 2));
-                                                        insertValues.Add(linesException[0].Split(',')[2].Substring(1, linesException[0].Split(',')[2].Length - 2));
-                                                    }
-                                                    else
-                                                    {
-                                                        strQuery = strQuery + ",0,null,null ";
-                                                    }
-                                                    strQuery = strQuery + ",?,?,?,?,?)";
-                                                    insertValues.Add(dtFilenameFolder.Rows.Count.ToString());
-                                                    insertValues.Add(startTime);
-                                                    insertValues.Add(isessionIdInsertIntoLogTable.ToString());
-                                                    insertValues.Add(e2.Message);
-                                                    insertValues.Add(iTotalLineCount.ToString());
+                                                        string[] linesException = File.ReadAllLines(file.FullName);
+                                                        List<string> insertValues = new List<string> { strClientAlias, strDistributorErpCode, strTextFileName, len.ToString() + Suffix[i], file.Extension, file.LastWriteTime.ToString() };
+                                                        strQuery = "Insert into IMP_DistributorFilesForImport(ClientAlias,DistributorErpCode,FileName,FileSize,FileExtension,FileCreatedDate,IsApplicableDateRange,DateRangeMinDate,DateRangeMaxDate,TextFileRecordCount,InsertedDateTime,SessionId,IsAnyException,FileColumnCount)";
+                                                        strQuery = strQuery + " Values(?,?,?,?,?,?";
+                                                        if (isRow)
+                                                        {
+                                                            // The range is stored as in the import record
+                                                            // above: a line with fewer than three comma parts
+                                                            // is stored whole as the minimum date.
+                                                            if (linesException[0].Split(',').Length >= 3)
+                                                            {
+                                                                strQuery = strQuery + ",1,?,? ";
+                                                                insertValues.Add(linesException[0].Split(',')[1].Substring(1, linesException[0].Split(',')[1].Length - 2));
+                                                                insertValues.Add(linesException[0].Split(',')[2].Substring(1, linesException[0].Split(',')[2].Length - 2));
+                                                            }
+                                                            else
+                                                            {
+                                                                strQuery = strQuery + ",1,?,null ";
+                                                                insertValues.Add(linesException[0]);
+                                                            }
+                                                        }
+                                                        else
+                                                        {
+                                                            strQuery = strQuery + ",0,null,null ";
+                                                        }
+                                                        strQuery = strQuery + ",?,?,?,?,?)";
+                                                        insertValues.Add(dtFilenameFolder.Rows.Count.ToString());
+                                                        insertValues.Add(startTime);
+                                                        insertValues.Add(isessionIdInsertIntoLogTable.ToString());
+                                                        insertValues.Add(e2.Message);
+                                                        insertValues.Add(iTotalLineCount.ToString());
 
-                                                    if (conn1.State == ConnectionState.Closed)
-                                                    {
-                                                        conn1.Open();
+                                                        if (conn1.State == ConnectionState.Closed)
+                                                        {
+                                                            conn1.Open();
+                                                        }
+                                                        cmd = new OdbcCommand();
+                                                        cmd.Connection = conn1;
+                                                        cmd.CommandText = strQuery;
+                                                        cmd.CommandTimeout = 0;
+                                                        foreach (string insertValue in insertValues)
+                                                        {
+                                                            cmd.Parameters.AddWithValue("@p" + cmd.Parameters.Count, insertValue);
+                                                        }
+                                                        cmd.ExecuteNonQuery();
+                                                        conn1.Close();
                                                     }
-                                                    cmd = new OdbcCommand();
-                                                    cmd.Connection = conn1;
-                                                    cmd.CommandText = strQuery;
-                                                    cmd.CommandTimeout = 0;
-                                                    foreach (string insertValue in insertValues)
-                                                    {
-                                                        cmd.Parameters.AddWithValue("@p" + cmd.Parameters.Count, insertValue);
-                                                    }
-                                                    cmd.ExecuteNonQuery();
-                                                    conn1.Close();
+
+                                                    // Any failed file ends up in the exception folder as
+                                                    // "<name>.<ext>_<timestamp>", so its original
+                                                    // extension is no longer the last one.
+                                                    strDestinationFilePath = System.IO.Path.Combine(strExceptionFilesLocation , file.Name + "_" + DateTime.Now.ToString("yyyyMMddHHmmss"));
+                                                    File.Delete(strDestinationFilePath);
+                                                    File.Copy(file.FullName, strDestinationFilePath, true);
+                                                    File.Delete(file.FullName);
                                                 }
-
-                                                // Any failed file ends up in the exception folder as
-                                                // "<name>.<ext>_<timestamp>", so its original
-                                                // extension is no longer the last one.
-                                                strDestinationFilePath = System.IO.Path.Combine(strExceptionFilesLocation , file.Name + "_" + DateTime.Now.ToString("yyyyMMddhhmmss"));
-                                                File.Delete(strDestinationFilePath);
-                                                File.Copy(file.FullName, strDestinationFilePath, true);
-                                                File.Delete(file.FullName);
+                                                catch (Exception e3)
+                                                {
+                                                    txtToDt.WriteToAppLogFile("startProcess : " + file.FullName.ToString() + " ", e3.Message);
+                                                }
                                             }
                                         }
 
@@ -1832,7 +1851,7 @@ namespace FileInspection
                                                         // subFileName[1] is the text after the first '.'. A
                                                         // name without a dot throws here and is left in
                                                         // place.
-                                                        strDestinationFilePath = System.IO.Path.Combine(strSelsalix80HistoricalFileBackupLocation, strTextFileName + "_" + DateTime.Now.ToString("yyyyMMddhhmmss") + "." + subFileName[1].ToString());
+                                                        strDestinationFilePath = System.IO.Path.Combine(strSelsalix80HistoricalFileBackupLocation, strTextFileName + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + "." + subFileName[1].ToString());
                                                         File.Delete(strDestinationFilePath);
                                                         File.Copy(file1.FullName, strDestinationFilePath, true);
                                                         File.Delete(file1.FullName);
@@ -2155,6 +2174,7 @@ namespace FileInspection
                                                             DISTDATEFORMAT = reader1["DateFormat"].ToString();
                                                             strDistDateFormat = reader1["DateFormat"].ToString();
                                                         }
+                                                        reader1.Close();
 
                                                         if (FILETYPE != "" && FILETYPE != null && FILETYPE != "UNKNOWN")
                                                         {
@@ -2276,14 +2296,13 @@ namespace FileInspection
                                                                         }
                                                                     }
                                                                     // dateRange has one slot per transaction type
-                                                                    // whether or not a range was found. Unfilled slots
-                                                                    // stay null, so a file with no DATERANGE compares
-                                                                    // unequal to one that has it, and the set is
-                                                                    // rejected.
+                                                                    // whether or not a range was found. Only the j
+                                                                    // ranges found are compared, so a type without one,
+                                                                    // such as BILL, does not reject the set.
                                                                     if (dateRange.Length > 1)
                                                                     {
                                                                         bool dateRangeFlag = true;
-                                                                        for (int rr = 0; rr < dateRange.Length - 1; rr++)
+                                                                        for (int rr = 0; rr < j - 1; rr++)
                                                                         {
                                                                             // Every first line must be identical text, including
                                                                             // the DATERANGE keyword and the quoting. Matching
@@ -2316,10 +2335,10 @@ namespace FileInspection
                                                                                 {
                                                                                     if (POSTFIXTIMESTAMP.ToUpper() == "YES")
                                                                                     {
-                                                                                        // Here the timestamp uses "hh", a 12-hour clock, so
-                                                                                        // a morning and an evening rejection of the same
-                                                                                        // name in the same minute and second share a target.
-                                                                                        string strFileName = itemOther.Name.Substring(0, itemOther.Name.IndexOf('.')) + "_" + DateTime.Now.ToString("yyyyMMddhhmmss") + "." + FILEEXTENSION;
+                                                                                        // The timestamp uses the 24-hour clock, so only a
+                                                                                        // rejection of the same name within a second shares
+                                                                                        // a target.
+                                                                                        string strFileName = itemOther.Name.Substring(0, itemOther.Name.IndexOf('.')) + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + "." + FILEEXTENSION;
                                                                                         File.Copy(FOLDERPATH + "\\" + itemOther.Name, RejectedFilePath + "\\" + strFileName, true);
                                                                                     }
                                                                                     else File.Copy(FOLDERPATH + "\\" + itemOther.Name, RejectedFilePath + "\\" + itemOther.Name, true);
@@ -2456,6 +2475,7 @@ namespace FileInspection
                                                         break;
                                                     }
                                                 }
+                                                reader.Close();
 
                                                 // When inactive distributors are excluded from
                                                 // inspection, their files are moved to the inactive
@@ -2687,7 +2707,7 @@ namespace FileInspection
                                                                     if (dateRange.Length > 1)
                                                                     {
                                                                         bool dateRangeFlag = true;
-                                                                        for (int rr = 0; rr < dateRange.Length - 1; rr++)
+                                                                        for (int rr = 0; rr < j - 1; rr++)
                                                                         {
                                                                             if (dateRange[rr] != dateRange[rr + 1])
                                                                             {
@@ -2710,7 +2730,7 @@ namespace FileInspection
                                                                                 {
                                                                                     if (POSTFIXTIMESTAMP.ToUpper() == "YES")
                                                                                     {
-                                                                                        string strFileName = itemOther.Name.Substring(0, itemOther.Name.IndexOf('.')) + "_" + DateTime.Now.ToString("yyyyMMddhhmmss") + "." + FILEEXTENSION;
+                                                                                        string strFileName = itemOther.Name.Substring(0, itemOther.Name.IndexOf('.')) + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + "." + FILEEXTENSION;
                                                                                         File.Copy(FOLDERPATH + "\\" + itemOther.Name, RejectedFilePath + "\\" + strFileName, true);
                                                                                     }
                                                                                     else File.Copy(FOLDERPATH + "\\" + itemOther.Name, RejectedFilePath + "\\" + itemOther.Name, true);
@@ -3176,9 +3196,9 @@ namespace FileInspection
             }
             finally
             {
-                // The status is reset here even after an early return or exception. IMPORTAT has
-                // to be "SERVER" by then, so a failure before line 714 leaves Running_Status at 1.
-                if (IMPORTAT == "SERVER")
+                // The status is reset here even after an early return or exception, when IMPORTAT
+                // is "SERVER" by then or a missing setting or folder stopped the pass.
+                if (IMPORTAT == "SERVER" || (!(flagAllFoldersExist && flagAllSettings) && !string.IsNullOrEmpty(sqlConString)))
                 {
                     strQuery = "Update HelpDesk_ProjectInformation set Running_Status = 0,LastRun_EndDateTime=Getdate() where Info_Key = 'SelsalixFileInspectionTool'";
                     using (SqlConnection sqlConn = new SqlConnection(sqlConString))

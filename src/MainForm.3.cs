@@ -270,9 +270,9 @@ namespace FileInspection
                     //distributor, Date, HashCode, Itemstype
                     foreach (FileInfo fi in receiveFinalFiles)
                     {
-                        // Both loops leave out schema.ini, so it is never parsed as a data file
-                        // name.
-                        if (fi.Name.ToString().ToUpper() != "SCHEMA.INI")
+                        // Both loops leave out schema.ini and any name without four underscore
+                        // parts, so neither is parsed as a data file name.
+                        if (fi.Name.ToString().ToUpper() != "SCHEMA.INI" && fi.Name.Split('_').Length >= 4)
                         {
                             // Every flag is reset for each file. Otherwise a value from the
                             // previous file would carry over into this file's case selection.
@@ -381,10 +381,10 @@ namespace FileInspection
                                         strBackuptxtFilePathFiles = fileHashcode.Split('_');
                                         // Backup file names are upper-cased before the type check,
                                         // so lower-case prefixes in the backup folder still
-                                        // qualify. Each one still needs four underscore parts, or
-                                        // the run stops.
+                                        // qualify. A name without four underscore parts is passed
+                                        // over.
                                         fileType = strBackuptxtFilePathFiles[0].ToString().ToUpper();
-                                        if (fileType == "IN" || fileType == "DN" || fileType == "OT")
+                                        if ((fileType == "IN" || fileType == "DN" || fileType == "OT") && strBackuptxtFilePathFiles.Length >= 4)
                                         {
                                             fileHashcode = strBackuptxtFilePathFiles[3].Split('.')[0];
                                             // This matches on the type, distributor and date
@@ -650,8 +650,9 @@ namespace FileInspection
             catch (Exception e)
             {
                 // Any exception ends the check for every remaining file. Actions already taken for
-                // earlier files stay in effect.
+                // earlier files stay in effect, and the shared connection is closed for later use.
                 genericLogger.GenericError("", "Error", "DaywiseTransactionCheck()", e);
+                conn.Close();
             }
         }
         /// <summary>

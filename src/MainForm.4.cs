@@ -40,14 +40,13 @@ namespace FileInspection
 
                 if (FILENAMING == "2")
                 {
-                    foreach (FileSystemInfo fsi in di.GetFileSystemInfos(COMPANYALIAS + "_" + DIST_ERPCODE + "_*." + FILEEXTENSION))
+                    while (CountRETAILER < strArrFileSequenceDist.Length)
                     {
-                        // The outer loop only sets the pace. The Nth file matching the distributor
-                        // pattern moves CountRETAILER to the Nth entry of strArrFileSequenceDist,
-                        // and this inner search finds the files of that type. With nine matching
-                        // files, entries 0 to 8 are processed in that order, so the order of the
-                        // sequence array decides which flags each later type sees. The loop stops
-                        // at the end of the sequence, whatever other files match the pattern.
+                        // The outer loop takes each entry of strArrFileSequenceDist in turn, and
+                        // this inner search finds the files of that type. The entries are
+                        // processed in that order, so the order of the sequence array decides
+                        // which flags each later type sees. Other files that match the
+                        // distributor pattern, or a missing file of one type, change nothing.
                         foreach (FileSystemInfo fsiNew in di.GetFileSystemInfos(COMPANYALIAS + "_" + DIST_ERPCODE + "_" + strArrFileSequenceDist[CountRETAILER] + "*." + FILEEXTENSION))
                         {
                             // The wildcard search ignores letter case but Contains does not. The
@@ -816,8 +815,6 @@ namespace FileInspection
                             }
                         }
                         CountRETAILER++;
-                        if (CountRETAILER == strArrFileSequenceDist.Length)
-                            break;
                     }
                     foreach (FileSystemInfo fsi in di.GetFileSystemInfos(COMPANYALIAS + "_" + DIST_ERPCODE + "_*." + FILEEXTENSION))
                     {

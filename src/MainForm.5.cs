@@ -569,9 +569,9 @@ namespace FileInspection
             }
             catch (Exception err)
             {
-                // Exceptions are only logged, and the method returns whatever flag held at that
-                // point.
+                // An exception is logged and the file counts as invalid.
                 txtToDt.WriteToLogFile("validateADPRFileCSV Error ", err.Message);
+                flag = false;
             }
             return flag;
         }

@@ -53,8 +53,8 @@ namespace FileInspection
                     if (dtCommon.Rows[i]["DATATYPE"].ToString() == "DATEPERIOD") DATEFORMATVERIFY = DATEFORMATVERIFY + Convert.ToString(i) + ",";
                     if (dtCommon.Rows[i]["DATATYPE"].ToString() == "INTEGER") VERIFYINTEGER = VERIFYINTEGER + Convert.ToString(i) + ",";
                     if (dtCommon.Rows[i]["DATATYPE"].ToString() == "DECIMAL") VERIFYDECIMAL = VERIFYDECIMAL + Convert.ToString(i) + ",";
-                    // Only the last non-empty DEFAULTVALUE is kept, but every column that has one
-                    // is listed. All listed columns are later compared against that single value.
+                    // Every column that has a DEFAULTVALUE is listed, and each listed column is
+                    // later compared against its own value.
                     if (!string.IsNullOrEmpty(dtCommon.Rows[i]["DEFAULTVALUE"].ToString()))
                     {
                         defaultValue = dtCommon.Rows[i]["DEFAULTVALUE"].ToString();
@@ -354,7 +354,7 @@ namespace FileInspection
                                         {
                                             if (strColumnWithDefaultValue[IntvariableToLoopCount] == COLUMNCOUNT.ToString())
                                             {
-                                                if (Convert.ToDouble(dtSales.Rows[DATAROWCONT][COLUMNCOUNT].ToString()) != Convert.ToDouble(defaultValue))
+                                                if (Convert.ToDouble(dtSales.Rows[DATAROWCONT][COLUMNCOUNT].ToString()) != Convert.ToDouble(dtCommon.Rows[COLUMNCOUNT]["DEFAULTVALUE"].ToString()))
                                                 {
                                                     txtToDt.WriteToLogFile("validate" + strFileType + "File ", "Value of PriceToStockiest is not equal to 0 in " + filename + " is at column=" + dtSales.Columns[int.Parse(strColumnWithDefaultValue[IntvariableToLoopCount])].ColumnName + " : row= " + Convert.ToString(DATAROWCONT + 1));
                                                     flag = false;

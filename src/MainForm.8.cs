@@ -108,7 +108,7 @@ namespace FileInspection
 
                             if (POSTFIXTIMESTAMP.ToUpper() == "YES")
                             {
-                                string stampFileName = filename.Substring(0, filename.IndexOf('.')) + "_" + DateTime.Now.ToString("yyyyMMddhhmmss") + "." + FILEEXTENSION;
+                                string stampFileName = filename.Substring(0, filename.IndexOf('.')) + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + "." + FILEEXTENSION;
                                 System.IO.File.Copy(FOLDERPATH + "\\" + filename, RejectedFilePath + "\\" + stampFileName, true);
                             }
                             else

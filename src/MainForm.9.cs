@@ -364,8 +364,10 @@ namespace FileInspection
             catch (Exception ex)
             {
                 // Any failure is only logged. Files created before the failure stay on disk, and
-                // the caller is not told.
+                // the caller is not told. A day file left open by the failure is closed.
                 txtToDt.WriteToLogFile("splitFileDaywiseNewNaming ", ex.Message);
+                if (streamWriter != null)
+                    streamWriter.Close();
             }
             finally
             {
@@ -464,6 +466,7 @@ namespace FileInspection
                 {
                     content += row;
                 }
+                r.Close();
                 fileMD5Hashname = getMd5Hash(content);
                 content = "";
             }

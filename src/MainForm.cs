@@ -178,8 +178,8 @@ namespace FileInspection
                             // joined with slashes, and the day filter further down relies on that
                             // text.
                             strExportQuery = "SELECT distinct replace(Vouchernumber,'''','``') as Vouchernumber,REPLACE(CONVERT(CHAR(15), voucherdate, 106),' ','/') as voucherdate,replace(customercode,'''','``') as vendorcode,replace(itemcode,'''','``') as productcode, cast(cast(" + sUpc + " as numeric(18,4)) as varchar) as salequantity, cast(cast(" + sAvoidExportSalesItems + " as numeric(18,4)) as varchar) as freequantity,replace(chalannumber,'''','``') as chalannumber,REPLACE(CONVERT(CHAR(15), chalandate, 106),' ','/') as chalandate,cast(txtBPC as varchar) as packing,cast(PriceToStockiest as numeric(18,2)) as prst " +
-                                " FROM sales, pitem, itemlink, Pdistributor where voucherdate>='" + dPreviousYearStartDate.ToString("dd/MMM/yyyy") +
-                                "' and  voucherdate<='" + dPreviousYearEndDate.ToString("dd/MMM/yyyy") +
+                                " FROM sales, pitem, itemlink, Pdistributor where voucherdate>='" + dPreviousYearStartDate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) +
+                                "' and  voucherdate<='" + dPreviousYearEndDate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) +
                                 "' and sales.Distributorid=?" +
                                 " and pitem.ItemId=itemlink.TargetId and SALES.ItemId=itemlink.TargetId and sales.DistributorId=itemlink.distributorid " +
                                 " and sales.ItemId= pitem.ItemId " +
@@ -207,8 +207,11 @@ namespace FileInspection
                         oDACustomer.SelectCommand.Parameters.AddWithValue("@CompDistributorId", DIST_ID);
                         DataTable dtCustomer = new DataTable("Customer");
 
-                        // The whole year is loaded once and split per day in memory below.
-                        oDACustomer.Fill(dtCustomer);
+                        // The whole year is loaded once and split per day in memory below. Only a
+                        // CSV row has an export query.
+                        if (FILETYPE == "CSV")
+                            if (FILETYPE == "CSV")
+                            oDACustomer.Fill(dtCustomer);
                         if (oDRFileType["FileType"].ToString().ToUpper() == "CSV")
                         {
                             // Every day in the range gets a file even when it has no records. Such
@@ -323,8 +326,8 @@ namespace FileInspection
                             // way the purchase file shares the sales column layout, and the sort
                             // strings below work unchanged.
                             strExportQuery = "SELECT distinct replace(Vouchernumber,'''','``') as Vouchernumber,REPLACE(CONVERT(CHAR(15), voucherdate, 106),' ','/') as voucherdate,replace(SupplierCode,'''','``') as vendorcode,replace(itemcode,'''','``') as productcode, cast(cast(" + sUpc + " as numeric(18,4)) as varchar) as salequantity, cast(cast(" + sAvoidExportSalesItems + " as numeric(18,4)) as varchar) as freequantity,replace(billnumber,'''','``') as chalannumber,REPLACE(CONVERT(CHAR(15), billdate, 106),' ','/') as chalandate,cast(txtBPC as varchar) as packing,cast(PriceToStockiest as numeric(18,2)) as prst" +
-                           " FROM PURCHASES, pitem, itemlink, Pdistributor where voucherdate>='" + dPreviousYearStartDate.ToString("dd/MMM/yyyy") +
-                               "' and  voucherdate<='" + dPreviousYearEndDate.ToString("dd/MMM/yyyy") +
+                           " FROM PURCHASES, pitem, itemlink, Pdistributor where voucherdate>='" + dPreviousYearStartDate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) +
+                               "' and  voucherdate<='" + dPreviousYearEndDate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) +
                                "' and PURCHASES.Distributorid=?" +
                                " and pitem.ItemId=itemlink.TargetId and PURCHASES.ItemId=itemlink.TargetId and PURCHASES.DistributorId=itemlink.distributorid " +
                                " and PURCHASES.ItemId= pitem.ItemId" +
@@ -346,7 +349,8 @@ namespace FileInspection
                         oDACustomer.SelectCommand.Parameters.AddWithValue("@CompDistributorId", DIST_ID);
                         DataTable dtCustomer = new DataTable("Customer");
 
-                        oDACustomer.Fill(dtCustomer);
+                        if (FILETYPE == "CSV")
+                            oDACustomer.Fill(dtCustomer);
                         if (oDRFileType["FileType"].ToString().ToUpper() == "CSV")
                         {
                             foreach (DateTime day in EachDay(dPreviousYearStartDate, dPreviousYearEndDate))
@@ -424,8 +428,8 @@ namespace FileInspection
                         {
                             // This uses the same column layout as the sales export.
                             strExportQuery = "SELECT distinct replace(Vouchernumber,'''','``') as Vouchernumber,REPLACE(CONVERT(CHAR(15), voucherdate, 106),' ','/') as voucherdate,replace(customercode,'''','``') as vendorcode,replace(itemcode,'''','``') as productcode,cast(cast(" + sUpc + " as numeric(18,4)) as varchar) as salequantity, cast(cast(" + sAvoidExportSalesItems + " as numeric(18,4)) as varchar) as freequantity,replace(chalannumber,'''','``') as chalannumber,REPLACE(CONVERT(CHAR(15), chalandate, 106),' ','/') as  chalandate,cast(txtBPC as varchar) as packing,cast(PriceToStockiest as numeric(18,2)) as prst" +
-                           " FROM OTHERTRANSACTION, pitem, itemlink, Pdistributor where voucherdate>='" + dPreviousYearStartDate.ToString("dd/MMM/yyyy") +
-                               "' and  voucherdate<='" + dPreviousYearEndDate.ToString("dd/MMM/yyyy") +
+                           " FROM OTHERTRANSACTION, pitem, itemlink, Pdistributor where voucherdate>='" + dPreviousYearStartDate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) +
+                               "' and  voucherdate<='" + dPreviousYearEndDate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) +
                                "' and OTHERTRANSACTION.Distributorid=?" +
                                " and pitem.ItemId=itemlink.TargetId and OTHERTRANSACTION.ItemId=itemlink.TargetId and OTHERTRANSACTION.DistributorId=itemlink.distributorid " +
                                " and OTHERTRANSACTION.ItemId= pitem.ItemId" +
@@ -446,7 +450,8 @@ namespace FileInspection
                         oDACustomer.SelectCommand.Parameters.AddWithValue("@CompDistributorId", DIST_ID);
                         DataTable dtCustomer = new DataTable("Customer");
 
-                        oDACustomer.Fill(dtCustomer);
+                        if (FILETYPE == "CSV")
+                            oDACustomer.Fill(dtCustomer);
                         if (oDRFileType["FileType"].ToString().ToUpper() == "CSV")
                         {
                             foreach (DateTime day in EachDay(dPreviousYearStartDate, dPreviousYearEndDate))
@@ -568,14 +573,19 @@ namespace FileInspection
 
             catch (Exception ex)
             {
-                // Only the message is logged, and the remaining rows of the loop are skipped.
+                // Only the message is logged, and the remaining rows of the loop are skipped. A day
+                // file left open by the exception is closed.
                 txtToDt.WriteToAppLogFile("importFiles ", ex.Message);
+                if (streamWriter != null)
+                    streamWriter.Close();
             }
             finally
             {
-                // conn may still be open when an exception left the loop early.
+                // conn and conn1 may still be open when an exception left the loop early.
                 if (conn.State == ConnectionState.Open)
                     conn.Close();
+                if (conn1.State == ConnectionState.Open)
+                    conn1.Close();
             }
         }
         #endregion
@@ -594,7 +604,7 @@ namespace FileInspection
             string strcurrentMainPath = current.MainModule.FileName;
             // Skips the first three characters, the drive root such as C:\.
             string strcurrentSubPath = strcurrentMainPath.Substring(3, strcurrentMainPath.Length - 3);
-            string strCurrentClientFolder1 = strcurrentSubPath.Substring(0, strcurrentSubPath.LastIndexOf(Path.DirectorySeparatorChar));
+            string strCurrentClientFolder1 = strcurrentSubPath.Substring(0, strcurrentSubPath.IndexOf(Path.DirectorySeparatorChar));
 
 
             //Loop through the running processes with the same name

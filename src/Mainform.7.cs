@@ -213,6 +213,7 @@ namespace FileInspection
             catch (Exception ex)
             {
                 txtToDt.WriteToLogFile("validateCLFileCSV Exception: ", ex.Message + Environment.NewLine);
+                blIsValid = false;
             }
             return blIsValid;
         }
@@ -494,6 +495,11 @@ namespace FileInspection
                         catch (Exception ex)
                         {
                             txtToDt.WriteToLogFile(ex.ToString(), emailId + " at " + DateTime.Now.ToString());
+                        }
+                        finally
+                        {
+                            mail.Dispose();
+                            smtp.Dispose();
                         }
                     }
                     else

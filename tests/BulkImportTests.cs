@@ -63,6 +63,7 @@ namespace FileInspection.Tests
                     + Line("V1", "01/04/2026", "C1", "P1", "5") + Line("V2", "02/04/2026", "C2", "P1", "3"));
                 File.WriteAllText(Path.Combine(receive, "DEMO_D002_RETAILER.txt"), Line("C1", "Shop", "Town", "") + Line("C2", "Cafe", "", "x"));
                 File.WriteAllText(Path.Combine(receive, "DEMO_D001_NOTES.xls"), "notes");
+                Directory.CreateDirectory(Path.Combine(receive, "archive"));
 
                 Assert.Equal(0, fi.Run());
 
@@ -80,7 +81,7 @@ namespace FileInspection.Tests
                 Assert.Equal(new[] { "1|1|START|", "1|2|END|ExecuteProcedureForFITBulkImport=False" },
                     Rows(fi, "select SessionId, SrNo, Status, Remark from IMP_ProjectActivityLog order by SrNo"));
 
-                Assert.Empty(fi.Files(receive));
+                Assert.Equal(new[] { "archive" }, Directory.GetFileSystemEntries(receive).Select(Path.GetFileName));
                 string[] staged = { "DEMO_D001_SALES.txt", "DEMO_D002_RETAILER.txt" };
                 Assert.Equal(staged, fi.Files(fi.Folder("ReadyFilesForInspectionPath")));
                 Assert.Equal(staged, fi.Files(DateWiseFolder(fi)));
@@ -152,7 +153,8 @@ namespace FileInspection.Tests
                 fi.Sql("insert into IMP_DistributorFilesForImport (ClientAlias, DistributorErpCode, FileName, SessionId) values ('DEMO', 'D001', 'SALES', 3)");
                 fi.Sql("insert into IMP_StagingData (SessionId, ClientAlias) values (3, 'DEMO')");
                 File.WriteAllText(Path.Combine(receive, "DEMO_D001_SALES.txt"), Line("V1", "01/04/2026", "C1", "P1", "5"));
-                File.WriteAllText(Path.Combine(receive, "DEMO_D002_SALES.txt"), Line("V1", "01/04/2026", "C1", "P1", "5")
+                // A range line without its end date.
+                File.WriteAllText(Path.Combine(receive, "DEMO_D002_SALES.txt"), "DATERANGE,\"01/04/2026\"\r\n" + Line("V1", "01/04/2026", "C1", "P1", "5")
                     + Line(Enumerable.Range(1, 21).Select(n => "F" + n).ToArray()));
                 File.WriteAllText(Path.Combine(receive, "readme.txt"), "notes");
 
@@ -160,8 +162,8 @@ namespace FileInspection.Tests
 
                 Assert.Equal(new[] { "DEMO_D001_SALES.txt" }, fi.Files(receive));
                 Assert.Equal(1, fi.Query("select Id from IMP_StagingData").Rows.Count);
-                DataRow failed = fi.Query("select TextFileRecordCount, SessionId, IsAnyException, FileColumnCount from IMP_DistributorFilesForImport where DistributorErpCode = 'D002'").Rows[0];
-                Assert.Equal("1|4|21", failed[0] + "|" + failed[1] + "|" + failed[3]);
+                DataRow failed = fi.Query("select TextFileRecordCount, SessionId, IsAnyException, FileColumnCount, IsApplicableDateRange, DateRangeMinDate, DateRangeMaxDate from IMP_DistributorFilesForImport where DistributorErpCode = 'D002'").Rows[0];
+                Assert.Equal("1|4|21|True|DATERANGE,\"01/04/2026\"|", failed[0] + "|" + failed[1] + "|" + failed[3] + "|" + failed[4] + "|" + failed[5] + "|" + failed[6]);
                 Assert.NotEmpty(failed[2].ToString());
                 Assert.Single(fi.Files(fi.Folder("ExceptionFilesPath"), "DEMO_D002_SALES.txt_*"));
                 Assert.Equal(new[] { "||readme|.TXT" }, Rows(fi, "select ClientAlias, DistributorERPCode, FileName, FileExtension from IMP_ExceptionFilesDetails"));

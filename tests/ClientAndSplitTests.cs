@@ -101,7 +101,7 @@ namespace FileInspection.Tests
         {
             fi.AllSettings();
             fi.Setting("FIRSTSPLITIMP", "True");
-            fi.Xml("FINYEARMONTH", "01/Apr/2025");
+            fi.Xml("FINYEARMONTH", "2025-04-01");
             fi.SettingsXml.WriteXml(Path.Combine(fi.AppDir, "Settings.xml"));
             fi.Sql("insert into FileTypeMaster (Id, ControlId) values (1, 'CSV'), (2, 'txt')");
             Distributor(fi, Dist, "D007", 1, fileSequence);
@@ -161,7 +161,11 @@ namespace FileInspection.Tests
         {
             using (Installation fi = new Installation())
             {
+                // On a French machine, over a year from 15/Apr/2025.
+                fi.Locale = "fr_FR.UTF-8";
                 FirstSplit(fi, "RETAILER,PURCHASE,ADJUSTMENT");
+                fi.Xml("FINYEARMONTH", "2025-04-15");
+                fi.SettingsXml.WriteXml(Path.Combine(fi.AppDir, "Settings.xml"));
                 Distributor(fi, "000000000000008", "D008", 0, "PURCHASE");
                 fi.Sql("insert into Purchases (DistributorId, ItemId, VoucherNumber, VoucherDate, SupplierCode, ItemCode, PurchaseQuantity, FreeQuantity, BillNumber, BillDate, txtBPC) values (@p0, 1, 'B1', '2025-07-01', 'S1', 'P1', 6, 0, 'BL1', '2025-06-30', 12), ('000000000000008', 1, 'B2', '2025-07-01', 'S1', 'P1', 6, 0, 'BL2', '2025-06-30', 12)", Dist);
                 Sold(fi, "OtherTransaction", "P1", "V7", "2025-07-02", "C1", 3);
@@ -206,6 +210,9 @@ namespace FileInspection.Tests
                 File.WriteAllText(Path.Combine(verified, "IN_7_20250610_" + new string('a', 32) + ".txt"), "");
                 File.WriteAllText(Path.Combine(verified, "IN_7_20250611_" + new string('b', 32) + ".txt"), "");
                 File.WriteAllText(Path.Combine(backup, "IN_7_20250611_" + new string('b', 32) + ".txt"), "");
+                // Files whose names are not day-file names are passed over in both folders.
+                File.WriteAllText(Path.Combine(verified, "readme.txt"), "");
+                File.WriteAllText(Path.Combine(backup, "IN_7_copy.txt"), "");
                 fi.Sql("insert into SPLITFILEINFO (Distributor, FileType, Date, HashCode) values (@p0, 'IN', '2025-06-10', @p1), (@p0, 'IN', '2025-06-11', @p2)", Dist, new string('c', 32), new string('b', 32));
                 Sold(fi, "Sales", "P1", "V1", "2025-06-10", "C1", 5);
                 Sold(fi, "CompetitionSales", "Q1", "V2", "2025-06-10", "C1", 1);
@@ -214,10 +221,11 @@ namespace FileInspection.Tests
                 fi.Run();
 
                 Assert.Contains("Case 3B", fi.Log);
+                Assert.DoesNotContain("[Error]", fi.Log);
                 Assert.Equal("2025-06-11", Convert.ToDateTime(fi.Query("select Date from SPLITFILEINFO").Rows.Cast<DataRow>().Single()[0]).ToString("yyyy-MM-dd"));
                 Assert.Equal(new object[] { "V3" }, fi.Query("select VoucherNumber from Sales union all select VoucherNumber from CompetitionSales").Rows.Cast<DataRow>().Select(r => r[0]));
-                Assert.Equal(2, fi.Files(verified).Length);
-                Assert.Single(fi.Files(backup));
+                Assert.Equal(3, fi.Files(verified).Length);
+                Assert.Equal(2, fi.Files(backup).Length);
             }
         }
 

@@ -29,6 +29,8 @@ namespace FileInspection.Tests
         public readonly Dictionary<string, string> AppSettings;
         // The shipped settings XML, to be changed by the test before Run.
         public readonly DataSet SettingsXml = new DataSet();
+        // The locale (LC_ALL) the program runs under, when set.
+        public string Locale;
 
         readonly Process sqlServer;
         Process mailServer;
@@ -200,7 +202,7 @@ namespace FileInspection.Tests
             File.WriteAllText(Path.Combine(AppDir, "FileInspection.exe.config"), config.ToString());
             SettingsXml.WriteXml(Path.Combine(AppDir, Alias + "_Settings.xml"));
 
-            Process program = Start("mono", Quote(Path.Combine(AppDir, "FileInspection.exe")), AppDir, "all");
+            Process program = Start("mono", Quote(Path.Combine(AppDir, "FileInspection.exe")), AppDir, "all", Locale);
             if (!program.WaitForExit(180000))
             {
                 program.Kill();
@@ -268,7 +270,7 @@ namespace FileInspection.Tests
             }
         }
 
-        static Process Start(string fileName, string arguments, string workingDirectory, string ioMap)
+        static Process Start(string fileName, string arguments, string workingDirectory, string ioMap, string locale = null)
         {
             ProcessStartInfo info = new ProcessStartInfo(fileName, arguments)
             {
@@ -282,6 +284,10 @@ namespace FileInspection.Tests
                 info.EnvironmentVariables["MONO_IOMAP"] = ioMap;
             }
             info.EnvironmentVariables["DOTNET_EnableDiagnostics"] = "0";
+            if (locale != null)
+            {
+                info.EnvironmentVariables["LC_ALL"] = locale;
+            }
             Process process = Process.Start(info);
             process.OutputDataReceived += (s, e) => { };
             process.ErrorDataReceived += (s, e) => { };

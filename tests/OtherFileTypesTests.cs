@@ -73,7 +73,8 @@ namespace FileInspection.Tests
                 Distributor(fi, 1, "D001", "SALE,BILL");
                 Distributor(fi, 2, "D002", "SALE,BILL");
                 string receive = fi.Setting("RECEIVEFOLDERPATH");
-                Write(receive, "DEMO_D001_SALE.txt", Sale(3, 2));
+                // A DATERANGE line on the sale file alone: the bill file has no range to compare.
+                Write(receive, "DEMO_D001_SALE.txt", "DATERANGE,\"" + Day(DateTime.Today.AddDays(-3)) + "\",\"" + Day(DateTime.Today.AddDays(-2)) + "\"\r\n" + Sale(3, 2));
                 Write(receive, "DEMO_D001_BILL.txt", Line("V3", Day(DateTime.Today.AddDays(-3)), "C1", "10") + Line("V2", Day(DateTime.Today.AddDays(-2)), "C1", "20"));
                 Write(receive, "DEMO_D002_SALE.txt", Sale(3));
                 Write(receive, "DEMO_D002_BILL.txt", Line("V3", "01/12/2026", "C1", "10") + Line("V3", "01/12/2026", "C1", "12"));
@@ -137,6 +138,32 @@ namespace FileInspection.Tests
                 Assert.Equal(new[] { "DEMO_D001_SALE.txt", "DEMO_D002_CLOSINGSTOCK.txt", "DEMO_D002_SALE.txt" }, fi.Files(fi.Setting("InspectedFilePath")));
                 Assert.Equal(new[] { "DEMO_D009_CLOSINGSTOCK.txt" }, fi.Files(fi.Setting("MovedClosingStockFiles")));
                 Assert.Empty(fi.Files(fi.Setting("MovedOtherFiles")));
+            }
+        }
+
+        [Fact]
+        public void FileThatItsLayoutCannotReadIsInvalid()
+        {
+            using (Installation fi = Server("PRODUCT,SALE,CLOSINGSTOCK"))
+            {
+                // A PRODUCT width that is not a number, and a CLOSINGSTOCK layout of five columns
+                // for a file of four.
+                fi.SettingsXml.Tables["PRODUCT"].Rows[0]["WIDTH"] = "wide";
+                DataTable layout = fi.SettingsXml.Tables["CLOSINGSTOCK"];
+                DataRow column = layout.NewRow();
+                column["COLUMNNAME"] = "COL5";
+                column["WIDTH"] = "12";
+                column["DATATYPE"] = "TEXT";
+                layout.Rows.Add(column);
+                Distributor(fi, 1, "D001", "PRODUCT,SALE,CLOSINGSTOCK");
+                string receive = fi.Setting("RECEIVEFOLDERPATH");
+                Write(receive, "DEMO_D001_PRODUCT.txt", Line("P1", "Soap", "", ""));
+                Write(receive, "DEMO_D001_SALE.txt", Sale(2));
+                Write(receive, "DEMO_D001_CLOSINGSTOCK.txt", Line("P1", "Soap", "4", "2.5"));
+
+                Assert.Equal(0, fi.Run());
+
+                Assert.Equal(new[] { "1 CL False", "1 IN True", "1 PR False" }, Recorded(fi));
             }
         }
 

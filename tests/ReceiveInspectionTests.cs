@@ -205,12 +205,17 @@ namespace FileInspection.Tests
                 Write(fi, "D001", "SALE", Range(Today, Today) + Trans("V1", Today, "C1", "5"));
                 Write(fi, "D001", "REMARKS", "checked\r\n");
                 ValidSet(fi, "D002", Today, Today, Trans("V1", Today, "C1", "3"));
+                // D003 sends two files of a three-type sequence; the type after the missing one is inspected too.
+                Distributor(fi, 3, "D003", "PRODUCT,RETAILER,SALE");
+                fi.Sql("update DistributorFileTypeSettings set NoOfFiles = 2 where DistributorId = '000000000000003'");
+                Write(fi, "D003", "PRODUCT", Line("P1", "Soap", "", ""));
+                Write(fi, "D003", "SALE", Range(Today, Today) + Trans("V1", Today, "C1", "4"));
                 File.WriteAllText(Path.Combine(fi.Setting("RECEIVEFOLDERPATH"), "memo.csv"), "note");
 
                 Assert.Equal(0, fi.Run());
 
                 Assert.DoesNotContain("Index was outside", fi.Log);
-                Assert.Equal("1 IN,2 AD,2 DN,2 IN,2 OT,2 PR", string.Join(",", fi.Query("select DistributorId, FileType from FileWiseHashCode order by DistributorId, FileType").Rows.Cast<DataRow>().Select(r => int.Parse((string)r[0]) + " " + r[1])));
+                Assert.Equal("1 IN,2 AD,2 DN,2 IN,2 OT,2 PR,3 IN,3 PR", string.Join(",", fi.Query("select DistributorId, FileType from FileWiseHashCode order by DistributorId, FileType").Rows.Cast<DataRow>().Select(r => int.Parse((string)r[0]) + " " + r[1])));
                 Assert.Equal(new[] { "memo.csv" }, fi.Files(fi.Setting("MovedOtherFiles")));
             }
         }
