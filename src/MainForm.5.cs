@@ -683,12 +683,12 @@ namespace FileInspection
                                         // strDistDateFormat is left unchanged.
                                         if (DateTime.TryParseExact(dr["Voucherdate"].ToString(), strDistDateFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out voucherdate))
                                         {
-                                            dr["Voucherdate"] = voucherdate.ToString(strCommonDateFormat);
+                                            dr["Voucherdate"] = voucherdate.ToString(strCommonDateFormat, CultureInfo.InvariantCulture);
                                         }
                                         DateTime chalandate;
                                         if (DateTime.TryParseExact(dr["chalandate"].ToString(), strDistDateFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out chalandate))
                                         {
-                                            dr["chalandate"] = chalandate.ToString(strCommonDateFormat);
+                                            dr["chalandate"] = chalandate.ToString(strCommonDateFormat, CultureInfo.InvariantCulture);
                                         }
 
                                     }
@@ -701,9 +701,9 @@ namespace FileInspection
                                     // are chronological. The results pass through a string and
                                     // back with the current culture.
                                     DateTime dtMin = Convert.ToDateTime(dtSale.Compute("MIN(DateStr)", "").ToString());
-                                    strMinDate = dtMin.ToString(strCommonDateFormat);
+                                    strMinDate = dtMin.ToString(strCommonDateFormat, CultureInfo.InvariantCulture);
                                     DateTime dtMax = Convert.ToDateTime(dtSale.Compute("MAX(DateStr)", "").ToString());
-                                    strMaxDate = dtMax.ToString(strCommonDateFormat);
+                                    strMaxDate = dtMax.ToString(strCommonDateFormat, CultureInfo.InvariantCulture);
                                     // DateStr is removed again so dtSALES keeps its original
                                     // column layout. validateAndCreateCSV writes all but its last
                                     // two columns to the reports.
@@ -729,7 +729,7 @@ namespace FileInspection
                                         {
                                             DateTime dtToday = DateTime.Today;
                                             dtToday = dtToday.Date;
-                                            SalesTo = DateTime.ParseExact(dtToday.ToString(strCommonDateFormat), strCommonDateFormat, CultureInfo.InvariantCulture);
+                                            SalesTo = DateTime.ParseExact(dtToday.ToString(strCommonDateFormat, CultureInfo.InvariantCulture), strCommonDateFormat, CultureInfo.InvariantCulture);
                                         }
                                     }
 

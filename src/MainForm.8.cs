@@ -188,8 +188,8 @@ namespace FileInspection
                                                     dtMS = DateTime.ParseExact(strMinDate, strCommonDateFormat, CultureInfo.InvariantCulture);
                                                     dtMX = DateTime.ParseExact(strMaxDate, strCommonDateFormat, CultureInfo.InvariantCulture);
 
-                                                    strMinDate = "'" + dtMS.ToString(strCommonDateFormat) + "'";
-                                                    strMaxDate = "'" + dtMX.ToString(strCommonDateFormat) + "'";
+                                                    strMinDate = "'" + dtMS.ToString(strCommonDateFormat, CultureInfo.InvariantCulture) + "'";
+                                                    strMaxDate = "'" + dtMX.ToString(strCommonDateFormat, CultureInfo.InvariantCulture) + "'";
 
                                                     DateTime dtCM = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
                                                     DateTime dtLM = dtCM.AddMonths(1).AddDays(-1);

@@ -113,12 +113,12 @@ namespace FileInspection
                                 if (DateTime.TryParseExact(row1["Voucherdate"].ToString(), strDistDateFormat,
                                     System.Globalization.CultureInfo.InvariantCulture, DateTimeStyles.None,
                                     out transdtstr))
-                                    row1["Voucherdate"] = transdtstr.ToString(strCommonDateFormat);
+                                    row1["Voucherdate"] = transdtstr.ToString(strCommonDateFormat, CultureInfo.InvariantCulture);
 
                                 if (DateTime.TryParseExact(row1["chalandate"].ToString(), strDistDateFormat,
                                     System.Globalization.CultureInfo.InvariantCulture, DateTimeStyles.None,
                                     out transdtstr))
-                                    row1["chalandate"] = transdtstr.ToString(strCommonDateFormat);
+                                    row1["chalandate"] = transdtstr.ToString(strCommonDateFormat, CultureInfo.InvariantCulture);
                             }
 
 

@@ -108,6 +108,26 @@ namespace FileInspection.Tests
         }
 
         [Fact]
+        public void SaleFileIsRecordedAndSplitByDayOnAFrenchMachine()
+        {
+            using (Installation fi = new Installation())
+            {
+                fi.Locale = "fr_FR.UTF-8";
+                fi.AllSettings();
+                fi.Setting("IsDifferentialImport", "True");
+                Distributor(fi, 1, "D001", "SALE");
+                Write(fi, "D001", "SALE", Range(Today, Today) + Line("V1", Today.ToString("dd/MM/yyyy"), "C1", "P1", "5", "0", "", "", "12", "10"));
+
+                Assert.Equal(0, fi.Run());
+
+                DataRow sale = Row(fi, "DEMO_D001_SALE.csv");
+                Assert.Equal("True " + Today.ToString("yyyy-MM-dd"), sale["Approved"] + " " + Convert.ToDateTime(sale["MinDate"]).ToString("yyyy-MM-dd"));
+                string day = Line("V1", Today.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture), "C1", "P1", "5", "0", "", "", "12", "10").TrimEnd();
+                Assert.Equal(day + Environment.NewLine, File.ReadAllText(Path.Combine(fi.Folder("Verified"), "IN_1_" + Today.ToString("yyyyMMdd") + "_" + Md5(day) + ".csv")));
+            }
+        }
+
+        [Fact]
         public void SaleFileWithAnInvalidOrOutOfRangeDateIsRejected()
         {
             using (Installation fi = new Installation())
