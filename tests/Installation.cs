@@ -23,6 +23,14 @@ namespace FileInspection.Tests
         public static readonly string Root = FindRoot();
         public const string Alias = "DEMO";
 
+        static Installation()
+        {
+            // The forms that tests make in this process open its X display once. Opening it
+            // before the first stand-in or program starts keeps it clear of their starts and ends,
+            // which made it fail now and then when it came later in the run.
+            new System.Windows.Forms.Form().Dispose();
+        }
+
         public readonly string Dir;
         public readonly string AppDir;
         public readonly int SqlPort;
