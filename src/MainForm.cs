@@ -210,7 +210,6 @@ namespace FileInspection
                         // The whole year is loaded once and split per day in memory below. Only a
                         // CSV row has an export query.
                         if (FILETYPE == "CSV")
-                            if (FILETYPE == "CSV")
                             oDACustomer.Fill(dtCustomer);
                         if (oDRFileType["FileType"].ToString().ToUpper() == "CSV")
                         {
