@@ -7,7 +7,7 @@ using static FileInspection.Tests.Installation;
 
 namespace FileInspection.Tests
 {
-    /// <summary>The FIT bulk import: receive files staged into the database (issue: FIT bulk import).</summary>
+    /// <summary>The FIT bulk import: receive files staged into the database.</summary>
     public class BulkImportTests
     {
         /// <summary>

@@ -8,8 +8,7 @@ using Xunit;
 namespace FileInspection.Tests
 {
     /// <summary>
-    /// CLIENT mode, the first-time split from the database and the day-wise transaction check
-    /// (issue: CLIENT mode, first-time split, day-wise transaction check).
+    /// CLIENT mode, the first-time split from the database and the day-wise transaction check.
     /// </summary>
     public class ClientAndSplitTests
     {

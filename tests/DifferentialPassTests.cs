@@ -6,7 +6,7 @@ using static FileInspection.Tests.OtherFileTypesTests;
 namespace FileInspection.Tests
 {
     /// <summary>
-    /// The differential pass over NONFWHCPATH (issue 8): distributors with IsDifferentialImport,
+    /// The differential pass over NONFWHCPATH: distributors with IsDifferentialImport,
     /// their sales files against DiffCutOffDate.
     /// </summary>
     public class DifferentialPassTests

@@ -7,7 +7,7 @@ using static FileInspection.Tests.ReceiveInspectionTests;
 
 namespace FileInspection.Tests
 {
-    /// <summary>The error mail of a SERVER pass through the mail server stand-in (issue 6).</summary>
+    /// <summary>The error mail of a SERVER pass through the mail server stand-in.</summary>
     public class MailTests
     {
         /// <summary>A pass with SENDMAILFLAG=YES in which D001's retailer file holds a code twice.</summary>

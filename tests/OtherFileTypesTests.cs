@@ -9,7 +9,7 @@ using static FileInspection.Tests.Installation;
 namespace FileInspection.Tests
 {
     /// <summary>
-    /// The other file types and steps of a SERVER pass (issue 8): BILL, OUTSTANDING, RETURNS,
+    /// The other file types and steps of a SERVER pass: BILL, OUTSTANDING, RETURNS,
     /// CLOSINGSTOCK, COMPANYPURCHASE, the month split, templates, inactive distributors, other
     /// files and the rejected-entries procedure.
     /// </summary>

@@ -9,7 +9,7 @@ using static FileInspection.Tests.Installation;
 namespace FileInspection.Tests
 {
     /// <summary>
-    /// The receive-folder inspection of a SERVER pass (issue 7): a distributor's set of FILENAMING 2
+    /// The receive-folder inspection of a SERVER pass: a distributor's set of FILENAMING 2
     /// files, counted, its DATERANGE lines compared, validated, recorded and moved.
     /// </summary>
     public class ReceiveInspectionTests

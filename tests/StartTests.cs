@@ -3,7 +3,7 @@ using Xunit;
 
 namespace FileInspection.Tests
 {
-    /// <summary>The settings check at the start of each pass (issue: build, start and CI).</summary>
+    /// <summary>The settings check at the start of each pass.</summary>
     public class StartTests
     {
         [Fact]
