@@ -68,27 +68,20 @@ namespace FileInspection
                 FIELDSEPARATOR = dtXML.Rows[0]["FIELDSEPARATOR"].ToString();
                 WHOLEFILEFOLDERPATH = dtXML.Rows[0]["WHOLEFILEFOLDERPATH"].ToString();
 
-                DateTime dPreviousYearStartDate = DateTime.Now;
-                DateTime dPreviousYearEndDate = DateTime.Now;
-
-                DateTime dt = DateTime.Parse(FINYEARMONTH);
-                DateTime dtEnd = DateTime.Parse(FINYEARMONTH);
-
-                dPreviousYearStartDate = dt;
+                DateTime dPreviousYearStartDate = DateTime.Parse(FINYEARMONTH);
                 // The year runs from FINYEARMONTH to one day before the same date twelve months
                 // later, both ends inclusive. A start on the first of a month ends on the last day
                 // of the previous month a year on.
-                dtEnd = dt.AddMonths(12).AddDays(-1);
-                dPreviousYearEndDate = dtEnd;
+                DateTime dPreviousYearEndDate = dPreviousYearStartDate.AddMonths(12).AddDays(-1);
 
                 di = new DirectoryInfo(FOLDERPATH);
 
                 FileStream fs;
 
                 string strOfRec = "";
-                string tempStrOfRec = "";
-                string strUFile = "";
-                string strFile = "";
+                string strFileTypeCode = "";
+                string strFileContent = "";
+                string strFileHash = "";
                 string strExportQuery = "";
                 string strExportQueryComp = "";
 
@@ -130,18 +123,18 @@ namespace FileInspection
                     FILETYPE = oDRFileType["FileType"].ToString().ToUpper();
                     FILEEXTENSION = oDRFileType["FileExtension"].ToString().ToUpper();
                     DISTDATEFORMAT = oDRFileType["DateFormat"].ToString();
-                    DirectoryInfo dinew = new DirectoryInfo(VERIFIEDFOLDERPATH);
+                    DirectoryInfo diVerified = new DirectoryInfo(VERIFIEDFOLDERPATH);
                     DIST_ID = oDRFileType["DistributorId"].ToString();
 
                     // Each of the five checks below is a separate substring test, so one row can
                     // enter more than one block.
                     if (oDRFileType["FileSequence"].ToString().Contains("IN") || oDRFileType["FileSequence"].ToString().Contains("SALE"))
                     {
-                        tempStrOfRec = "IN"; //Sales
-                        txtToDt.WriteToLogFile("Files Creation Started " + oDRFileType["ERPCODE"].ToString(), tempStrOfRec);
+                        strFileTypeCode = "IN"; //Sales
+                        txtToDt.WriteToLogFile("Files Creation Started " + oDRFileType["ERPCODE"].ToString(), strFileTypeCode);
 
                         string sUpc = "";
-                        string sAvoidExportSalesItems = "";
+                        string sFreeUpc = "";
                         // This converts SaleQuantity to the unit the distributor reports in.
                         // UPCFromTextFile = 1 scales by txtBPC over bpc, so 2 * 12 / 24 gives 1.
                         // Otherwise a distributor or item link with UNITFROMVOLUME multiplies by
@@ -157,7 +150,7 @@ namespace FileInspection
 
                         // The same conversion is applied to FreeQuantity, so both quantity columns
                         // are in the same unit.
-                        sAvoidExportSalesItems = "case when UPCFromTextFile = 1 then (FreeQuantity*sales.txtBPC) / bpc " +
+                        sFreeUpc = "case when UPCFromTextFile = 1 then (FreeQuantity*sales.txtBPC) / bpc " +
                             " when UPCFromTextFile =0 then " +
                             " case when Pdistributor.UNITFROMVOLUME = 1 then FreeQuantity*PItem.Volume " +
                             " when Pdistributor.UNITFROMVOLUME = 0 then " +
@@ -177,7 +170,7 @@ namespace FileInspection
                             // two backticks. Dates come out as day, month abbreviation and year
                             // joined with slashes, and the day filter further down relies on that
                             // text.
-                            strExportQuery = "SELECT distinct replace(Vouchernumber,'''','``') as Vouchernumber,REPLACE(CONVERT(CHAR(15), voucherdate, 106),' ','/') as voucherdate,replace(customercode,'''','``') as vendorcode,replace(itemcode,'''','``') as productcode, cast(cast(" + sUpc + " as numeric(18,4)) as varchar) as salequantity, cast(cast(" + sAvoidExportSalesItems + " as numeric(18,4)) as varchar) as freequantity,replace(chalannumber,'''','``') as chalannumber,REPLACE(CONVERT(CHAR(15), chalandate, 106),' ','/') as chalandate,cast(txtBPC as varchar) as packing,cast(PriceToStockiest as numeric(18,2)) as prst " +
+                            strExportQuery = "SELECT distinct replace(Vouchernumber,'''','``') as Vouchernumber,REPLACE(CONVERT(CHAR(15), voucherdate, 106),' ','/') as voucherdate,replace(customercode,'''','``') as vendorcode,replace(itemcode,'''','``') as productcode, cast(cast(" + sUpc + " as numeric(18,4)) as varchar) as salequantity, cast(cast(" + sFreeUpc + " as numeric(18,4)) as varchar) as freequantity,replace(chalannumber,'''','``') as chalannumber,REPLACE(CONVERT(CHAR(15), chalandate, 106),' ','/') as chalandate,cast(txtBPC as varchar) as packing,cast(PriceToStockiest as numeric(18,2)) as prst " +
                                 " FROM sales, pitem, itemlink, Pdistributor where voucherdate>='" + dPreviousYearStartDate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) +
                                 "' and  voucherdate<='" + dPreviousYearEndDate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) +
                                 "' and sales.Distributorid=?" +
@@ -197,20 +190,20 @@ namespace FileInspection
                             // halves and within each. The ORDER BY covers the combined result.
                             strExportQuery += " union " + strExportQueryComp + " order by voucherdate, vouchernumber, vendorcode, productcode, SaleQuantity ";
                         }
-                        OdbcDataAdapter oDACustomer = new OdbcDataAdapter(strExportQuery, conn1);
+                        OdbcDataAdapter oDAExport = new OdbcDataAdapter(strExportQuery, conn1);
                         // Zero means the command waits without a time limit.
-                        oDACustomer.SelectCommand.CommandTimeout = 0;
+                        oDAExport.SelectCommand.CommandTimeout = 0;
                         // ODBC binds ? placeholders by position, not by name. The first value
                         // fills the main query and the second the competition query, so both carry
                         // the same id.
-                        oDACustomer.SelectCommand.Parameters.AddWithValue("@DistributorId", DIST_ID);
-                        oDACustomer.SelectCommand.Parameters.AddWithValue("@CompDistributorId", DIST_ID);
-                        DataTable dtCustomer = new DataTable("Customer");
+                        oDAExport.SelectCommand.Parameters.AddWithValue("@DistributorId", DIST_ID);
+                        oDAExport.SelectCommand.Parameters.AddWithValue("@CompDistributorId", DIST_ID);
+                        DataTable dtExport = new DataTable("Customer");
 
                         // The whole year is loaded once and split per day in memory below. Only a
                         // CSV row has an export query.
                         if (FILETYPE == "CSV")
-                            oDACustomer.Fill(dtCustomer);
+                            oDAExport.Fill(dtExport);
                         if (oDRFileType["FileType"].ToString().ToUpper() == "CSV")
                         {
                             // Every day in the range gets a file even when it has no records. Such
@@ -221,16 +214,16 @@ namespace FileInspection
                                 // The id goes through int.Parse, so leading zeros are dropped
                                 // ("007" becomes "7"), and a non-numeric id throws and ends the
                                 // run.
-                                string DateAppend = tempStrOfRec + "_" + int.Parse(DIST_ID).ToString() + "_" + day.Date.ToString("yyyyMMdd") + "_*." + FILEEXTENSION;
-                                FileInfo[] dFiles = dinew.GetFiles(DateAppend);
+                                string strDayFilePattern = strFileTypeCode + "_" + int.Parse(DIST_ID).ToString() + "_" + day.Date.ToString("yyyyMMdd") + "_*." + FILEEXTENSION;
+                                FileInfo[] dFiles = diVerified.GetFiles(strDayFilePattern);
                                 if (dFiles.Length == 0)
-                                    fs = File.Create(VERIFIEDFOLDERPATH + "\\" + tempStrOfRec + "_" + int.Parse(DIST_ID).ToString() + "_" + day.Date.ToString("yyyyMMdd") + "." + FILEEXTENSION);
+                                    fs = File.Create(VERIFIEDFOLDERPATH + "\\" + strFileTypeCode + "_" + int.Parse(DIST_ID).ToString() + "_" + day.Date.ToString("yyyyMMdd") + "." + FILEEXTENSION);
                                 else
                                 {
                                     // Only the first match is removed before the unhashed file is
                                     // created.
                                     File.Delete(VERIFIEDFOLDERPATH + "\\" + dFiles[0].Name);
-                                    fs = File.Create(VERIFIEDFOLDERPATH + "\\" + tempStrOfRec + "_" + int.Parse(DIST_ID).ToString() + "_" + day.Date.ToString("yyyyMMdd") + "." + FILEEXTENSION);
+                                    fs = File.Create(VERIFIEDFOLDERPATH + "\\" + strFileTypeCode + "_" + int.Parse(DIST_ID).ToString() + "_" + day.Date.ToString("yyyyMMdd") + "." + FILEEXTENSION);
                                 }
 
                                 streamWriter = new StreamWriter(fs);
@@ -240,7 +233,7 @@ namespace FileInspection
                                 // strCommonDateFormat renders a day differently, every day file
                                 // stays empty. InvariantCulture keeps the month abbreviations
                                 // independent of the machine's culture.
-                                foundRows = dtCustomer.Select(" voucherdate = '" + day.Date.ToString(strCommonDateFormat, System.Globalization.CultureInfo.InvariantCulture) + "'", "vouchernumber ASC,voucherdate ASC,vendorcode ASC,productcode ASC,salequantity ASC");
+                                foundRows = dtExport.Select(" voucherdate = '" + day.Date.ToString(strCommonDateFormat, System.Globalization.CultureInfo.InvariantCulture) + "'", "vouchernumber ASC,voucherdate ASC,vendorcode ASC,productcode ASC,salequantity ASC");
                                 foreach (DataRow drSales in foundRows)
                                 {
                                     for (int i = 0; i < dtXMLSales.Rows.Count; i++)
@@ -257,18 +250,18 @@ namespace FileInspection
                                     streamWriter.WriteLine(strOfRec);
                                     // The hash input is the records joined without line breaks,
                                     // not the bytes written to disk.
-                                    strUFile += strOfRec;
+                                    strFileContent += strOfRec;
                                     strOfRec = "";
                                 }
                                 streamWriter.Close();
                                 fs.Close();
 
 
-                                strFile = getMd5Hash(strUFile);
+                                strFileHash = getMd5Hash(strFileContent);
                                 // The file is renamed only after it is closed. The hash in the
                                 // name is what the pattern above finds on the next run.
-                                File.Move(VERIFIEDFOLDERPATH + "\\" + tempStrOfRec + "_" + int.Parse(DIST_ID).ToString() + "_" + day.Date.ToString("yyyyMMdd") + "." + FILEEXTENSION, VERIFIEDFOLDERPATH + "\\" + tempStrOfRec + "_" + int.Parse(DIST_ID).ToString() + "_" + day.Date.ToString("yyyyMMdd") + "_" + strFile + "." + FILEEXTENSION);
-                                strUFile = "";
+                                File.Move(VERIFIEDFOLDERPATH + "\\" + strFileTypeCode + "_" + int.Parse(DIST_ID).ToString() + "_" + day.Date.ToString("yyyyMMdd") + "." + FILEEXTENSION, VERIFIEDFOLDERPATH + "\\" + strFileTypeCode + "_" + int.Parse(DIST_ID).ToString() + "_" + day.Date.ToString("yyyyMMdd") + "_" + strFileHash + "." + FILEEXTENSION);
+                                strFileContent = "";
                             }
                         }
 
@@ -294,11 +287,11 @@ namespace FileInspection
 
                     if (oDRFileType["FileSequence"].ToString().Contains("DN") || oDRFileType["FileSequence"].ToString().Contains("PURCHASE"))
                     {
-                        tempStrOfRec = "DN"; //Purchase
-                        txtToDt.WriteToLogFile("Files Creation Started " + oDRFileType["ERPCODE"].ToString(), tempStrOfRec);
+                        strFileTypeCode = "DN"; //Purchase
+                        txtToDt.WriteToLogFile("Files Creation Started " + oDRFileType["ERPCODE"].ToString(), strFileTypeCode);
 
                         string sUpc = "";
-                        string sAvoidExportSalesItems = "";
+                        string sFreeUpc = "";
                         sUpc = "case when UPCFromTextFile = 1 then (PurchaseQuantity*PURCHASES.txtBPC) / bpc " +
                          " when UPCFromTextFile =0 then " +
                          " case when Pdistributor.UNITFROMVOLUME = 1 then PurchaseQuantity*PItem.Volume " +
@@ -307,7 +300,7 @@ namespace FileInspection
                          " when ItemLink.UNITFROMVOLUME=1 then PurchaseQuantity*PItem.Volume else PurchaseQuantity end " +
                          " end end ";
 
-                        sAvoidExportSalesItems = "case when UPCFromTextFile = 1 then (FreeQuantity*PURCHASES.txtBPC) / bpc " +
+                        sFreeUpc = "case when UPCFromTextFile = 1 then (FreeQuantity*PURCHASES.txtBPC) / bpc " +
                             " when UPCFromTextFile =0 then " +
                             " case when Pdistributor.UNITFROMVOLUME = 1 then FreeQuantity*PItem.Volume " +
                             " when Pdistributor.UNITFROMVOLUME = 0 then " +
@@ -324,7 +317,7 @@ namespace FileInspection
                             // chalan aliases, and the quantity keeps the salequantity alias. This
                             // way the purchase file shares the sales column layout, and the sort
                             // strings below work unchanged.
-                            strExportQuery = "SELECT distinct replace(Vouchernumber,'''','``') as Vouchernumber,REPLACE(CONVERT(CHAR(15), voucherdate, 106),' ','/') as voucherdate,replace(SupplierCode,'''','``') as vendorcode,replace(itemcode,'''','``') as productcode, cast(cast(" + sUpc + " as numeric(18,4)) as varchar) as salequantity, cast(cast(" + sAvoidExportSalesItems + " as numeric(18,4)) as varchar) as freequantity,replace(billnumber,'''','``') as chalannumber,REPLACE(CONVERT(CHAR(15), billdate, 106),' ','/') as chalandate,cast(txtBPC as varchar) as packing,cast(PriceToStockiest as numeric(18,2)) as prst" +
+                            strExportQuery = "SELECT distinct replace(Vouchernumber,'''','``') as Vouchernumber,REPLACE(CONVERT(CHAR(15), voucherdate, 106),' ','/') as voucherdate,replace(SupplierCode,'''','``') as vendorcode,replace(itemcode,'''','``') as productcode, cast(cast(" + sUpc + " as numeric(18,4)) as varchar) as salequantity, cast(cast(" + sFreeUpc + " as numeric(18,4)) as varchar) as freequantity,replace(billnumber,'''','``') as chalannumber,REPLACE(CONVERT(CHAR(15), billdate, 106),' ','/') as chalandate,cast(txtBPC as varchar) as packing,cast(PriceToStockiest as numeric(18,2)) as prst" +
                            " FROM PURCHASES, pitem, itemlink, Pdistributor where voucherdate>='" + dPreviousYearStartDate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) +
                                "' and  voucherdate<='" + dPreviousYearEndDate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) +
                                "' and PURCHASES.Distributorid=?" +
@@ -342,31 +335,31 @@ namespace FileInspection
                             strExportQuery += " union " + strExportQueryComp + " order by voucherdate, vouchernumber, vendorcode, productcode, SaleQuantity ";
                         }
 
-                        OdbcDataAdapter oDACustomer = new OdbcDataAdapter(strExportQuery, conn1);
-                        oDACustomer.SelectCommand.CommandTimeout = 0;
-                        oDACustomer.SelectCommand.Parameters.AddWithValue("@DistributorId", DIST_ID);
-                        oDACustomer.SelectCommand.Parameters.AddWithValue("@CompDistributorId", DIST_ID);
-                        DataTable dtCustomer = new DataTable("Customer");
+                        OdbcDataAdapter oDAExport = new OdbcDataAdapter(strExportQuery, conn1);
+                        oDAExport.SelectCommand.CommandTimeout = 0;
+                        oDAExport.SelectCommand.Parameters.AddWithValue("@DistributorId", DIST_ID);
+                        oDAExport.SelectCommand.Parameters.AddWithValue("@CompDistributorId", DIST_ID);
+                        DataTable dtExport = new DataTable("Customer");
 
                         if (FILETYPE == "CSV")
-                            oDACustomer.Fill(dtCustomer);
+                            oDAExport.Fill(dtExport);
                         if (oDRFileType["FileType"].ToString().ToUpper() == "CSV")
                         {
                             foreach (DateTime day in EachDay(dPreviousYearStartDate, dPreviousYearEndDate))
                             {
-                                string DateAppend = tempStrOfRec + "_" + int.Parse(DIST_ID).ToString() + "_" + day.Date.ToString("yyyyMMdd") + "_*." + FILEEXTENSION;
-                                FileInfo[] dFiles = dinew.GetFiles(DateAppend);
+                                string strDayFilePattern = strFileTypeCode + "_" + int.Parse(DIST_ID).ToString() + "_" + day.Date.ToString("yyyyMMdd") + "_*." + FILEEXTENSION;
+                                FileInfo[] dFiles = diVerified.GetFiles(strDayFilePattern);
                                 if (dFiles.Length == 0)
-                                    fs = File.Create(VERIFIEDFOLDERPATH + "\\" + tempStrOfRec + "_" + int.Parse(DIST_ID).ToString() + "_" + day.Date.ToString("yyyyMMdd") + "." + FILEEXTENSION);
+                                    fs = File.Create(VERIFIEDFOLDERPATH + "\\" + strFileTypeCode + "_" + int.Parse(DIST_ID).ToString() + "_" + day.Date.ToString("yyyyMMdd") + "." + FILEEXTENSION);
                                 else
                                 {
                                     File.Delete(VERIFIEDFOLDERPATH + "\\" + dFiles[0].Name);
-                                    fs = File.Create(VERIFIEDFOLDERPATH + "\\" + tempStrOfRec + "_" + int.Parse(DIST_ID).ToString() + "_" + day.Date.ToString("yyyyMMdd") + "." + FILEEXTENSION);
+                                    fs = File.Create(VERIFIEDFOLDERPATH + "\\" + strFileTypeCode + "_" + int.Parse(DIST_ID).ToString() + "_" + day.Date.ToString("yyyyMMdd") + "." + FILEEXTENSION);
                                 }
                                 streamWriter = new StreamWriter(fs);
 
                                 DataRow[] foundRows;
-                                foundRows = dtCustomer.Select(" voucherdate = '" + day.Date.ToString(strCommonDateFormat, System.Globalization.CultureInfo.InvariantCulture) + "'", "vouchernumber ASC,voucherdate ASC,vendorcode ASC,productcode ASC,salequantity ASC");
+                                foundRows = dtExport.Select(" voucherdate = '" + day.Date.ToString(strCommonDateFormat, System.Globalization.CultureInfo.InvariantCulture) + "'", "vouchernumber ASC,voucherdate ASC,vendorcode ASC,productcode ASC,salequantity ASC");
                                 foreach (DataRow drSales in foundRows)
                                 {
                                     for (int i = 0; i < dtXMLPurchase.Rows.Count; i++)
@@ -375,16 +368,16 @@ namespace FileInspection
                                     }
                                     strOfRec = strOfRec.Substring(0, strOfRec.Length - 1);
                                     streamWriter.WriteLine(strOfRec);
-                                    strUFile += strOfRec;
+                                    strFileContent += strOfRec;
                                     strOfRec = "";
                                 }
                                 streamWriter.Close();
                                 fs.Close();
 
 
-                                strFile = getMd5Hash(strUFile);
-                                File.Move(VERIFIEDFOLDERPATH + "\\" + tempStrOfRec + "_" + int.Parse(DIST_ID).ToString() + "_" + day.Date.ToString("yyyyMMdd") + "." + FILEEXTENSION, VERIFIEDFOLDERPATH + "\\" + tempStrOfRec + "_" + int.Parse(DIST_ID).ToString() + "_" + day.Date.ToString("yyyyMMdd") + "_" + strFile + "." + FILEEXTENSION);
-                                strUFile = "";
+                                strFileHash = getMd5Hash(strFileContent);
+                                File.Move(VERIFIEDFOLDERPATH + "\\" + strFileTypeCode + "_" + int.Parse(DIST_ID).ToString() + "_" + day.Date.ToString("yyyyMMdd") + "." + FILEEXTENSION, VERIFIEDFOLDERPATH + "\\" + strFileTypeCode + "_" + int.Parse(DIST_ID).ToString() + "_" + day.Date.ToString("yyyyMMdd") + "_" + strFileHash + "." + FILEEXTENSION);
+                                strFileContent = "";
 
                             }
                         }
@@ -398,11 +391,11 @@ namespace FileInspection
 
                     if (oDRFileType["FileSequence"].ToString().Contains("OT") || oDRFileType["FileSequence"].ToString().Contains("ADJUSTMENT"))
                     {
-                        tempStrOfRec = "OT"; //Other transaction
-                        txtToDt.WriteToLogFile("Files Creation Started " + oDRFileType["ERPCODE"].ToString(), tempStrOfRec);
+                        strFileTypeCode = "OT"; //Other transaction
+                        txtToDt.WriteToLogFile("Files Creation Started " + oDRFileType["ERPCODE"].ToString(), strFileTypeCode);
 
                         string sUpc = "";
-                        string sAvoidExportSalesItems = "";
+                        string sFreeUpc = "";
                         sUpc = "case when UPCFromTextFile = 1 then (SaleQuantity*OTHERTRANSACTION.txtBPC) / bpc " +
                             " when UPCFromTextFile =0 then " +
                             " case when Pdistributor.UNITFROMVOLUME = 1 then SaleQuantity*PItem.Volume " +
@@ -411,7 +404,7 @@ namespace FileInspection
                             " when ItemLink.UNITFROMVOLUME=1 then SaleQuantity*PItem.Volume else SaleQuantity end " +
                             " end end ";
 
-                        sAvoidExportSalesItems = "case when UPCFromTextFile = 1 then (FreeQuantity*OTHERTRANSACTION.txtBPC) / bpc " +
+                        sFreeUpc = "case when UPCFromTextFile = 1 then (FreeQuantity*OTHERTRANSACTION.txtBPC) / bpc " +
                             " when UPCFromTextFile =0 then " +
                             " case when Pdistributor.UNITFROMVOLUME = 1 then FreeQuantity*PItem.Volume " +
                             " when Pdistributor.UNITFROMVOLUME = 0 then " +
@@ -426,7 +419,7 @@ namespace FileInspection
                         if (FILETYPE == "CSV")
                         {
                             // This uses the same column layout as the sales export.
-                            strExportQuery = "SELECT distinct replace(Vouchernumber,'''','``') as Vouchernumber,REPLACE(CONVERT(CHAR(15), voucherdate, 106),' ','/') as voucherdate,replace(customercode,'''','``') as vendorcode,replace(itemcode,'''','``') as productcode,cast(cast(" + sUpc + " as numeric(18,4)) as varchar) as salequantity, cast(cast(" + sAvoidExportSalesItems + " as numeric(18,4)) as varchar) as freequantity,replace(chalannumber,'''','``') as chalannumber,REPLACE(CONVERT(CHAR(15), chalandate, 106),' ','/') as  chalandate,cast(txtBPC as varchar) as packing,cast(PriceToStockiest as numeric(18,2)) as prst" +
+                            strExportQuery = "SELECT distinct replace(Vouchernumber,'''','``') as Vouchernumber,REPLACE(CONVERT(CHAR(15), voucherdate, 106),' ','/') as voucherdate,replace(customercode,'''','``') as vendorcode,replace(itemcode,'''','``') as productcode,cast(cast(" + sUpc + " as numeric(18,4)) as varchar) as salequantity, cast(cast(" + sFreeUpc + " as numeric(18,4)) as varchar) as freequantity,replace(chalannumber,'''','``') as chalannumber,REPLACE(CONVERT(CHAR(15), chalandate, 106),' ','/') as  chalandate,cast(txtBPC as varchar) as packing,cast(PriceToStockiest as numeric(18,2)) as prst" +
                            " FROM OTHERTRANSACTION, pitem, itemlink, Pdistributor where voucherdate>='" + dPreviousYearStartDate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) +
                                "' and  voucherdate<='" + dPreviousYearEndDate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) +
                                "' and OTHERTRANSACTION.Distributorid=?" +
@@ -443,31 +436,31 @@ namespace FileInspection
 
                         }
 
-                        OdbcDataAdapter oDACustomer = new OdbcDataAdapter(strExportQuery, conn1);
-                        oDACustomer.SelectCommand.CommandTimeout = 0;
-                        oDACustomer.SelectCommand.Parameters.AddWithValue("@DistributorId", DIST_ID);
-                        oDACustomer.SelectCommand.Parameters.AddWithValue("@CompDistributorId", DIST_ID);
-                        DataTable dtCustomer = new DataTable("Customer");
+                        OdbcDataAdapter oDAExport = new OdbcDataAdapter(strExportQuery, conn1);
+                        oDAExport.SelectCommand.CommandTimeout = 0;
+                        oDAExport.SelectCommand.Parameters.AddWithValue("@DistributorId", DIST_ID);
+                        oDAExport.SelectCommand.Parameters.AddWithValue("@CompDistributorId", DIST_ID);
+                        DataTable dtExport = new DataTable("Customer");
 
                         if (FILETYPE == "CSV")
-                            oDACustomer.Fill(dtCustomer);
+                            oDAExport.Fill(dtExport);
                         if (oDRFileType["FileType"].ToString().ToUpper() == "CSV")
                         {
                             foreach (DateTime day in EachDay(dPreviousYearStartDate, dPreviousYearEndDate))
                             {
-                                string DateAppend = tempStrOfRec + "_" + int.Parse(DIST_ID).ToString() + "_" + day.Date.ToString("yyyyMMdd") + "_*." + FILEEXTENSION;
-                                FileInfo[] dFiles = dinew.GetFiles(DateAppend);
+                                string strDayFilePattern = strFileTypeCode + "_" + int.Parse(DIST_ID).ToString() + "_" + day.Date.ToString("yyyyMMdd") + "_*." + FILEEXTENSION;
+                                FileInfo[] dFiles = diVerified.GetFiles(strDayFilePattern);
                                 if (dFiles.Length == 0)
-                                    fs = File.Create(VERIFIEDFOLDERPATH + "\\" + tempStrOfRec + "_" + int.Parse(DIST_ID).ToString() + "_" + day.Date.ToString("yyyyMMdd") + "." + FILEEXTENSION);
+                                    fs = File.Create(VERIFIEDFOLDERPATH + "\\" + strFileTypeCode + "_" + int.Parse(DIST_ID).ToString() + "_" + day.Date.ToString("yyyyMMdd") + "." + FILEEXTENSION);
                                 else
                                 {
                                     File.Delete(VERIFIEDFOLDERPATH + "\\" + dFiles[0].Name);
-                                    fs = File.Create(VERIFIEDFOLDERPATH + "\\" + tempStrOfRec + "_" + int.Parse(DIST_ID).ToString() + "_" + day.Date.ToString("yyyyMMdd") + "." + FILEEXTENSION);
+                                    fs = File.Create(VERIFIEDFOLDERPATH + "\\" + strFileTypeCode + "_" + int.Parse(DIST_ID).ToString() + "_" + day.Date.ToString("yyyyMMdd") + "." + FILEEXTENSION);
                                 }
                                 streamWriter = new StreamWriter(fs);
 
                                 DataRow[] foundRows;
-                                foundRows = dtCustomer.Select(" voucherdate = '" + day.Date.ToString(strCommonDateFormat, System.Globalization.CultureInfo.InvariantCulture) + "'", "vouchernumber ASC,voucherdate ASC,vendorcode ASC,productcode ASC,salequantity ASC");
+                                foundRows = dtExport.Select(" voucherdate = '" + day.Date.ToString(strCommonDateFormat, System.Globalization.CultureInfo.InvariantCulture) + "'", "vouchernumber ASC,voucherdate ASC,vendorcode ASC,productcode ASC,salequantity ASC");
                                 foreach (DataRow drSales in foundRows)
                                 {
                                     for (int i = 0; i < dtXMLOtherTrans.Rows.Count; i++)
@@ -476,16 +469,16 @@ namespace FileInspection
                                     }
                                     strOfRec = strOfRec.Substring(0, strOfRec.Length - 1);
                                     streamWriter.WriteLine(strOfRec);
-                                    strUFile += strOfRec;
+                                    strFileContent += strOfRec;
                                     strOfRec = "";
                                 }
                                 streamWriter.Close();
                                 fs.Close();
 
 
-                                strFile = getMd5Hash(strUFile);
-                                File.Move(VERIFIEDFOLDERPATH + "\\" + tempStrOfRec + "_" + int.Parse(DIST_ID).ToString() + "_" + day.Date.ToString("yyyyMMdd") + "." + FILEEXTENSION, VERIFIEDFOLDERPATH + "\\" + tempStrOfRec + "_" + int.Parse(DIST_ID).ToString() + "_" + day.Date.ToString("yyyyMMdd") + "_" + strFile + "." + FILEEXTENSION);
-                                strUFile = "";
+                                strFileHash = getMd5Hash(strFileContent);
+                                File.Move(VERIFIEDFOLDERPATH + "\\" + strFileTypeCode + "_" + int.Parse(DIST_ID).ToString() + "_" + day.Date.ToString("yyyyMMdd") + "." + FILEEXTENSION, VERIFIEDFOLDERPATH + "\\" + strFileTypeCode + "_" + int.Parse(DIST_ID).ToString() + "_" + day.Date.ToString("yyyyMMdd") + "_" + strFileHash + "." + FILEEXTENSION);
+                                strFileContent = "";
                             }
                         }
 
@@ -603,7 +596,7 @@ namespace FileInspection
             string strcurrentMainPath = current.MainModule.FileName;
             // Skips the first three characters, the drive root such as C:\.
             string strcurrentSubPath = strcurrentMainPath.Substring(3, strcurrentMainPath.Length - 3);
-            string strCurrentClientFolder1 = strcurrentSubPath.Substring(0, strcurrentSubPath.IndexOf(Path.DirectorySeparatorChar));
+            string strCurrentClientFolder = strcurrentSubPath.Substring(0, strcurrentSubPath.IndexOf(Path.DirectorySeparatorChar));
 
 
             //Loop through the running processes with the same name
@@ -617,14 +610,14 @@ namespace FileInspection
                     strrunningMainPath = process.MainModule.FileName;
                     string strrunningSubPath = strrunningMainPath.Substring(3, strrunningMainPath.Length - 3);
 
-                    string strRunningClientFolder1 = strrunningSubPath.Substring(0, strrunningSubPath.IndexOf(Path.DirectorySeparatorChar));
+                    string strRunningClientFolder = strrunningSubPath.Substring(0, strrunningSubPath.IndexOf(Path.DirectorySeparatorChar));
 
-                    txtToDt.WriteToLogFile("strRunningClientFolder ", strRunningClientFolder1);
-                    txtToDt.WriteToLogFile("strCurrentClientFolder ", strCurrentClientFolder1);
+                    txtToDt.WriteToLogFile("strRunningClientFolder ", strRunningClientFolder);
+                    txtToDt.WriteToLogFile("strCurrentClientFolder ", strCurrentClientFolder);
 
                     if (strcurrentMainPath.ToLower() != strrunningMainPath.ToLower())
                     {
-                        if (strRunningClientFolder1 == strCurrentClientFolder1)
+                        if (strRunningClientFolder == strCurrentClientFolder)
                         {
                             txtToDt.WriteToLogFile("Inside process ", "process client same ");
                             return process;
