@@ -33,13 +33,10 @@ namespace FileInspection
             this.Visible = false;
                       
             string currentErpCode = "";
-            TimeSpan EstimatedTimeTaken = TimeSpan.Zero;
-            double EstimatedTimeStartSpan = 0;
-            int noOfFilesTestCut = 0;
 
             string strQuery = string.Empty;
             string isExecuteFITDataToDBTransfer = "False";
-            var strReceiveFilesName = string.Empty;
+            var strReceiveFileExt = string.Empty;
             string[] arrSqlConnString = null;
             string serverName = string.Empty;
             string strDestinationFilePath = string.Empty;
@@ -49,7 +46,7 @@ namespace FileInspection
             string strOldImportedFilesLocation = string.Empty;
             string strWholeFileBackupLocation = string.Empty;
             string strDistrErpCode = string.Empty;
-            string strSharpErpCodes = string.Empty;
+            string strErpCodeList = string.Empty;
             string strSelsalix80FileBackupLocation = string.Empty;
             string strSelsalix80HistoricalFileBackupLocation = string.Empty;
             // The outer try exists only for its finally block. The inner try catches and logs any
@@ -60,7 +57,6 @@ namespace FileInspection
             {
                 txtToDt.WriteToLogFile("FileInspectionTool Version ", "IFI 21.0.3 ### Release Date 27-Nov-2024");
 
-                serverName = string.Empty;
                 if (!string.IsNullOrEmpty(sqlConString))
                 {
                     // This takes the second ';'-separated segment of sqlConString as the server
@@ -873,7 +869,6 @@ namespace FileInspection
                                 {
                                     conn1.Open();
                                 }
-                                strQuery = string.Empty;
                                 strFileExt = "txt";
                                 // The extension list defaults to "txt". It is tested with
                                 // Contains, so a setting such as "txt,csv" accepts both
@@ -891,7 +886,6 @@ namespace FileInspection
                                 {
                                     conn1.Open();
                                 }
-                                strQuery = string.Empty;
                                 strQuery = "Select Name from Settings where Id = 'ReadyFilesForInspectionPath'";
                                 cmd1 = new OdbcCommand(strQuery, conn1);
                                 qresult1 = cmd1.ExecuteScalar();
@@ -919,7 +913,6 @@ namespace FileInspection
                                 {
                                     conn1.Open();
                                 }
-                                strQuery = string.Empty;
                                 strQuery = "Select Name from Settings where Id = 'InspectedFilesPath'";
                                 cmd1 = new OdbcCommand(strQuery, conn1);
                                 qresult1 = cmd1.ExecuteScalar();
@@ -944,7 +937,6 @@ namespace FileInspection
                                 {
                                     conn1.Open();
                                 }
-                                strQuery = string.Empty;
                                 strQuery = "Select Name from Settings where Id = 'ExceptionFilesPath'";
                                 cmd1 = new OdbcCommand(strQuery, conn1);
                                 qresult1 = cmd1.ExecuteScalar();
@@ -968,7 +960,6 @@ namespace FileInspection
                                 {
                                     conn1.Open();
                                 }
-                                strQuery = string.Empty;
                                 strQuery = "Select Name from Settings where Id = 'RejectedOldImportPath'";
                                 cmd1 = new OdbcCommand(strQuery, conn1);
                                 qresult1 = cmd1.ExecuteScalar();
@@ -992,7 +983,6 @@ namespace FileInspection
                                 {
                                     conn1.Open();
                                 }
-                                strQuery = string.Empty;
                                 strQuery = "Select Name from Settings where Id = 'WholeFileBackupPath'";
                                 cmd1 = new OdbcCommand(strQuery, conn1);
                                 qresult1 = cmd1.ExecuteScalar();
@@ -1017,7 +1007,6 @@ namespace FileInspection
                                 {
                                     conn1.Open();
                                 }
-                                strQuery = string.Empty;
                                 strQuery = "Select Name from Settings where Id = 'Selsalix80FileBackupPath'";
                                 cmd1 = new OdbcCommand(strQuery, conn1);
                                 qresult1 = cmd1.ExecuteScalar();
@@ -1041,7 +1030,6 @@ namespace FileInspection
                                 {
                                     conn1.Open();
                                 }
-                                strQuery = string.Empty;
                                 strQuery = "Select Name from Settings where Id = 'Selsalix80HistoricalFileBackupPath'";
                                 cmd1 = new OdbcCommand(strQuery, conn1);
                                 qresult1 = cmd1.ExecuteScalar();
@@ -1067,12 +1055,12 @@ namespace FileInspection
                                 var strFileSize = string.Empty;
                                 var strClientAlias = string.Empty;
                                 var strDistributorErpCode = string.Empty;
-                                var speQuerpCode = string.Empty;
+                                var strFileErpCode = string.Empty;
                                 DataSet dsIMP_StagingData = new DataSet();
-                                DataTable dtFilenameFolder = new DataTable();
-                                DataTable dtCheckFileInUnKnownFolder = new DataTable();
-                                DataRow[] dr1 = null;
-                                int isessionIdInsertIntoLogTable = 0;
+                                DataTable dtStagingData = new DataTable();
+                                DataTable dtIFIDistributorList = new DataTable();
+                                DataRow[] drDistributorFound = null;
+                                int iSessionIdStagingData = 0;
                                 intSessionIdActivityLog = 0;
                                 bool isRow = false;
                                 
@@ -1082,40 +1070,40 @@ namespace FileInspection
                                 // instead of prefixes.
                                 foreach (FileInfo item in di.GetFileSystemInfos(COMPANYALIAS + "_*_*.*"))
                                 {
-                                    speQuerpCode = item.Name.Substring(item.Name.IndexOf('_') + 1);
-                                    speQuerpCode = speQuerpCode.Substring(0, speQuerpCode.IndexOf('_'));
-                                    speQuerpCode = "[" + speQuerpCode + "]";
-                                    if (!strSharpErpCodes.Contains(speQuerpCode))
+                                    strFileErpCode = item.Name.Substring(item.Name.IndexOf('_') + 1);
+                                    strFileErpCode = strFileErpCode.Substring(0, strFileErpCode.IndexOf('_'));
+                                    strFileErpCode = "[" + strFileErpCode + "]";
+                                    if (!strErpCodeList.Contains(strFileErpCode))
                                     {
                                         // Quotes are doubled because the list is pasted directly
                                         // into the SQL IN clause below.
-                                        strSharpErpCodes = strSharpErpCodes + "'" + speQuerpCode.Replace("'", "''") + "',";
+                                        strErpCodeList = strErpCodeList + "'" + strFileErpCode.Replace("'", "''") + "',";
                                     }
                                 }
 
                                 // The [ ] markers were needed only for the duplicate test. After
                                 // they are removed, the list reads like 'D001','D002',.
-                                strSharpErpCodes = strSharpErpCodes.Replace("[", "");
-                                strSharpErpCodes = strSharpErpCodes.Replace("]", "");
+                                strErpCodeList = strErpCodeList.Replace("[", "");
+                                strErpCodeList = strErpCodeList.Replace("]", "");
 
                                 // For each file of the primary type, the code appends its value
                                 // again with no duplicate check. Repeated IN entries do not change
                                 // the result.
                                 foreach (FileInfo item in di.GetFileSystemInfos(COMPANYALIAS + "_" + strCMP_PRIMARYFILE + "*.*"))
                                 {
-                                    strSharpErpCodes = strSharpErpCodes + "'" + strCMP_PRIMARYFILE + "',";
+                                    strErpCodeList = strErpCodeList + "'" + strCMP_PRIMARYFILE + "',";
                                 }
 
-                                if (!string.IsNullOrEmpty(strSharpErpCodes))
+                                if (!string.IsNullOrEmpty(strErpCodeList))
                                 {
                                     // This drops the trailing comma so the IN list is valid SQL.
-                                    strSharpErpCodes = strSharpErpCodes.Substring(0, strSharpErpCodes.Length - 1);
+                                    strErpCodeList = strErpCodeList.Substring(0, strErpCodeList.Length - 1);
                                 }
 
                                 // An empty list means no file in the receive folder matched the
                                 // naming pattern. The else branch then logs a START and END
                                 // activity pair noting zero files.
-                                if (strSharpErpCodes != "")
+                                if (strErpCodeList != "")
                                 {
                                     if (conn1.State == ConnectionState.Closed)
                                     {
@@ -1132,7 +1120,7 @@ namespace FileInspection
                                     if (!InactiveDistributors)
                                         strDist += " and  pdistributor.IsActive='true' ";
                                     
-                                        strDist = strDist + " and pdistributor.ERPCode in (" + strSharpErpCodes + ")";
+                                        strDist = strDist + " and pdistributor.ERPCode in (" + strErpCodeList + ")";
 
                                     // The UNION adds a pseudo-distributor with id 000000000000000,
                                     // whose code and name are both strCMP_PRIMARYFILE. Its
@@ -1160,7 +1148,6 @@ namespace FileInspection
                                         // DistributorFileTypeSettings uses.
                                         DIST_ID = int.Parse(reader["distributorid"].ToString()).ToString();
 
-                                        strDist = string.Empty;
                                         strDist = "select FileSequence,NamingConvension,NoOfFiles, a.controlid as FileType, b.ControlId as FileExtension,DateFormat,DiffCutOffDate,IsDifferentialImport from DistributorFileTypeSettings, FileTypemaster a, FileTypeMaster b where  a.id=DistributorFileTypeSettings.filetype and b.id=DistributorFileTypeSettings.FileExtension and distributorid ='" + DIST_ID.PadLeft(15, '0') + "'";
                                         cmd1 = new OdbcCommand(strDist, conn1);
                                         OdbcDataReader reader1 = cmd1.ExecuteReader();
@@ -1244,11 +1231,11 @@ namespace FileInspection
                                     qresult1 = cmd1.ExecuteScalar();
                                     if (qresult1 != null && qresult1 != System.DBNull.Value)
                                     {
-                                        isessionIdInsertIntoLogTable = Convert.ToInt32(qresult1.ToString());
+                                        iSessionIdStagingData = Convert.ToInt32(qresult1.ToString());
                                     }
                                     conn1.Close();
 
-                                    isessionIdInsertIntoLogTable = isessionIdInsertIntoLogTable + 1;
+                                    iSessionIdStagingData = iSessionIdStagingData + 1;
                                     
                                     strQuery = "select max(ISnull(SessionId,0)) from IMP_ProjectActivityLog";
                                     conn1.Open();
@@ -1269,26 +1256,26 @@ namespace FileInspection
                                     {
                                         strQuery = "Insert into IMP_ProjectActivityLog(SessionId,ActivityDate,ExecutedFrom,ProjectId,SrNo,ActivityName,ActivityTime,Status,Remark,InsertedDateTime) values('" + intSessionIdActivityLog.ToString() + "',CONVERT(date, GETDATE()),'DesktopApplication','23','1','IFI Data Posting',GETDATE(),'START',null,getdate())";
                                         if (conn1.State == ConnectionState.Closed) { conn1.Open(); }
-                                        OdbcCommand cmdIP = new OdbcCommand();
-                                        cmdIP.Connection = conn1;
-                                        cmdIP.CommandTimeout = 0;
-                                        cmdIP.CommandText = strQuery;
-                                        cmdIP.ExecuteNonQuery();
+                                        OdbcCommand cmdActivityLog = new OdbcCommand();
+                                        cmdActivityLog.Connection = conn1;
+                                        cmdActivityLog.CommandTimeout = 0;
+                                        cmdActivityLog.CommandText = strQuery;
+                                        cmdActivityLog.ExecuteNonQuery();
                                         conn1.Close();
-                                        dtFilenameFolder = dsIMP_StagingData.Tables[0];
-                                        dtCheckFileInUnKnownFolder = dsIMP_StagingData.Tables["IFIDistributorList"];
+                                        dtStagingData = dsIMP_StagingData.Tables[0];
+                                        dtIFIDistributorList = dsIMP_StagingData.Tables["IFIDistributorList"];
                                         // Id and SessionId are removed and added back as int and
                                         // long at positions 0 and 1. Every parsed line fills
                                         // ItemArray by position, so the order of these columns
                                         // must stay fixed.
-                                        dtFilenameFolder.Columns.Remove("Id");
-                                        dtFilenameFolder.Columns.Remove("SessionId");
-                                        dtFilenameFolder.AcceptChanges();
-                                        dtFilenameFolder.Columns.Add("Id", typeof(int));
-                                        dtFilenameFolder.Columns.Add("SessionId", typeof(long));
-                                        dtFilenameFolder.Columns["Id"].SetOrdinal(0);
-                                        dtFilenameFolder.Columns["SessionId"].SetOrdinal(1);
-                                        dtFilenameFolder.AcceptChanges();
+                                        dtStagingData.Columns.Remove("Id");
+                                        dtStagingData.Columns.Remove("SessionId");
+                                        dtStagingData.AcceptChanges();
+                                        dtStagingData.Columns.Add("Id", typeof(int));
+                                        dtStagingData.Columns.Add("SessionId", typeof(long));
+                                        dtStagingData.Columns["Id"].SetOrdinal(0);
+                                        dtStagingData.Columns["SessionId"].SetOrdinal(1);
+                                        dtStagingData.AcceptChanges();
 
                                         // This list holds size unit names. The loops below divide
                                         // the file length by 1024 while it is at least 1024. For
@@ -1309,11 +1296,11 @@ namespace FileInspection
 
                                         foreach (FileInfo file in di.GetFiles("*.*"))
                                         {
-                                            iTotalLineCount = 0; strDestinationFilePath = string.Empty; strReceiveFilesName = string.Empty;
-                                            string[] Temparr = null;
+                                            iTotalLineCount = 0; strDestinationFilePath = string.Empty; strReceiveFileExt = string.Empty;
+                                            string[] strArrFields = null;
                                             try
                                             {
-                                                strReceiveFilesName = file.Extension.ToUpper();
+                                                strReceiveFileExt = file.Extension.ToUpper();
                                                 DateTime date = DateTime.Now;
                                                 // The round-trip through ToString and back drops
                                                 // sub-second precision, so startTime ends in .000.
@@ -1323,7 +1310,7 @@ namespace FileInspection
                                                 startTime = date.ToString("yyyy-MM-dd HH:mm:ss.fff");
 
                                                 isRow = false;
-                                                dtFilenameFolder.Clear();
+                                                dtStagingData.Clear();
                                                 strClientAlias = string.Empty; strTextFileName = string.Empty; strFileSize = string.Empty;
                                                 strDistributorErpCode = string.Empty; strQuery = string.Empty;
                                                 isFileImport = false;
@@ -1331,7 +1318,7 @@ namespace FileInspection
                                                 // the dot, is found in the extension list and its
                                                 // name starts with "<alias>_". Any other file goes
                                                 // to the exception folder.
-                                                if (strReceiveFilesName.Length > 0 && strFileExt.ToUpper().Contains(strReceiveFilesName.Substring(1, strReceiveFilesName.Length - 1)) && file.Name.ToString().StartsWith(COMPANYALIAS + "_"))
+                                                if (strReceiveFileExt.Length > 0 && strFileExt.ToUpper().Contains(strReceiveFileExt.Substring(1, strReceiveFileExt.Length - 1)) && file.Name.ToString().StartsWith(COMPANYALIAS + "_"))
                                                 {
                                                     strDistributorErpCode = file.Name.Substring(file.Name.IndexOf('_') + 1);
                                                     strDistributorErpCode = strDistributorErpCode.Substring(0, strDistributorErpCode.IndexOf('_'));
@@ -1354,14 +1341,14 @@ namespace FileInspection
 
                                                     // A file whose alias and ERP code appear in
                                                     // VW_IMP_IFIDistributorList is left where it is and
-                                                    // not staged. dr1 is not reset for each file, so a
+                                                    // not staged. drDistributorFound is not reset for each file, so a
                                                     // match from an earlier file carries over when the
                                                     // list is empty.
-                                                    if (dtCheckFileInUnKnownFolder.Rows.Count > 0)
+                                                    if (dtIFIDistributorList.Rows.Count > 0)
                                                     {
-                                                        dr1 = dtCheckFileInUnKnownFolder.Select("ClientAlias = '" + strClientAlias.Replace("'", "''") + "' AND DistributorErpCode = '" + strDistributorErpCode.Replace("'", "''") + "'");
+                                                        drDistributorFound = dtIFIDistributorList.Select("ClientAlias = '" + strClientAlias.Replace("'", "''") + "' AND DistributorErpCode = '" + strDistributorErpCode.Replace("'", "''") + "'");
                                                     }
-                                                    if (dr1 != null && dr1.Length > 0)
+                                                    if (drDistributorFound != null && drDistributorFound.Length > 0)
                                                     {
                                                         if (isDebugMode)
                                                         {
@@ -1370,7 +1357,7 @@ namespace FileInspection
                                                     }
                                                     else
                                                     {
-                                                        i = 0; len = 0;
+                                                        i = 0;
                                                         len = file.Length;
                                                         while (len >= 1024)
                                                         {
@@ -1388,7 +1375,7 @@ namespace FileInspection
                                                             // code, file name and start time, separated by ",".
                                                             // The surrounding quotes are then trimmed, so each
                                                             // data line can be appended after a closing quote.
-                                                            strQuery = "\"0\",\"" + isessionIdInsertIntoLogTable.ToString() + "\",\"" + strClientAlias + "\",\"" + strDistributorErpCode + "\",\"" + strTextFileName + "\",\"" + startTime + "\"";
+                                                            strQuery = "\"0\",\"" + iSessionIdStagingData.ToString() + "\",\"" + strClientAlias + "\",\"" + strDistributorErpCode + "\",\"" + strTextFileName + "\",\"" + startTime + "\"";
                                                             // Only the first and last characters are removed,
                                                             // which leaves 0","<session>",...,"<time>.
                                                             strQuery = strQuery.Substring(1, (strQuery.Length - 2));
@@ -1422,20 +1409,20 @@ namespace FileInspection
                                                                         // staging table has columns makes the ItemArray
                                                                         // assignment throw, which sends the whole file to
                                                                         // the exception path.
-                                                                        Temparr = strInsert.Split(new[] { quote + "," + quote }, StringSplitOptions.None);
-                                                                        if (Temparr.Length > 0)
+                                                                        strArrFields = strInsert.Split(new[] { quote + "," + quote }, StringSplitOptions.None);
+                                                                        if (strArrFields.Length > 0)
                                                                         {
-                                                                            if (Temparr.Length > 6)
+                                                                            if (strArrFields.Length > 6)
                                                                             {
                                                                                 // The six header fields are subtracted, so
                                                                                 // iTotalLineCount holds the data-column count of the
                                                                                 // last staged line. It is reset to 0 before each
                                                                                 // line.
-                                                                                iTotalLineCount = Temparr.Length - 6;
+                                                                                iTotalLineCount = strArrFields.Length - 6;
                                                                             }
-                                                                            DataRow dr = dtFilenameFolder.NewRow();
-                                                                            dr.ItemArray = Temparr;
-                                                                            dtFilenameFolder.Rows.Add(dr);
+                                                                            DataRow dr = dtStagingData.NewRow();
+                                                                            dr.ItemArray = strArrFields;
+                                                                            dtStagingData.Rows.Add(dr);
                                                                         }
                                                                     }
                                                                 }
@@ -1475,17 +1462,17 @@ namespace FileInspection
 
                                                                     if (!string.IsNullOrEmpty(strInsert))
                                                                     {
-                                                                        Temparr = strInsert.Split(new[] { quote + "," + quote }, StringSplitOptions.None);
-                                                                        if (Temparr.Length > 0)
+                                                                        strArrFields = strInsert.Split(new[] { quote + "," + quote }, StringSplitOptions.None);
+                                                                        if (strArrFields.Length > 0)
                                                                         {
-                                                                            if (Temparr.Length > 6)
+                                                                            if (strArrFields.Length > 6)
                                                                             {
-                                                                                iTotalLineCount = Temparr.Length - 6;
+                                                                                iTotalLineCount = strArrFields.Length - 6;
                                                                             }
 
-                                                                            DataRow dr = dtFilenameFolder.NewRow();
-                                                                            dr.ItemArray = Temparr;
-                                                                            dtFilenameFolder.Rows.Add(dr);
+                                                                            DataRow dr = dtStagingData.NewRow();
+                                                                            dr.ItemArray = strArrFields;
+                                                                            dtStagingData.Rows.Add(dr);
                                                                         }
                                                                     }
                                                                 }
@@ -1496,9 +1483,9 @@ namespace FileInspection
                                                         // that case BatchSize is 0, which means one batch,
                                                         // and WriteToServer sends nothing.
                                                         SqlBulkCopy objbulk = new SqlBulkCopy(sqlConString, SqlBulkCopyOptions.Default);
-                                                        objbulk.BatchSize = dtFilenameFolder.Rows.Count;
+                                                        objbulk.BatchSize = dtStagingData.Rows.Count;
                                                         objbulk.DestinationTableName = "dbo.IMP_StagingData";
-                                                        objbulk.WriteToServer(dtFilenameFolder);
+                                                        objbulk.WriteToServer(dtStagingData);
                                                         objbulk.Close();
 
                                                         txtToDt.WriteToLogFile("startProcess ", " FileName - " + strTextFileName + " import DateTime -" + DateTime.Now.ToString());
@@ -1532,9 +1519,9 @@ namespace FileInspection
                                                         }
 
                                                         strQuery = strQuery + ",?,?,?,?)";
-                                                        insertValues.Add(dtFilenameFolder.Rows.Count.ToString());
+                                                        insertValues.Add(dtStagingData.Rows.Count.ToString());
                                                         insertValues.Add(startTime);
-                                                        insertValues.Add(isessionIdInsertIntoLogTable.ToString());
+                                                        insertValues.Add(iSessionIdStagingData.ToString());
                                                         insertValues.Add(iTotalLineCount.ToString());
                                                         if (conn1.State == ConnectionState.Closed)
                                                         {
@@ -1576,7 +1563,7 @@ namespace FileInspection
                                                     // Files that do not qualify are logged in
                                                     // IMP_ExceptionFilesDetails and moved to the
                                                     // exception folder with a timestamp added.
-                                                    i = 0; len = 0;
+                                                    i = 0;
                                                     len = file.Length;
                                                     while (len >= 1024)
                                                     {
@@ -1603,13 +1590,13 @@ namespace FileInspection
                                                         }
 
                                                         strQuery = "Insert into IMP_ExceptionFilesDetails(ClientAlias,DistributorERPCode,FileName,FileSize,FileExtension,FileCreatedDate,Remark,InsertedDatetime) values(?,?,?,?,?,?,null,?)";
-                                                        exceptionValues = new List<string> { strClientAlias, strDistributorErpCode, strTextFileName, len.ToString() + Suffix[i], strReceiveFilesName, file.LastWriteTime.ToString(), startTime };
+                                                        exceptionValues = new List<string> { strClientAlias, strDistributorErpCode, strTextFileName, len.ToString() + Suffix[i], strReceiveFileExt, file.LastWriteTime.ToString(), startTime };
                                                     }
                                                     else
                                                     {
                                                         strTextFileName = file.Name.ToString().Split('.')[0];
                                                         strQuery = "Insert into IMP_ExceptionFilesDetails(ClientAlias,DistributorERPCode,FileName,FileSize,FileExtension,FileCreatedDate,Remark,InsertedDatetime) values(null,null,?,?,?,?,null,?)";
-                                                        exceptionValues = new List<string> { strTextFileName, len.ToString() + Suffix[i], strReceiveFilesName, file.LastWriteTime.ToString(), startTime };
+                                                        exceptionValues = new List<string> { strTextFileName, len.ToString() + Suffix[i], strReceiveFileExt, file.LastWriteTime.ToString(), startTime };
                                                     }
 
                                                     if (conn1.State == ConnectionState.Closed)
@@ -1630,7 +1617,7 @@ namespace FileInspection
                                                     // Two files with the same name within a second map
                                                     // to the same target, and the later one replaces
                                                     // the earlier.
-                                                    strDestinationFilePath = System.IO.Path.Combine(strExceptionFilesLocation, strTextFileName + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + strReceiveFilesName);
+                                                    strDestinationFilePath = System.IO.Path.Combine(strExceptionFilesLocation, strTextFileName + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + strReceiveFileExt);
                                                     File.Delete(strDestinationFilePath);
                                                     File.Copy(file.FullName, strDestinationFilePath, true);
                                                     File.Delete(file.FullName);
@@ -1650,7 +1637,7 @@ namespace FileInspection
                                                     // is recorded with IsAnyException set to the error
                                                     // message, unless its import record was already
                                                     // written.
-                                                    if (!isFileImport && strReceiveFilesName.Length > 0 && strFileExt.ToUpper().Contains(strReceiveFilesName.Substring(1, strReceiveFilesName.Length - 1)) && file.Name.ToString().StartsWith(COMPANYALIAS + "_"))
+                                                    if (!isFileImport && strReceiveFileExt.Length > 0 && strFileExt.ToUpper().Contains(strReceiveFileExt.Substring(1, strReceiveFileExt.Length - 1)) && file.Name.ToString().StartsWith(COMPANYALIAS + "_"))
                                                     {
                                                         string[] linesException = File.ReadAllLines(file.FullName);
                                                         List<string> insertValues = new List<string> { strClientAlias, strDistributorErpCode, strTextFileName, len.ToString() + Suffix[i], file.Extension, file.LastWriteTime.ToString() };
@@ -1678,9 +1665,9 @@ namespace FileInspection
                                                             strQuery = strQuery + ",0,null,null ";
                                                         }
                                                         strQuery = strQuery + ",?,?,?,?,?)";
-                                                        insertValues.Add(dtFilenameFolder.Rows.Count.ToString());
+                                                        insertValues.Add(dtStagingData.Rows.Count.ToString());
                                                         insertValues.Add(startTime);
-                                                        insertValues.Add(isessionIdInsertIntoLogTable.ToString());
+                                                        insertValues.Add(iSessionIdStagingData.ToString());
                                                         insertValues.Add(e2.Message);
                                                         insertValues.Add(iTotalLineCount.ToString());
 
@@ -1797,10 +1784,10 @@ namespace FileInspection
                                                 {
                                                     i = 0; len = 0;
 
-                                                    FileInfo file1 = item as FileInfo;
-                                                    if (file1 != null)
+                                                    FileInfo backupFile = item as FileInfo;
+                                                    if (backupFile != null)
                                                     {
-                                                        len = file1.Length;
+                                                        len = backupFile.Length;
                                                         while (len >= 1024)
                                                         {
                                                             i++;
@@ -1808,9 +1795,9 @@ namespace FileInspection
                                                         }
 
                                                         List<string> historyValues;
-                                                        if (file1.Name.ToString().Contains("_"))
+                                                        if (backupFile.Name.ToString().Contains("_"))
                                                         {
-                                                            subFileName = file1.Name.ToString().Split('_');
+                                                            subFileName = backupFile.Name.ToString().Split('_');
                                                             strClientAlias = subFileName[0];
                                                             strDistributorErpCode = subFileName[1];
                                                             timestamp = subFileName[2].ToString().Split(new char[] { '.' })[0].ToString().Trim();
@@ -1820,17 +1807,17 @@ namespace FileInspection
                                                             // 09:30:00. Any other form throws, and the file
                                                             // stays in the backup folder.
                                                             dateTimeOut = DateTime.ParseExact(timestamp, format, System.Globalization.CultureInfo.InvariantCulture);
-                                                            subFileName = file1.Name.ToString().Split('.');
+                                                            subFileName = backupFile.Name.ToString().Split('.');
                                                             strTextFileName = subFileName[0].ToString();
                                                             strQuery = "Insert into IMP_DistributorDataUploadHistory(FileName,ClientAlias,ErpCode,FileGeneratedDateTime,UploadedDateTime,FileSize,InsertedDateTime) values(?,?,?,?,?,?,getDate())";
-                                                            historyValues = new List<string> { strTextFileName, strClientAlias, strDistributorErpCode, dateTimeOut.ToString("yyyy-MM-dd HH:mm:ss"), file1.LastWriteTime.ToString("yyyy-MM-dd HH:mm:ss"), len.ToString() + Suffix[i] };
+                                                            historyValues = new List<string> { strTextFileName, strClientAlias, strDistributorErpCode, dateTimeOut.ToString("yyyy-MM-dd HH:mm:ss"), backupFile.LastWriteTime.ToString("yyyy-MM-dd HH:mm:ss"), len.ToString() + Suffix[i] };
                                                         }
                                                         else
                                                         {
-                                                            subFileName = file1.Name.ToString().Split('.');
+                                                            subFileName = backupFile.Name.ToString().Split('.');
                                                             strTextFileName = subFileName[0];
                                                             strQuery = "Insert into IMP_DistributorDataUploadHistory(FileName,ClientAlias,ErpCode,FileGeneratedDateTime,UploadedDateTime,FileSize,InsertedDateTime) values(?,'','',NULL,?,?,getDate())";
-                                                            historyValues = new List<string> { strTextFileName, file1.LastWriteTime.ToString("yyyy-MM-dd HH:mm:ss"), len.ToString() + Suffix[i] };
+                                                            historyValues = new List<string> { strTextFileName, backupFile.LastWriteTime.ToString("yyyy-MM-dd HH:mm:ss"), len.ToString() + Suffix[i] };
                                                         }
 
                                                         if (conn1.State == ConnectionState.Closed)
@@ -1853,8 +1840,8 @@ namespace FileInspection
                                                         // place.
                                                         strDestinationFilePath = System.IO.Path.Combine(strSelsalix80HistoricalFileBackupLocation, strTextFileName + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + "." + subFileName[1].ToString());
                                                         File.Delete(strDestinationFilePath);
-                                                        File.Copy(file1.FullName, strDestinationFilePath, true);
-                                                        File.Delete(file1.FullName);
+                                                        File.Copy(backupFile.FullName, strDestinationFilePath, true);
+                                                        File.Delete(backupFile.FullName);
                                                     }
                                                 }
                                                 catch (Exception e3)
@@ -1916,11 +1903,11 @@ namespace FileInspection
                                     { 
                                         conn1.Open();
                                     }
-                                    OdbcCommand cmdTypeIgnoreUpdate = new OdbcCommand();
-                                    cmdTypeIgnoreUpdate.Connection = conn1;
-                                    cmdTypeIgnoreUpdate.CommandTimeout = 0;
-                                    cmdTypeIgnoreUpdate.CommandText = strQuery;
-                                    cmdTypeIgnoreUpdate.ExecuteNonQuery();
+                                    OdbcCommand cmdActivityLog = new OdbcCommand();
+                                    cmdActivityLog.Connection = conn1;
+                                    cmdActivityLog.CommandTimeout = 0;
+                                    cmdActivityLog.CommandText = strQuery;
+                                    cmdActivityLog.ExecuteNonQuery();
                                     conn1.Close();
 
                                     //Project activity table
@@ -1929,11 +1916,11 @@ namespace FileInspection
                                     { 
                                         conn1.Open();
                                     }
-                                    cmdTypeIgnoreUpdate = new OdbcCommand();
-                                    cmdTypeIgnoreUpdate.Connection = conn1;
-                                    cmdTypeIgnoreUpdate.CommandText = strQuery;
-                                    cmdTypeIgnoreUpdate.CommandTimeout = 0;
-                                    cmdTypeIgnoreUpdate.ExecuteNonQuery();
+                                    cmdActivityLog = new OdbcCommand();
+                                    cmdActivityLog.Connection = conn1;
+                                    cmdActivityLog.CommandText = strQuery;
+                                    cmdActivityLog.CommandTimeout = 0;
+                                    cmdActivityLog.ExecuteNonQuery();
                                     conn1.Close();
 
                                     txtToDt.WriteToLogFile("startProcess() ", "No files in RECEIVE Folder" + Environment.NewLine);
@@ -2024,16 +2011,16 @@ namespace FileInspection
                                         }
                                     }
 
-                                    strSharpErpCodes = string.Empty;
+                                    strErpCodeList = string.Empty;
                                     txtToDt.WriteToLogFile("MainForm_Load ", "For following distributors, Auto Closing Stock is set TRUE, so CLOSINGSTOCK files moved to BACKUP folder ");
                                     foreach (FileInfo file in di.GetFileSystemInfos(COMPANYALIAS + "_*_*.*"))
                                     {
                                         strDistrErpCode = file.Name.Substring(file.Name.IndexOf('_') + 1);
                                         strDistrErpCode = strDistrErpCode.Substring(0, strDistrErpCode.IndexOf('_'));
                                         strDistrErpCode = "[" + strDistrErpCode + "]";
-                                        if (!strSharpErpCodes.Contains(strDistrErpCode))
+                                        if (!strErpCodeList.Contains(strDistrErpCode))
                                         {
-                                            strSharpErpCodes = strSharpErpCodes + "'" + strDistrErpCode.Replace("'", "''") + "',";
+                                            strErpCodeList = strErpCodeList + "'" + strDistrErpCode.Replace("'", "''") + "',";
                                         }
 
                                         // Closing-stock files for distributors in
@@ -2047,28 +2034,28 @@ namespace FileInspection
                                             qresult = cmd.ExecuteScalar();
                                             if (qresult != null && qresult != System.DBNull.Value)
                                             {
-                                                string distName = qresult.ToString();
-                                                if (!string.IsNullOrEmpty(distName))
+                                                string strClosingStockDist = qresult.ToString();
+                                                if (!string.IsNullOrEmpty(strClosingStockDist))
                                                 {
                                                     CLFileBackup(FOLDERPATH + "\\" + file.Name);
-                                                    txtToDt.WriteToLogFile("MainForm_Load ", distName);
+                                                    txtToDt.WriteToLogFile("MainForm_Load ", strClosingStockDist);
                                                 }
                                             }
                                             conn1.Close();
                                         }
                                     }
 
-                                    strSharpErpCodes = strSharpErpCodes.Replace("[", "");
-                                    strSharpErpCodes = strSharpErpCodes.Replace("]", "");
+                                    strErpCodeList = strErpCodeList.Replace("[", "");
+                                    strErpCodeList = strErpCodeList.Replace("]", "");
 
                                     foreach (FileInfo item in di.GetFileSystemInfos(COMPANYALIAS + "_" + strCMP_PRIMARYFILE + "*" + ".*"))
                                     {
-                                        strSharpErpCodes = strSharpErpCodes + "'" + strCMP_PRIMARYFILE + "',";
+                                        strErpCodeList = strErpCodeList + "'" + strCMP_PRIMARYFILE + "',";
                                     }
 
-                                    if (!string.IsNullOrEmpty(strSharpErpCodes))
+                                    if (!string.IsNullOrEmpty(strErpCodeList))
                                     {
-                                        strSharpErpCodes = strSharpErpCodes.Substring(0, strSharpErpCodes.Length - 1);
+                                        strErpCodeList = strErpCodeList.Substring(0, strErpCodeList.Length - 1);
                                     }
 
 
@@ -2109,7 +2096,7 @@ namespace FileInspection
 
                                             txtToDt.WriteToLogFile("MainForm_Load ", "Inspection Started");
 
-                                            if (!string.IsNullOrEmpty(strSharpErpCodes))
+                                            if (!string.IsNullOrEmpty(strErpCodeList))
                                             {
                                                 conn1.Open();
                                                 conn.Open();
@@ -2118,7 +2105,7 @@ namespace FileInspection
                                                     strDist += " and DistributorFileTypeSettings.IsDifferentialImport = 'true' ";
                                                 if (!InactiveDistributors)
                                                     strDist += " and  pdistributor.IsActive='true' ";
-                                                strDist = strDist + " and pdistributor.ERPCode in (" + strSharpErpCodes + ")";
+                                                strDist = strDist + " and pdistributor.ERPCode in (" + strErpCodeList + ")";
                                                
                                                 strDist = strDist + " union select '000000000000000' ,'"+strCMP_PRIMARYFILE+"','"+strCMP_PRIMARYFILE+"' from pdistributor,DistributorFileTypeSettings  where DistributorFileTypeSettings.distributorid='000000000000000'  order by pdistributor.distributorid";
 
@@ -2195,10 +2182,10 @@ namespace FileInspection
                                                             WHOLEFILEFOLDERPATH = dtXML.Rows[0]["WHOLEFILEFOLDERPATH"].ToString();
                                                             DUPLICATEVOUCHERCHECK = dtXML.Rows[0]["DUPLICATEVOUCHERCHECK"].ToString();
                                                             POSTDATECHECK = dtXML.Rows[0]["POSTDATECHECK"].ToString();
-                                                            DateTime dt2 = new DateTime();
+                                                            DateTime finYearStartDate = new DateTime();
                                                             if (FINYEARMONTH != "")
                                                             {
-                                                                if (!DateTime.TryParse(FINYEARMONTH, out dt2))
+                                                                if (!DateTime.TryParse(FINYEARMONTH, out finYearStartDate))
                                                                 {
 
                                                                     txtToDt.WriteToLogFile("MainForm_Load ", " Financial Year Start date not valid ");
@@ -2228,7 +2215,6 @@ namespace FileInspection
 
                                                             if (FILENAMING == "1")
                                                             {
-                                                                string no = int.Parse(DIST_ID).ToString().PadLeft(2, '0').ToString();
                                                                 // With naming 1, the pattern is ??<2-digit id><year
                                                                 // extension>??.<ext>. For id 7 and extension "24",
                                                                 // that is ??0724??.txt.
@@ -2436,7 +2422,6 @@ namespace FileInspection
                                                                                 {
                                                                                     File.Copy(ReceivePath + "\\" + COMPANYALIAS + "_" + DIST_ERPCODE + "_" + strArrFileSequence[rr] + "." + FILEEXTENSION, MovedReceiveIncompleteSets + "\\" + COMPANYALIAS + "_" + DIST_ERPCODE + "_" + strArrFileSequence[rr] + "." + FILEEXTENSION, true);
                                                                                     File.Delete(ReceivePath + "\\" + COMPANYALIAS + "_" + DIST_ERPCODE + "_" + strArrFileSequence[rr] + "." + FILEEXTENSION);
-                                                                                    string a1 = ReceivePath + "\\" + COMPANYALIAS + "_" + DIST_ERPCODE + "_" + strArrFileSequence[rr] + ".txt";
                                                                                     list.Remove(ReceivePath + COMPANYALIAS + "_" + DIST_ERPCODE + "_" + strArrFileSequence[rr] + ".txt");
                                                                                 }
                                                                             }
@@ -2488,7 +2473,7 @@ namespace FileInspection
                                                     if (flagApplyCutOffDateDiff)
                                                         strDist += " and DistributorFileTypeSettings.IsDifferentialImport = 'true' ";
                                                     strDist += " and  pdistributor.IsActive='false' ";
-                                                    strDist = strDist + " and pdistributor.ERPCode in (" + strSharpErpCodes + ")";
+                                                    strDist = strDist + " and pdistributor.ERPCode in (" + strErpCodeList + ")";
                                                     strDist = strDist + " union select '000000000000000' ,'" + strCMP_PRIMARYFILE + "','" + strCMP_PRIMARYFILE + "' from pdistributor,DistributorFileTypeSettings  where DistributorFileTypeSettings.distributorid='000000000000000'  order by pdistributor.distributorid";
 
                                                     cmd = new OdbcCommand(strDist, conn);
@@ -2507,7 +2492,6 @@ namespace FileInspection
 
                                                         foreach (System.IO.FileInfo item in di.GetFileSystemInfos(COMPANYALIAS + "_" + DIST_ERPCODE + "_*." + FILEEXTENSION))
                                                         {
-                                                            string a = item.FullName;
                                                             File.Copy(FOLDERPATH + "/" + item.Name, InactiveDistributorPath + "/" + item.Name, true);
                                                             File.Delete(FOLDERPATH + "/" + item.Name);
                                                             list.Remove(FOLDERPATH + "/" + item.Name);
@@ -2616,10 +2600,10 @@ namespace FileInspection
                                                             WHOLEFILEFOLDERPATH = dtXML.Rows[0]["WHOLEFILEFOLDERPATH"].ToString();
                                                             DUPLICATEVOUCHERCHECK = dtXML.Rows[0]["DUPLICATEVOUCHERCHECK"].ToString();
                                                             POSTDATECHECK = dtXML.Rows[0]["POSTDATECHECK"].ToString();
-                                                            DateTime dt2 = new DateTime();
+                                                            DateTime finYearStartDate = new DateTime();
                                                             if (FINYEARMONTH != "")
                                                             {
-                                                                if (!DateTime.TryParse(FINYEARMONTH, out dt2))
+                                                                if (!DateTime.TryParse(FINYEARMONTH, out finYearStartDate))
                                                                 {
 
                                                                     txtToDt.WriteToLogFile("MainForm_Load ", " Financial Year Start date not valid ");
@@ -2646,7 +2630,6 @@ namespace FileInspection
 
                                                             if (FILENAMING == "1")
                                                             {
-                                                                string no = int.Parse(DIST_ID).ToString().PadLeft(2, '0').ToString();
                                                                 noOfFiles = di.GetFiles("??" + int.Parse(DIST_ID).ToString().PadLeft(2, '0').ToString() + YEAREXTENSION + "??." + FILEEXTENSION).Length;
                                                             }
                                                             else if (FILENAMING == "2")
@@ -2934,10 +2917,10 @@ namespace FileInspection
                                     DUPLICATEVOUCHERCHECK = dtXML.Rows[0]["DUPLICATEVOUCHERCHECK"].ToString();
                                     POSTDATECHECK = dtXML.Rows[0]["POSTDATECHECK"].ToString();
 
-                                    DateTime dt2 = new DateTime();
+                                    DateTime finYearStartDate = new DateTime();
                                     if (FINYEARMONTH != "")
                                     {
-                                        if (!DateTime.TryParse(FINYEARMONTH, out dt2))
+                                        if (!DateTime.TryParse(FINYEARMONTH, out finYearStartDate))
                                         {
                                             MailErrorBody = MailErrorBody + "Financial Year Start date not valid <br/> ";
                                             txtToDt.WriteToLogFile("MainForm_Load ", " Financial Year Start date not valid ");
@@ -3120,9 +3103,8 @@ namespace FileInspection
                                 {
                                     try
                                     {
-                                        var strQuerys = "exec [prInsertRejectedEntriesInFWHC] ";
                                         cmd1 = new OdbcCommand();
-                                        cmd1.CommandText = strQuerys;
+                                        cmd1.CommandText = "exec [prInsertRejectedEntriesInFWHC] ";
                                         cmd1.CommandTimeout = 0;
                                         cmd1.Connection = conn1;
                                         cmd1.ExecuteNonQuery();
@@ -3174,12 +3156,12 @@ namespace FileInspection
                         string strActivityLogQuery = "Insert into IMP_ProjectActivityLog       (SessionId,ActivityDate,ExecutedFrom,ProjectId,SrNo,ActivityName,ActivityTime,Status,Remark,InsertedDateTime,IsAnyException) values('" + intSessionIdActivityLog.ToString() + "',CONVERT(date,GETDATE()),'DesktopApplication','23','10','IFI Data Posting',getdate(),'END','Application closed due to unhandled exception',getdate(),?)";
                         if (conn1.State == ConnectionState.Closed)
                             conn1.Open();
-                        OdbcCommand cmdTypeIgnoreUpdate = new OdbcCommand();
-                        cmdTypeIgnoreUpdate.Connection = conn1;
-                        cmdTypeIgnoreUpdate.CommandText = strActivityLogQuery;
-                        cmdTypeIgnoreUpdate.CommandTimeout = 0;
-                        cmdTypeIgnoreUpdate.Parameters.AddWithValue("@exception", strQuery);
-                        cmdTypeIgnoreUpdate.ExecuteNonQuery();
+                        OdbcCommand cmdActivityLog = new OdbcCommand();
+                        cmdActivityLog.Connection = conn1;
+                        cmdActivityLog.CommandText = strActivityLogQuery;
+                        cmdActivityLog.CommandTimeout = 0;
+                        cmdActivityLog.Parameters.AddWithValue("@exception", strQuery);
+                        cmdActivityLog.ExecuteNonQuery();
                         conn1.Close();
                     }
 
