@@ -25,9 +25,6 @@ namespace FileInspection
         {
             string strQuery = string.Empty;
             DataSet dsIFIFiles = new DataSet();
-            DataTable dtIFIAccepted = new DataTable();
-            DataTable dtIFIRejected = new DataTable();
-            DataTable dtWholeFileBackupStatus = new DataTable();
             string strFileName = string.Empty;
 
             try
@@ -36,29 +33,29 @@ namespace FileInspection
                 // with an empty second argument. The tables are used by position further down, so
                 // these three calls must keep this order.
                 strQuery = @"Exec PrIMP_GetDistributorsListForImport '1','" + "'";
-                using (var conn = new SqlConnection(sqlConString))
+                using (var sqlConn = new SqlConnection(sqlConString))
                 {
-                    SqlDataAdapter da = new SqlDataAdapter(strQuery, conn);
+                    SqlDataAdapter da = new SqlDataAdapter(strQuery, sqlConn);
                     // A timeout of 0 means the command waits without limit.
                     da.SelectCommand.CommandTimeout = 0;
                     da.Fill(dsIFIFiles, "IFIValidated");
 
                     strQuery = @"Exec PrIMP_GetDistributorsListForImport '2','" + "'";
-                    da = new SqlDataAdapter(strQuery, conn);
+                    da = new SqlDataAdapter(strQuery, sqlConn);
                     da.SelectCommand.CommandTimeout = 0;
                     da.Fill(dsIFIFiles, "IFIRejected");
 
                     strQuery = @"Exec PrIMP_GetDistributorsListForImport '3','" + "'";
-                    da = new SqlDataAdapter(strQuery, conn);
+                    da = new SqlDataAdapter(strQuery, sqlConn);
                     da.SelectCommand.CommandTimeout = 0;
                     da.Fill(dsIFIFiles, "ImportingCompleted");
                 }
 
                 // Tables[0], [1] and [2] are the accepted, rejected and import-completed lists, in
                 // the order they were filled above.
-                dtIFIAccepted = dsIFIFiles.Tables[0];
-                dtIFIRejected = dsIFIFiles.Tables[1];
-                dtWholeFileBackupStatus = dsIFIFiles.Tables[2];
+                DataTable dtIFIAccepted = dsIFIFiles.Tables[0];
+                DataTable dtIFIRejected = dsIFIFiles.Tables[1];
+                DataTable dtWholeFileBackupStatus = dsIFIFiles.Tables[2];
 
                 DirectoryInfo dir = new DirectoryInfo(strReadyFilesForInspectionPath);
 
@@ -66,7 +63,6 @@ namespace FileInspection
                 {
                     for (int i = 0; i < dtIFIAccepted.Rows.Count; i++)
                     {
-                        strFileName = string.Empty;
                         strFileName = dtIFIAccepted.Rows[i]["ClientAlias"].ToString() + "_" + dtIFIAccepted.Rows[i]["ERPCode"].ToString();
                         // This matches every file for the row's ClientAlias and ERPCode. Example:
                         // alias "ABC" and code "123" select "ABC_123_*.*".
@@ -98,7 +94,6 @@ namespace FileInspection
                     strQuery = string.Empty;
                     for (int j = 0; j < dtIFIRejected.Rows.Count; j++)
                     {
-                        strFileName = string.Empty;
                         strFileName = dtIFIRejected.Rows[j]["ClientAlias"].ToString() + "_" + dtIFIRejected.Rows[j]["ERPCode"].ToString();
                         txtToDt.WriteToLogFile("MainForm.cs : MoveFilesFromReadyFilesForInspection() strFileName: ", strFileName);
                         foreach (var fi in dir.GetFileSystemInfos(strFileName + "_*.*"))
@@ -134,10 +129,10 @@ namespace FileInspection
                     }
                     // All updates for rejected rows run as a single batch in one command, after
                     // every file has been handled.
-                    using (var conn1 = new SqlConnection(sqlConString))
+                    using (var sqlConn = new SqlConnection(sqlConString))
                     {
-                        conn1.Open();
-                        SqlCommand cmd = new SqlCommand(strQuery, conn1);
+                        sqlConn.Open();
+                        SqlCommand cmd = new SqlCommand(strQuery, sqlConn);
                         cmd.Parameters.AddRange(rejectedParameters.ToArray());
                         txtToDt.WriteToLogFile("MainForm.cs : MoveFilesFromReadyFilesForInspection() method Info -> update if file is rejected  strQuery : ", strQuery );
                         cmd.CommandTimeout = 0;
@@ -155,7 +150,6 @@ namespace FileInspection
                     dir = new DirectoryInfo(strInspectionFilesPath);
                     for (int j = 0; j < dtWholeFileBackupStatus.Rows.Count; j++)
                     {
-                        strFileName = string.Empty;
                         strFileName = dtWholeFileBackupStatus.Rows[j]["ClientAlias"].ToString() + "_" + dtWholeFileBackupStatus.Rows[j]["ERPCode"].ToString();
                         foreach (var fi in dir.GetFileSystemInfos(strFileName + "_*.*"))
                         {
@@ -177,10 +171,10 @@ namespace FileInspection
                         backupParameters.Add(new SqlParameter("@ClientAlias" + j, dtWholeFileBackupStatus.Rows[j]["ClientAlias"].ToString()));
                         backupParameters.Add(new SqlParameter("@ERPCode" + j, dtWholeFileBackupStatus.Rows[j]["ERPCode"].ToString()));
                     }
-                    using (var conn = new SqlConnection(sqlConString))
+                    using (var sqlConn = new SqlConnection(sqlConString))
                     {
-                        conn.Open();
-                        SqlCommand cmd = new SqlCommand(strQuery, conn);
+                        sqlConn.Open();
+                        SqlCommand cmd = new SqlCommand(strQuery, sqlConn);
                         cmd.Parameters.AddRange(backupParameters.ToArray());
                         txtToDt.WriteToLogFile("MainForm.cs : MoveFilesFromReadyFilesForInspection() method INFO -> strQuery : ", strQuery);
                         cmd.CommandTimeout = 0;
@@ -218,15 +212,15 @@ namespace FileInspection
 
             bool txtFilesExistFlag = true;
             bool isSplitFileInfoExist = false;
-            bool isFileExistInBackupTxtFile = false;
+            bool isHashcodeExistInSplitFileInfo = false;
             bool isReceiveFinalFileExistInBackupTxtFile = false;
             bool isDataExistInTransactionTables = false;
             
-            bool checkSplitFileInfoColumns = false;
+            bool checkDeleteDataColumn = false;
             bool checkSplitFileInfoEntryColumn = false;
             bool checkBackupTxtFilePathColumn = false;
             bool isBackupTxtFilePathExist = false;
-            bool isRFilesExistInBackupTxtFile = false;
+            bool checkCopyFileToBackupTxtPathColumn = false;
 
             int count = 0;
 
@@ -277,15 +271,15 @@ namespace FileInspection
                             // Every flag is reset for each file. Otherwise a value from the
                             // previous file would carry over into this file's case selection.
                             isSplitFileInfoExist = false;
-                            isFileExistInBackupTxtFile = false;
+                            isHashcodeExistInSplitFileInfo = false;
                             isReceiveFinalFileExistInBackupTxtFile = false;
                             isDataExistInTransactionTables = false;
 
-                            checkSplitFileInfoColumns = false;
+                            checkDeleteDataColumn = false;
                             checkSplitFileInfoEntryColumn = false;
                             checkBackupTxtFilePathColumn = false;
                             isBackupTxtFilePathExist = false;
-                            isRFilesExistInBackupTxtFile = false;
+                            checkCopyFileToBackupTxtPathColumn = false;
 
                             sFileName = fi.Name.ToString();
                             //IN_INHOUSE00139_20190704_0a28e1017f5428280e902d0f89372acf.txt
@@ -334,7 +328,7 @@ namespace FileInspection
                                         // which ends the whole daily check.
                                         if (!string.IsNullOrEmpty(dt.Rows[c]["DQDeleteData"].ToString()) && Convert.ToBoolean(dt.Rows[c]["DQDeleteData"].ToString()))
                                         {
-                                            checkSplitFileInfoColumns = true;
+                                            checkDeleteDataColumn = true;
                                         }
                                         if (!string.IsNullOrEmpty(dt.Rows[c]["DQSpliteFileInfoEntry"].ToString()) && Convert.ToBoolean(dt.Rows[c]["DQSpliteFileInfoEntry"].ToString()))
                                         {
@@ -346,7 +340,7 @@ namespace FileInspection
                                         }
                                         if (!string.IsNullOrEmpty(dt.Rows[c]["DQCopyFileToBackupTxtPath"].ToString()) && Convert.ToBoolean(dt.Rows[c]["DQCopyFileToBackupTxtPath"].ToString()))
                                         {
-                                            isRFilesExistInBackupTxtFile = true;
+                                            checkCopyFileToBackupTxtPathColumn = true;
                                         }
                                         if (dt.Rows[c]["HASHCODE"].ToString() == sFileHashcode)
                                         {
@@ -355,7 +349,7 @@ namespace FileInspection
                                             // before that match, and from the match itself. Flags
                                             // on later rows for the same distributor, type and
                                             // date are not seen.
-                                            isFileExistInBackupTxtFile = true;
+                                            isHashcodeExistInSplitFileInfo = true;
                                             // Without this break, flags from every remaining row
                                             // would be OR-ed in and could select a different case.
                                             break;
@@ -370,23 +364,21 @@ namespace FileInspection
 
                                 fileHashcode = string.Empty;
                                 fileType = string.Empty;
-                                string[] strBackuptxtFilePathFiles;
+                                string[] backupFileNameData;
 
                                 foreach (FileInfo fiGetFiles in backupTxtFilePathFiles)
                                 {
                                     if (fiGetFiles.Name.ToString().ToUpper() != "SCHEMA.INI")
                                     {
-                                        fileHashcode = string.Empty;
-                                        fileHashcode = fiGetFiles.Name.ToString();
-                                        strBackuptxtFilePathFiles = fileHashcode.Split('_');
+                                        backupFileNameData = fiGetFiles.Name.ToString().Split('_');
                                         // Backup file names are upper-cased before the type check,
                                         // so lower-case prefixes in the backup folder still
                                         // qualify. A name without four underscore parts is passed
                                         // over.
-                                        fileType = strBackuptxtFilePathFiles[0].ToString().ToUpper();
-                                        if ((fileType == "IN" || fileType == "DN" || fileType == "OT") && strBackuptxtFilePathFiles.Length >= 4)
+                                        fileType = backupFileNameData[0].ToString().ToUpper();
+                                        if ((fileType == "IN" || fileType == "DN" || fileType == "OT") && backupFileNameData.Length >= 4)
                                         {
-                                            fileHashcode = strBackuptxtFilePathFiles[3].Split('.')[0];
+                                            fileHashcode = backupFileNameData[3].Split('.')[0];
                                             // This matches on the type, distributor and date
                                             // prefix only, so a backup file with any hash counts.
                                             // Example: the prefix "IN_INHOUSE00139_20190704"
@@ -490,13 +482,13 @@ namespace FileInspection
                                 // is set takes case 2B even when the flags for 2C also hold.
                                 // Moving a looser branch above a stricter one changes which
                                 // clean-up runs.
-                                if (!isSplitFileInfoExist && !isFileExistInBackupTxtFile && !isBackupTxtFilePathExist && isDataExistInTransactionTables)
+                                if (!isSplitFileInfoExist && !isHashcodeExistInSplitFileInfo && !isBackupTxtFilePathExist && isDataExistInTransactionTables)
                                 {
                                     genericLogger.GenericError("Case 1B", "Info", "DaywiseTransactionCheck()", null);
                                     string delTransOfDistributorLogStatus = ifiCommonClass.DelTransOfDistributor(distributor, sFiletype, date, conn, sqlConString);
                                     LogOfDelTransOfDistributor(delTransOfDistributorLogStatus, distributor, sFiletype, date);
                                 }
-                                else if (!isSplitFileInfoExist && !isFileExistInBackupTxtFile && isBackupTxtFilePathExist != false && !isDataExistInTransactionTables)
+                                else if (!isSplitFileInfoExist && !isHashcodeExistInSplitFileInfo && isBackupTxtFilePathExist != false && !isDataExistInTransactionTables)
                                 {
                                     genericLogger.GenericError("Case 1E", "Info", "DaywiseTransactionCheck()", null);
                                     //Delete File                              
@@ -507,7 +499,7 @@ namespace FileInspection
                                     string delFileFromFolderLogStatus = ifiCommonClass.DelFileFromFolder(sFiledistributor, sFiletype, sFiledate, sFileHashcode, backupTxtFilePath);
                                     LogOfDelFileFromFolder(delFileFromFolderLogStatus, sFiledistributor, sFiletype, sFiledate, sFileHashcode, backupTxtFilePath);
                                 }
-                                else if (isSplitFileInfoExist && isFileExistInBackupTxtFile != false && !isBackupTxtFilePathExist && !isDataExistInTransactionTables)
+                                else if (isSplitFileInfoExist && isHashcodeExistInSplitFileInfo != false && !isBackupTxtFilePathExist && !isDataExistInTransactionTables)
                                 {
                                     genericLogger.GenericError("Case 2A", "Info", "DaywiseTransactionCheck()", null);
                                     //Delete Data From Split File Info
@@ -515,7 +507,7 @@ namespace FileInspection
                                     LogOfDelFromSplitFileInfo(delFromSplitFileInfoLogStatus, distributor, sFiletype, date, sFileHashcode);
                                     
                                 }
-                                else if (isSplitFileInfoExist && isFileExistInBackupTxtFile && !isBackupTxtFilePathExist && isDataExistInTransactionTables && isRFilesExistInBackupTxtFile)
+                                else if (isSplitFileInfoExist && isHashcodeExistInSplitFileInfo && !isBackupTxtFilePathExist && isDataExistInTransactionTables && checkCopyFileToBackupTxtPathColumn)
                                 {
                                     genericLogger.GenericError("Case 2B", "Info", "DaywiseTransactionCheck()", null);
                                     //CopyFileFromFolder
@@ -533,7 +525,6 @@ namespace FileInspection
                                         {
                                             conn.Open();
                                         }
-                                        strQuery = string.Empty;
                                         strQuery = "update SPLITFILEINFO set  DQCopyFileToBackupTxtPath = 'False' where  distributor=? and FileType=?  and Date=? and Hashcode = ?";
                                         spliFileInfocmd = new OdbcCommand(strQuery, conn);
                                         spliFileInfocmd.Parameters.AddWithValue("@distributor", distributor);
@@ -545,7 +536,7 @@ namespace FileInspection
                                     }
 
                                 }
-                                else if (isSplitFileInfoExist && isFileExistInBackupTxtFile && !isBackupTxtFilePathExist && isDataExistInTransactionTables && checkSplitFileInfoEntryColumn && checkSplitFileInfoColumns)
+                                else if (isSplitFileInfoExist && isHashcodeExistInSplitFileInfo && !isBackupTxtFilePathExist && isDataExistInTransactionTables && checkSplitFileInfoEntryColumn && checkDeleteDataColumn)
                                 {
                                     genericLogger.GenericError("Case 2C", "Info", "DaywiseTransactionCheck()", null);
                                     
@@ -556,7 +547,7 @@ namespace FileInspection
                                     LogOfDelTransOfDistributor(delTransOfDistributorLogStatus, distributor, sFiletype, date);
                                     
                                 }
-                                else if (isSplitFileInfoExist && isFileExistInBackupTxtFile && isBackupTxtFilePathExist && isDataExistInTransactionTables && checkSplitFileInfoEntryColumn && checkSplitFileInfoColumns && checkBackupTxtFilePathColumn)
+                                else if (isSplitFileInfoExist && isHashcodeExistInSplitFileInfo && isBackupTxtFilePathExist && isDataExistInTransactionTables && checkSplitFileInfoEntryColumn && checkDeleteDataColumn && checkBackupTxtFilePathColumn)
                                 {
                                     genericLogger.GenericError("Case 2E or 2G", "Info", "DaywiseTransactionCheck()", null);
                                     
@@ -572,7 +563,7 @@ namespace FileInspection
                                     string delFileFromFolderLogStatus = ifiCommonClass.DelFileFromFolder(sFiledistributor, sFiletype, sFiledate, sFileHashcode, backupTxtFilePath);                                   
                                     LogOfDelFileFromFolder(delFileFromFolderLogStatus, sFiledistributor, sFiletype, sFiledate, sFileHashcode, backupTxtFilePath);
                                 }
-                                else if (isSplitFileInfoExist && isFileExistInBackupTxtFile != false && isBackupTxtFilePathExist != false && !isDataExistInTransactionTables)
+                                else if (isSplitFileInfoExist && isHashcodeExistInSplitFileInfo != false && isBackupTxtFilePathExist != false && !isDataExistInTransactionTables)
                                 {
                                     // Files with this exact hash value are left untouched in case
                                     // 2H. Nothing is deleted for them, and no other branch is
@@ -589,7 +580,7 @@ namespace FileInspection
                                     }
                                     
                                 }
-                                else if (isSplitFileInfoExist && !isFileExistInBackupTxtFile && !isBackupTxtFilePathExist && !isReceiveFinalFileExistInBackupTxtFile && !isDataExistInTransactionTables)
+                                else if (isSplitFileInfoExist && !isHashcodeExistInSplitFileInfo && !isBackupTxtFilePathExist && !isReceiveFinalFileExistInBackupTxtFile && !isDataExistInTransactionTables)
                                 {
                                     genericLogger.GenericError("Case 3A", "Info", "DaywiseTransactionCheck()", null);
                                     // The cleared hash is passed to DelFromSplitFileInfo and to
@@ -599,7 +590,7 @@ namespace FileInspection
                                     LogOfDelFromSplitFileInfo(delFromSplitFileInfoLogStatus, distributor, sFiletype, date, sFileHashcode);
                                     
                                 }
-                                else if (isSplitFileInfoExist && !isFileExistInBackupTxtFile && !isReceiveFinalFileExistInBackupTxtFile && !isBackupTxtFilePathExist && isDataExistInTransactionTables)
+                                else if (isSplitFileInfoExist && !isHashcodeExistInSplitFileInfo && !isReceiveFinalFileExistInBackupTxtFile && !isBackupTxtFilePathExist && isDataExistInTransactionTables)
                                 {
                                     genericLogger.GenericError("Case 3B", "Info", "DaywiseTransactionCheck()", null);
                                     sFileHashcode = string.Empty;
@@ -610,7 +601,7 @@ namespace FileInspection
                                     LogOfDelTransOfDistributor(delTransOfDistributorLogStatus, distributor, sFiletype, date);
                                     
                                 }
-                                else if (isSplitFileInfoExist && !isFileExistInBackupTxtFile && isBackupTxtFilePathExist != false && !isReceiveFinalFileExistInBackupTxtFile && isDataExistInTransactionTables && checkSplitFileInfoEntryColumn && checkSplitFileInfoColumns && checkBackupTxtFilePathColumn)
+                                else if (isSplitFileInfoExist && !isHashcodeExistInSplitFileInfo && isBackupTxtFilePathExist != false && !isReceiveFinalFileExistInBackupTxtFile && isDataExistInTransactionTables && checkSplitFileInfoEntryColumn && checkDeleteDataColumn && checkBackupTxtFilePathColumn)
                                 {
                                     genericLogger.GenericError("Case 3D or 3F", "Info", "DaywiseTransactionCheck()", null);
                                     sFileHashcode = string.Empty;
@@ -627,7 +618,7 @@ namespace FileInspection
                                     string delFileFromFolderLogStatus = ifiCommonClass.DelFileFromFolder(sFiledistributor, sFiletype, sFiledate, sFileHashcode, backupTxtFilePath);                                   
                                     LogOfDelFileFromFolder(delFileFromFolderLogStatus, sFiledistributor, sFiletype, sFiledate, sFileHashcode, backupTxtFilePath);
                                 }
-                                else if (isSplitFileInfoExist && !isFileExistInBackupTxtFile)
+                                else if (isSplitFileInfoExist && !isHashcodeExistInSplitFileInfo)
                                 {
                                     if (isBackupTxtFilePathExist != false && !isReceiveFinalFileExistInBackupTxtFile && !isDataExistInTransactionTables)
                                     {
@@ -710,13 +701,13 @@ namespace FileInspection
         /// Logs the result of DelFileFromFolder. An empty or null status is logged as Info, and any
         /// other status as Error.
         /// </summary>
-        private void LogOfDelFileFromFolder(String logStatus, string strFileDistId, string strFileType, string strFileDate, string strFileHashCode, string strfullFilePath)
+        private void LogOfDelFileFromFolder(String logStatus, string strFileDistId, string strFileType, string strFileDate, string strFileHashCode, string backupTxtFilePath)
         {
             try
             {
                 if (String.IsNullOrEmpty(logStatus))
                 {
-                    genericLogger.GenericError("Delete file from path " + strfullFilePath + ". DistributorId = \'" + strFileDistId + "\' AND FileType = \'" + strFileType + "\' AND Date = \'" + strFileDate + "\' AND HashCode = \'" + strFileHashCode + "\'", "Info", "DelFileFromFolder()", null);
+                    genericLogger.GenericError("Delete file from path " + backupTxtFilePath + ". DistributorId = \'" + strFileDistId + "\' AND FileType = \'" + strFileType + "\' AND Date = \'" + strFileDate + "\' AND HashCode = \'" + strFileHashCode + "\'", "Info", "DelFileFromFolder()", null);
                 }
                 else
                 {
