@@ -28,39 +28,38 @@ namespace FileInspection
         /// </summary>
         private void importFiles(string FOLDERPATH)
         {
-            int CountRETAILER = 0;
+            int sequenceIndex = 0;
             int countFiles = 0;
-            int ct = 0;
             try
             {
                 txtToDt.WriteToLogFile("Without OLEDB importFiles start ", " called ");
                 // Collects the types that passed, in run order and with a trailing comma, such as
                 // "PRODUCT,SALE,PURCHASE,".
-                string csvFlag = "";
+                string csvPassedTypes = "";
 
                 if (FILENAMING == "2")
                 {
-                    while (CountRETAILER < strArrFileSequenceDist.Length)
+                    while (sequenceIndex < strArrFileSequenceDist.Length)
                     {
                         // The outer loop takes each entry of strArrFileSequenceDist in turn, and
                         // this inner search finds the files of that type. The entries are
                         // processed in that order, so the order of the sequence array decides
                         // which flags each later type sees. Other files that match the
                         // distributor pattern, or a missing file of one type, change nothing.
-                        foreach (FileSystemInfo fsiNew in di.GetFileSystemInfos(COMPANYALIAS + "_" + DIST_ERPCODE + "_" + strArrFileSequenceDist[CountRETAILER] + "*." + FILEEXTENSION))
+                        foreach (FileSystemInfo fsiNew in di.GetFileSystemInfos(COMPANYALIAS + "_" + DIST_ERPCODE + "_" + strArrFileSequenceDist[sequenceIndex] + "*." + FILEEXTENSION))
                         {
                             // The wildcard search ignores letter case but Contains does not. The
                             // ToUpper test accepts a name whose prefix differs only in case,
                             // provided the configured prefix is upper case.
                             if ((fsiNew.Name.ToUpper().Contains(COMPANYALIAS + "_" + DIST_ERPCODE + "_" +
-                                strArrFileSequenceDist[CountRETAILER]))
+                                strArrFileSequenceDist[sequenceIndex]))
                             || (fsiNew.Name.Contains(COMPANYALIAS + "_" + DIST_ERPCODE + "_" +
-                                strArrFileSequenceDist[CountRETAILER])))
+                                strArrFileSequenceDist[sequenceIndex])))
                             {
                                 // Type names must match these cases exactly. An entry in
                                 // strArrFileSequenceDist with no case is passed over with no log
                                 // and no record.
-                                switch (strArrFileSequenceDist[CountRETAILER])
+                                switch (strArrFileSequenceDist[sequenceIndex])
                                 {
                                     case "RETAILER":
                                         // RETAILER is validated directly only once SALE or BILL
@@ -138,10 +137,10 @@ namespace FileInspection
                                         {
                                             if (DataflagIN)
                                             {
-                                                var text = System.IO.File.ReadAllLines(FOLDERPATH + "/" + fsiNew.Name);
+                                                var fileLines = System.IO.File.ReadAllLines(FOLDERPATH + "/" + fsiNew.Name);
                                                 txtToDt.WriteToLogFile("MainForm_Load ", "Perfect RETAILER file");
                                                 countFiles++;
-                                                csvFlag += "RETAILER,";
+                                                csvPassedTypes += "RETAILER,";
                                                 if (!IsApprovalRequired)
                                                 {
                                                     if (IsDifferentialImport)
@@ -170,7 +169,7 @@ namespace FileInspection
                                             {
                                                 // A RETAILER file accepted under DataFlagOT alone is
                                                 // recorded but adds nothing to countFiles or
-                                                // csvFlag, so on its own it cannot help reach
+                                                // csvPassedTypes, so on its own it cannot help reach
                                                 // TOTALFILES.
                                                 txtToDt.WriteToLogFile("MainForm_Load ", "Perfect RETAILER file");
                                                 if (!IsApprovalRequired)
@@ -216,7 +215,7 @@ namespace FileInspection
                                         {
                                             txtToDt.WriteToLogFile("MainForm_Load ", "Perfect PRODUCT file");
                                             countFiles++;
-                                            csvFlag += "PRODUCT,";
+                                            csvPassedTypes += "PRODUCT,";
                                             if (!IsApprovalRequired)
                                             {
                                                 if (IsDifferentialImport)
@@ -269,22 +268,20 @@ namespace FileInspection
                                         }
                                         if (flagIN)
                                         {
-                                            csvFlag += "SALE,";
-                                            var text = System.IO.File.ReadAllLines(FOLDERPATH + "/" + fsiNew.Name);
+                                            csvPassedTypes += "SALE,";
+                                            var fileLines = System.IO.File.ReadAllLines(FOLDERPATH + "/" + fsiNew.Name);
                                             // Three or more lines mark the sale file as carrying
                                             // data. DataflagIN is set before the CSV and
                                             // unique-invoice checks, so it stays true even if
                                             // those checks then fail.
-                                            if (text.Length >= 3)
+                                            if (fileLines.Length >= 3)
                                                 DataflagIN = true;
-                                            bool flag1 = false;
                                             // Both results are taken before the test, so the CSV
                                             // step and the invoice check each run even when the
                                             // other one fails.
-                                            flag1 = validateAndCreateCSV("SALE");
-                                            bool flag = false;
-                                            flag = validateForUniqueInvoice(fsiNew.Name.ToString(), "IN");
-                                            if (flag1 && (flag))
+                                            bool flagCSV = validateAndCreateCSV("SALE");
+                                            bool flagUniqueInvoice = validateForUniqueInvoice(fsiNew.Name.ToString(), "IN");
+                                            if (flagCSV && (flagUniqueInvoice))
                                             {
                                                 countFiles++;
                                                 txtToDt.WriteToLogFile("MainForm_Load ", "Perfect SALE file");
@@ -395,14 +392,12 @@ namespace FileInspection
                                         }
                                         if (flagDN)
                                         {
-                                            bool flag1 = false;
-                                            flag1 = validateAndCreateCSV("PURCHASE");
-                                            bool flag = false;
-                                            flag = validateForUniqueInvoice(fsiNew.Name.ToString(), "DN");
-                                            if (flag1 && (flag))
+                                            bool flagCSV = validateAndCreateCSV("PURCHASE");
+                                            bool flagUniqueInvoice = validateForUniqueInvoice(fsiNew.Name.ToString(), "DN");
+                                            if (flagCSV && (flagUniqueInvoice))
                                             {
                                                 txtToDt.WriteToLogFile("MainForm_Load ", "Perfect PURCHASE file");
-                                                csvFlag += "PURCHASE,";
+                                                csvPassedTypes += "PURCHASE,";
                                                 countFiles++;
                                                 if (!IsApprovalRequired)
                                                 {
@@ -484,19 +479,17 @@ namespace FileInspection
                                         }
                                         if (flagOT)
                                         {
-                                            bool flag1 = false;
-                                            flag1 = validateAndCreateCSV("ADJUSTMENT");
-                                            bool flag = false;
-                                            flag = validateForUniqueInvoice(fsiNew.Name.ToString(), "OT");
-                                            if (flag1 && (flag))
+                                            bool flagCSV = validateAndCreateCSV("ADJUSTMENT");
+                                            bool flagUniqueInvoice = validateForUniqueInvoice(fsiNew.Name.ToString(), "OT");
+                                            if (flagCSV && (flagUniqueInvoice))
                                             {
                                                 txtToDt.WriteToLogFile("MainForm_Load ", "Perfect ADJUSTMENT file");
-                                                csvFlag += "ADJUSTMENT,";
+                                                csvPassedTypes += "ADJUSTMENT,";
                                                 countFiles++;
-                                                var text = System.IO.File.ReadAllLines(FOLDERPATH + "/" + fsiNew.Name);
+                                                var fileLines = System.IO.File.ReadAllLines(FOLDERPATH + "/" + fsiNew.Name);
                                                 // Only a file of three or more lines is converted. A
                                                 // shorter file leaves DataFlagOT as it was.
-                                                if (text.Length >= 3)
+                                                if (fileLines.Length >= 3)
                                                 {
                                                     // Conversion according to distributor's format
                                                     txtToDt.iniFileCreationIN(FOLDERPATH, fsiNew.Name);
@@ -599,7 +592,7 @@ namespace FileInspection
                                         {
                                             txtToDt.WriteToLogFile("MainForm_Load ", "Perfect OUTSTANDING file");
                                             countFiles++;
-                                            csvFlag += "OUTSTANDING,";
+                                            csvPassedTypes += "OUTSTANDING,";
                                             if (!IsApprovalRequired)
                                             {
                                                 if (IsDifferentialImport)
@@ -640,17 +633,16 @@ namespace FileInspection
                                             if (flagIN)
                                             {
                                                 txtToDt.WriteToLogFile("MainForm_Load ", "Perfect BILL file");
-                                                csvFlag += "BILL,";
-                                                var text = System.IO.File.ReadAllLines(FOLDERPATH + "/" + fsiNew.Name);
+                                                csvPassedTypes += "BILL,";
+                                                var fileLines = System.IO.File.ReadAllLines(FOLDERPATH + "/" + fsiNew.Name);
                                                 // A bill of three or more lines also sets
                                                 // DataflagIN, even when the unique-bill check below
                                                 // fails, and that lets a later RETAILER file be
                                                 // validated.
-                                                if (text.Length >= 3)
+                                                if (fileLines.Length >= 3)
                                                     DataflagIN = true;
-                                                bool flag = false;
-                                                flag = validateForUniqueBILL(fsiNew.Name.ToString());
-                                                if (flag)
+                                                bool flagUniqueBill = validateForUniqueBILL(fsiNew.Name.ToString());
+                                                if (flagUniqueBill)
                                                 {
                                                     countFiles++;
                                                     if (!IsApprovalRequired)
@@ -707,7 +699,7 @@ namespace FileInspection
                                             {
                                                 txtToDt.WriteToLogFile("MainForm_Load ", "Perfect CLOSINGSTOCK file");
                                                 countFiles++;
-                                                csvFlag += "CLOSINGSTOCK,";
+                                                csvPassedTypes += "CLOSINGSTOCK,";
                                                 if (!IsApprovalRequired)
                                                 {
                                                     if (IsDifferentialImport)
@@ -756,7 +748,7 @@ namespace FileInspection
                                             if (flagIN)
                                             {
                                                 txtToDt.WriteToLogFile("MainForm_Load ", "Perfect RETURNS file");
-                                                csvFlag += "RETURNS,";
+                                                csvPassedTypes += "RETURNS,";
                                                 countFiles++;
                                                 if (!IsApprovalRequired)
                                                 {
@@ -814,11 +806,10 @@ namespace FileInspection
                                 MailErrorBody += distName + ": Invalid file name of " + fsiNew.Name + " <br/> ";
                             }
                         }
-                        CountRETAILER++;
+                        sequenceIndex++;
                     }
                     foreach (FileSystemInfo fsi in di.GetFileSystemInfos(COMPANYALIAS + "_" + DIST_ERPCODE + "_*." + FILEEXTENSION))
                     {
-                        String FileName = fsi.FullName;
                         // TOTALFILES is compared as text, so it must be a plain decimal count:
                         // "09" never equals "9". countFiles does not change inside this loop, so
                         // either every matching file moves to WHOLEFILEFOLDERPATH or none does.
@@ -869,7 +860,7 @@ namespace FileInspection
                 // An exception from any file ends this distributor's import, and the pass goes on
                 // with the next distributor. Files already moved stay moved and the rest remain in
                 // FOLDERPATH.
-                txtToDt.WriteToAppLogFile("importFiles " + (CountRETAILER < strArrFileSequenceDist.Length ? strArrFileSequenceDist[CountRETAILER] : "") + " : " + DIST_ERPCODE + " ", ex.Message);
+                txtToDt.WriteToAppLogFile("importFiles " + (sequenceIndex < strArrFileSequenceDist.Length ? strArrFileSequenceDist[sequenceIndex] : "") + " : " + DIST_ERPCODE + " ", ex.Message);
 
                 if (IsAlertSystem)
                 {
