@@ -28,8 +28,8 @@ namespace FileInspection
         public bool validateAndCreateCSV(string selection)
         {
 
-            FileStream f, s;
-            StreamWriter w;
+            FileStream fsMissingItems, fsMissingRetailer;
+            StreamWriter swMissingRetailer;
 
             string duplicate_record = "";
             int intProductMissingCount = 0;
@@ -77,10 +77,10 @@ namespace FileInspection
                         // Column 3 of a sales row holds the product code and column 2 the retailer
                         // code. Quotes are doubled so a code containing ' cannot break the Select
                         // filter.
-                        string s1 = "code = '" + dtSALES.Rows[m][3].ToString().Replace("'", "''") + "'";
-                        DataRow[] rows1 = dtPRODUCT.Select(s1);
+                        string strProductFilter = "code = '" + dtSALES.Rows[m][3].ToString().Replace("'", "''") + "'";
+                        DataRow[] drProductRows = dtPRODUCT.Select(strProductFilter);
 
-                        if (rows1.Length == 0)
+                        if (drProductRows.Length == 0)
                         {
                             prodCount++;
                             string missingRow="";
@@ -97,10 +97,10 @@ namespace FileInspection
                         // Purchase files are not checked against the retailer table.
                         if (selection != "PURCHASE")
                         {
-                            string s2 = "code = '" + dtSALES.Rows[m][2].ToString().Replace("'", "''") + "'";
-                            DataRow[] rows2 = dtRETAILER.Select(s2);
+                            string strRetailerFilter = "code = '" + dtSALES.Rows[m][2].ToString().Replace("'", "''") + "'";
+                            DataRow[] drRetailerRows = dtRETAILER.Select(strRetailerFilter);
 
-                            if (rows2.Length == 0)
+                            if (drRetailerRows.Length == 0)
                             {
                                 retailCount++;
                                 string missingRow = "";
@@ -127,27 +127,27 @@ namespace FileInspection
                     if (prodCount > 0)
                     {
 
-                        f = File.Create(ImportPath + "\\UNKNOWNCODES\\" + DIST_ERPCODE + "_" + distName + "_" + selection + "_MissingItemCode.csv");
-                        streamWriter = new StreamWriter(f);
+                        fsMissingItems = File.Create(ImportPath + "\\UNKNOWNCODES\\" + DIST_ERPCODE + "_" + distName + "_" + selection + "_MissingItemCode.csv");
+                        streamWriter = new StreamWriter(fsMissingItems);
                         streamWriter.WriteLine(header);
                         for (int k = 0; k < dtMissingItems.Rows.Count; k++)
                         {
                             streamWriter.WriteLine(dtMissingItems.Rows[k]["Missing"].ToString());
                         }
                         streamWriter.Close();
-                        f.Close();
+                        fsMissingItems.Close();
                     }
                     if (retailCount > 0)
                     {
-                        s = File.Create(ImportPath + "\\UNKNOWNCODES\\" + DIST_ERPCODE + "_" + distName + "_" + selection + "_MissingRetailerCode.csv");
-                        w = new StreamWriter(s);
-                        w.WriteLine(header);
+                        fsMissingRetailer = File.Create(ImportPath + "\\UNKNOWNCODES\\" + DIST_ERPCODE + "_" + distName + "_" + selection + "_MissingRetailerCode.csv");
+                        swMissingRetailer = new StreamWriter(fsMissingRetailer);
+                        swMissingRetailer.WriteLine(header);
                         for (int l = 0; l < dtMissingRetailer.Rows.Count; l++)
                         {
-                            w.WriteLine(dtMissingRetailer.Rows[l]["Missing"].ToString());
+                            swMissingRetailer.WriteLine(dtMissingRetailer.Rows[l]["Missing"].ToString());
                         }
-                        w.Close();
-                        s.Close();
+                        swMissingRetailer.Close();
+                        fsMissingRetailer.Close();
                     }
                 }
                 // The comparison is strict, so a distinct missing count equal to its limit still
@@ -190,8 +190,8 @@ namespace FileInspection
                             // The filter matches on voucher number and month only, not vendorcode.
                             // Every member of a clashing group is counted, so a pair adds 2 to
                             // duplicateCount and two lines to duplicate_record.
-                            string s1 = "vouchernumber = '" + dtCheck.Rows[i][0]?.ToString().Replace("'", "''") + "' and voucherdate = '" + dtCheck.Rows[i][1]?.ToString().Replace("'", "''") + "'";
-                            DataRow[] check = dtCheck.Select(s1);
+                            string strDuplicateFilter = "vouchernumber = '" + dtCheck.Rows[i][0]?.ToString().Replace("'", "''") + "' and voucherdate = '" + dtCheck.Rows[i][1]?.ToString().Replace("'", "''") + "'";
+                            DataRow[] check = dtCheck.Select(strDuplicateFilter);
                             if (check.Length > 1)
                             {
                                 duplicateCount++;
@@ -258,26 +258,26 @@ namespace FileInspection
                     // The key is the first ten columns quoted and joined with commas, so rows
                     // equal in all ten count as one repeated item line. A sales table with fewer
                     // than ten columns throws here.
-                    string s = "\"" + dtSALES.Rows[i][0]?.ToString() + "\",\"" + dtSALES.Rows[i][1]?.ToString() + "\",\"" + dtSALES.Rows[i][2]?.ToString() + "\",\"" + dtSALES.Rows[i][3]?.ToString() + "\",\"" + dtSALES.Rows[i][4]?.ToString() + "\",\"" + dtSALES.Rows[i][5]?.ToString() + "\",\"" + dtSALES.Rows[i][6]?.ToString() + "\",\"" + dtSALES.Rows[i][7]?.ToString() + "\",\"" + dtSALES.Rows[i][8]?.ToString() + "\",\"" + dtSALES.Rows[i][9]?.ToString() + "\"";
+                    string strInvoiceKey = "\"" + dtSALES.Rows[i][0]?.ToString() + "\",\"" + dtSALES.Rows[i][1]?.ToString() + "\",\"" + dtSALES.Rows[i][2]?.ToString() + "\",\"" + dtSALES.Rows[i][3]?.ToString() + "\",\"" + dtSALES.Rows[i][4]?.ToString() + "\",\"" + dtSALES.Rows[i][5]?.ToString() + "\",\"" + dtSALES.Rows[i][6]?.ToString() + "\",\"" + dtSALES.Rows[i][7]?.ToString() + "\",\"" + dtSALES.Rows[i][8]?.ToString() + "\",\"" + dtSALES.Rows[i][9]?.ToString() + "\"";
                     // Hashtable string keys compare case-sensitively, unlike the upper-case
                     // comparison in ReturnDuplicateRows. A repeated key gets Count 2 on its second
                     // occurrence.
-                    if (hshtblINVOICES.Contains(s))
+                    if (hshtblINVOICES.Contains(strInvoiceKey))
                     {
 
 
                         // The key itself contains double quotes. Single quotes are doubled so the
                         // Select filter stays a valid string literal.
-                        string s1 = "Invoice = '" + s.Replace("'", "''") + "'";
-                        DataRow[] rows1 = dtCount.Select(s1);
-                        if (rows1.Length == 0)
-                            dtCount.Rows.Add(s, 2);
+                        string strInvoiceFilter = "Invoice = '" + strInvoiceKey.Replace("'", "''") + "'";
+                        DataRow[] drInvoiceRows = dtCount.Select(strInvoiceFilter);
+                        if (drInvoiceRows.Length == 0)
+                            dtCount.Rows.Add(strInvoiceKey, 2);
                         else
-                            rows1[0]["Count"] = Convert.ToInt32(rows1[0]["Count"]) + 1;
+                            drInvoiceRows[0]["Count"] = Convert.ToInt32(drInvoiceRows[0]["Count"]) + 1;
                     }
                     else
                     {
-                        hshtblINVOICES.Add(s, string.Empty);
+                        hshtblINVOICES.Add(strInvoiceKey, string.Empty);
                     }
                 }
 
@@ -318,19 +318,19 @@ namespace FileInspection
                 for (int i = 0; i < dtBILL.Rows.Count; i++)
                 {
                     // The key is built from the first two columns by position, not by name.
-                    string s = "\"" + dtBILL.Rows[i][0]?.ToString() + "\",\"" + dtBILL.Rows[i][1]?.ToString() + "\"";
-                    if (hshtblINVOICES.Contains(s))
+                    string strInvoiceKey = "\"" + dtBILL.Rows[i][0]?.ToString() + "\",\"" + dtBILL.Rows[i][1]?.ToString() + "\"";
+                    if (hshtblINVOICES.Contains(strInvoiceKey))
                     {
-                        string s1 = "Invoice = '" + s.Replace("'", "''") + "'";
-                        DataRow[] rows1 = dtCount.Select(s1);
-                        if (rows1.Length == 0)
-                            dtCount.Rows.Add(s, 2);
+                        string strInvoiceFilter = "Invoice = '" + strInvoiceKey.Replace("'", "''") + "'";
+                        DataRow[] drInvoiceRows = dtCount.Select(strInvoiceFilter);
+                        if (drInvoiceRows.Length == 0)
+                            dtCount.Rows.Add(strInvoiceKey, 2);
                         else
-                            rows1[0]["Count"] = Convert.ToInt32(rows1[0]["Count"]) + 1;
+                            drInvoiceRows[0]["Count"] = Convert.ToInt32(drInvoiceRows[0]["Count"]) + 1;
                     }
                     else
                     {
-                        hshtblINVOICES.Add(s, string.Empty);
+                        hshtblINVOICES.Add(strInvoiceKey, string.Empty);
                     }
                 }
             }
@@ -399,9 +399,8 @@ namespace FileInspection
                 if (strFileType == "PR")
                     txtToDt.iniFileCreationPRCSV(folderpath, filename, FIELDSEPARATOR);
 
-                dt = new DataTable();
                 string enc = "";
-                string str = "";
+                string allTextInFile = "";
                 // The whole file is read only so that StreamReader can detect a byte order mark.
                 // Without a BOM, CurrentEncoding stays code page 1252, the ANSI code page the
                 // distributors' files are written in. With a UTF-8 or UTF-16 BOM it switches to
@@ -409,12 +408,12 @@ namespace FileInspection
                 using (r = new StreamReader(folderpath + "/" + filename, Encoding.GetEncoding(1252)))
                 {
                     
-                    str = r.ReadToEnd();
+                    allTextInFile = r.ReadToEnd();
                     _Detected = r.CurrentEncoding;
                     enc = _Detected.WebName;
                 }
                 r.Close(); r.Dispose();
-                str = "";
+                allTextInFile = "";
                 txtToDt.delimiter = COLUMNSEPARATOR;
                 // A file is parsed only when no BOM was found and the system ANSI code page is
                 // 1252. In every other case dt stays null and the file is logged as invalid.
@@ -468,7 +467,6 @@ namespace FileInspection
                             {
                                 bool flagBlankMandatory = true;
                                 string strRequired = dtCommon.Rows[c]["REQUIRED"].ToString();
-                                string sss = dt.Rows[k][c].ToString().Trim();
 
                                 // A blank CODE with a blank NAME, or a NAME equal to test_string,
                                 // fails the file and stops checking this column.
@@ -494,17 +492,17 @@ namespace FileInspection
                                         if (strArrVERIFYINTEGER[i] == c.ToString())
                                         {
                                             int number = 0;
-                                            String tmpstr = dt.Rows[k][c].ToString();
+                                            String strIntegerValue = dt.Rows[k][c].ToString();
                                             // Spaces are stripped before parsing, so "1 000"
                                             // passes as 1000. Decimals and values above 2147483647
                                             // fail int.TryParse.
-                                            if (tmpstr.Contains(" "))
-                                                tmpstr = tmpstr.Replace(" ", string.Empty);
+                                            if (strIntegerValue.Contains(" "))
+                                                strIntegerValue = strIntegerValue.Replace(" ", string.Empty);
                                             if (flagBlankMandatory)
                                             {
-                                                if (tmpstr != "")
+                                                if (strIntegerValue != "")
                                                 {
-                                                    if (!int.TryParse(tmpstr, out number))
+                                                    if (!int.TryParse(strIntegerValue, out number))
                                                     {
                                                         txtToDt.WriteToLogFile("validate" + strFileType + "File ", "Invalid Number in " + filename + " is at column=" + dt.Columns[c].ColumnName + " : row= " + Convert.ToString(k + 1));
                                                         MailErrorBody = MailErrorBody + distName + ": Invalid Number in " + filename + " is at column=" + dt.Columns[c].ColumnName + " : row= " + Convert.ToString(k + 1) + " <br/> ";
@@ -583,9 +581,9 @@ namespace FileInspection
         public DataTable ReturnDuplicateRows(DataTable dTable, string colName)
         {
             Hashtable hTable = new Hashtable();
-            DataTable dDistinctRows = new DataTable();
-            dDistinctRows.Columns.Add("Code");
-            dDistinctRows.Columns.Add("Count", typeof(int));
+            DataTable dDuplicateRows = new DataTable();
+            dDuplicateRows.Columns.Add("Code");
+            dDuplicateRows.Columns.Add("Count", typeof(int));
             try
             {
                 foreach (DataRow drow in dTable.Rows)
@@ -597,12 +595,12 @@ namespace FileInspection
                     {
                         // The result column is named Code. The "code" in this filter and callers
                         // reading "CODE" both resolve to it because column lookup ignores case.
-                        string s1 = "code = '" + drow[colName].ToString().ToUpper().Replace("'", "''") + "'";
-                        DataRow[] rows1 = dDistinctRows.Select(s1);
-                        if (rows1.Length == 0)
-                            dDistinctRows.Rows.Add(drow[colName].ToString().ToUpper(), 2);
+                        string strCodeFilter = "code = '" + drow[colName].ToString().ToUpper().Replace("'", "''") + "'";
+                        DataRow[] drCodeRows = dDuplicateRows.Select(strCodeFilter);
+                        if (drCodeRows.Length == 0)
+                            dDuplicateRows.Rows.Add(drow[colName].ToString().ToUpper(), 2);
                         else
-                            rows1[0]["Count"] = Convert.ToInt32(rows1[0]["Count"]) + 1;
+                            drCodeRows[0]["Count"] = Convert.ToInt32(drCodeRows[0]["Count"]) + 1;
                     }
                     else
                         hTable.Add(drow[colName].ToString().ToUpper(), string.Empty);
@@ -612,7 +610,7 @@ namespace FileInspection
             {
                 txtToDt.WriteToLogFile("Error in ReturnDuplicateRow ", e.Message);
             }
-            return dDistinctRows;
+            return dDuplicateRows;
 
         }
 
@@ -644,36 +642,31 @@ namespace FileInspection
                         {
                             if (dtSALES != null)
                             {
-                                DataTable dtSale = new DataTable();
                                 // dtSale refers to the same object as dtSALES, not a copy, so the
                                 // DateStr column and the vendorcode and date rewrites below change
-                                // dtSALES itself. The empty table created on the line above is
-                                // discarded.
-                                dtSale = dtSALES;
+                                // dtSALES itself.
+                                DataTable dtSale = dtSALES;
 
                                 if (dtSale.Rows.Count > 0)
                                 {
                                     dtSale.Columns.Add("DateStr", typeof(DateTime));
                                     foreach (DataRow dr in dtSale.Rows)
                                     {
-                                        DateTime ss = new DateTime();
                                         // DateStr is captured from the original voucherdate text
                                         // before it is rewritten into strCommonDateFormat further
                                         // down. Swapping the two steps would parse already
                                         // reformatted text. ParseExact throws on any row that does
                                         // not match DISTDATEFORMAT, and that skips the whole
                                         // period check through the catch below.
-                                        ss = DateTime.ParseExact(dr["voucherdate"].ToString(), DISTDATEFORMAT, CultureInfo.InvariantCulture);
-                                        dr["DateStr"] = ss;
+                                        DateTime dtVoucherDate = DateTime.ParseExact(dr["voucherdate"].ToString(), DISTDATEFORMAT, CultureInfo.InvariantCulture);
+                                        dr["DateStr"] = dtVoucherDate;
 
 
                                         // Single quotes in vendorcode are replaced with two
                                         // backticks each, and the change is stored in dtSALES.
                                         if (dr["vendorcode"].ToString().Contains("'"))
                                         {
-                                            string str1 = dr["vendorcode"].ToString();
                                             dr["vendorcode"] = dr["vendorcode"].ToString().Replace("'", "``");
-                                            string str2 = dr["vendorcode"].ToString();
                                         }
 
                                         DateTime voucherdate;
@@ -727,8 +720,7 @@ namespace FileInspection
                                     {
                                         if (SalesTo >= DateTime.Today.Date)
                                         {
-                                            DateTime dtToday = DateTime.Today;
-                                            dtToday = dtToday.Date;
+                                            DateTime dtToday = DateTime.Today.Date;
                                             SalesTo = DateTime.ParseExact(dtToday.ToString(strCommonDateFormat, CultureInfo.InvariantCulture), strCommonDateFormat, CultureInfo.InvariantCulture);
                                         }
                                     }
