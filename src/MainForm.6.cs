@@ -21,7 +21,7 @@ namespace FileInspection
         /// true when it passes. On success the parsed table is stored in dtSALES. Problems go to
         /// the log, and most are also appended to MailErrorBody.
         /// </summary>
-        public bool validateINOTDNFileCSV(string FOLDERPATH, string sales, string filename, DataTable dtCommon, string strFileType)
+        public bool validateINOTDNFileCSV(string folderpath, string sales, string filename, DataTable dtCommon, string strFileType)
         {
             bool flag = true;
             string getEncoding = "";
@@ -79,18 +79,18 @@ namespace FileInspection
 
                     // Any file type other than DN, RT or CP is prepared as IN.
                     if (strFileType == "DN")
-                        txtToDt.iniFileCreationDNCSV(FOLDERPATH, filename, FIELDSEPARATOR);
+                        txtToDt.iniFileCreationDNCSV(folderpath, filename, FIELDSEPARATOR);
                     else if (strFileType == "RT")
-                        txtToDt.iniFileCreationRTCSV(FOLDERPATH, filename, FIELDSEPARATOR);
+                        txtToDt.iniFileCreationRTCSV(folderpath, filename, FIELDSEPARATOR);
                     else if (strFileType == "CP")
-                        txtToDt.iniFileCreationCOMDNCSV(FOLDERPATH, filename, FIELDSEPARATOR);
+                        txtToDt.iniFileCreationCOMDNCSV(folderpath, filename, FIELDSEPARATOR);
                     else
-                        txtToDt.iniFileCreationINCSV(FOLDERPATH, filename, FIELDSEPARATOR);
+                        txtToDt.iniFileCreationINCSV(folderpath, filename, FIELDSEPARATOR);
 
                     string csvFormat = "";
                     // StreamReader still detects a byte order mark, so a file with a BOM reports a
                     // different CurrentEncoding than the ANSI default passed here.
-                    using (r = new StreamReader(FOLDERPATH + "/" + filename, Encoding.GetEncoding(1252)))
+                    using (r = new StreamReader(folderpath + "/" + filename, Encoding.GetEncoding(1252)))
                     {
                         // The first line is read on its own so its field count can decide whether
                         // it is a date-range header. ReadToEnd then appends the rest without the
@@ -124,7 +124,7 @@ namespace FileInspection
                             if (getEncoding == "Windows-1252")
                             {
                                
-                                dtSales = txtToDt.ReadCSVToTable(FOLDERPATH, filename, strFileType, DISTDATEFORMAT);
+                                dtSales = txtToDt.ReadCSVToTable(folderpath, filename, strFileType, DISTDATEFORMAT);
                             }
                             else
                             {
@@ -162,7 +162,7 @@ namespace FileInspection
                             if (getEncoding == "Windows-1252")
                             {
 
-                                dtSales = txtToDt.ReadCSVToTable(FOLDERPATH, filename, strFileType, DISTDATEFORMAT);
+                                dtSales = txtToDt.ReadCSVToTable(folderpath, filename, strFileType, DISTDATEFORMAT);
                             }
                             else
                             {
@@ -212,23 +212,23 @@ namespace FileInspection
                         {
                             for (int DATAROWCONT = 0; DATAROWCONT < dtSales.Rows.Count; DATAROWCONT++)
                             {
-                                bool flag2 = true;
+                                bool flagBlankMandatory = true;
                                 string required = dtCommon.Rows[COLUMNCOUNT]["REQUIRED"].ToString();
-                                string str2 = dtSales.Rows[DATAROWCONT][COLUMNCOUNT].ToString().Trim();
+                                string strCellValue = dtSales.Rows[DATAROWCONT][COLUMNCOUNT].ToString().Trim();
                                 // A blank voucher number together with a blank cell, or one equal
                                 // to test_string, fails only when the column is required. The
                                 // failure is logged but not added to the mail.
-                                if (dtSales.Rows[DATAROWCONT]["VOUCHERNUMBER"].ToString() == "" && (str2 == "" || str2 == test_string))
+                                if (dtSales.Rows[DATAROWCONT]["VOUCHERNUMBER"].ToString() == "" && (strCellValue == "" || strCellValue == test_string))
                                 {
                                     if (required.ToUpper() == "YES")
                                     {
-                                        flag2 = false;
+                                        flagBlankMandatory = false;
                                         flag = false;
                                         txtToDt.WriteToLogFile("validate" + strFileType + "File ", "Voucher Number is blank at row= " + Convert.ToString(DATAROWCONT + 1));
                                         break;
                                     }
                                 }
-                                if (flag2)
+                                if (flagBlankMandatory)
                                 {
                                     if (dtSales.Rows[DATAROWCONT][COLUMNCOUNT].ToString().Trim() == "" && dtCommon.Rows[COLUMNCOUNT]["REQUIRED"].ToString() == "YES")
                                     {
@@ -374,17 +374,16 @@ namespace FileInspection
                                         if (strArrDATEFORMATVERIFY[IntvariableToLoopCount] == COLUMNCOUNT.ToString())
                                         {
                                             DateTime salesDate;
-                                            salesDate = new DateTime();
 
                                             // The lower bound is parsed from strArrValidDates[0]
                                             // with the current culture for every cell. If it
                                             // cannot be parsed, the exception goes to the outer
                                             // catch.
-                                            var strToDate = DateTime.Parse(strArrValidDates[0]);
+                                            var dtMinValidDate = DateTime.Parse(strArrValidDates[0]);
 
                                             if (dtSales.Rows[DATAROWCONT][COLUMNCOUNT].ToString().Length == DISTDATEFORMAT.Length)
                                             {
-                                                string de = dtSales.Rows[DATAROWCONT][COLUMNCOUNT].ToString();
+                                                string strCellDate = dtSales.Rows[DATAROWCONT][COLUMNCOUNT].ToString();
                                                 if (!DateTime.TryParseExact(dtSales.Rows[DATAROWCONT][COLUMNCOUNT].ToString(), DISTDATEFORMAT, System.Globalization.CultureInfo.InvariantCulture, DateTimeStyles.None, out salesDate))
                                                 {
                                                     txtToDt.WriteToLogFile("validate" + strFileType + "File ", "Invalid Date 1 in " + filename + " is at column=" + dtSales.Columns[COLUMNCOUNT].ColumnName + " : row= " + Convert.ToString(DATAROWCONT + 1));
@@ -417,18 +416,18 @@ namespace FileInspection
                                                 DateTime dtTest = new DateTime(1900, 01, 01);
                                                 if (salesDate.Date >= dtTest)
                                                 {
-                                                    if (salesDate.Date < strToDate.Date)
+                                                    if (salesDate.Date < dtMinValidDate.Date)
                                                     {
-                                                        txtToDt.WriteToLogFile("validate" + strFileType + "File ", "Invalid Date 4, Not allowed date " + salesDate.ToString("dd/MMM/yyyy") + " Less than " + strToDate.ToString("dd/MMM/yyyy") + " in " + filename + "  at column=" + dtSales.Columns[COLUMNCOUNT].ColumnName + " : row= " + Convert.ToString(DATAROWCONT + 1));
-                                                        MailErrorBody = MailErrorBody + distName + ": Invalid Date 4, Not allowed date " + salesDate.ToString("dd/MMM/yyyy") + " Less than " + strToDate.ToString("dd/MMM/yyyy") + " in " + filename + "  at column=" + dtSales.Columns[COLUMNCOUNT].ColumnName + " : row= " + Convert.ToString(DATAROWCONT + 1) + " <br/> ";
+                                                        txtToDt.WriteToLogFile("validate" + strFileType + "File ", "Invalid Date 4, Not allowed date " + salesDate.ToString("dd/MMM/yyyy") + " Less than " + dtMinValidDate.ToString("dd/MMM/yyyy") + " in " + filename + "  at column=" + dtSales.Columns[COLUMNCOUNT].ColumnName + " : row= " + Convert.ToString(DATAROWCONT + 1));
+                                                        MailErrorBody = MailErrorBody + distName + ": Invalid Date 4, Not allowed date " + salesDate.ToString("dd/MMM/yyyy") + " Less than " + dtMinValidDate.ToString("dd/MMM/yyyy") + " in " + filename + "  at column=" + dtSales.Columns[COLUMNCOUNT].ColumnName + " : row= " + Convert.ToString(DATAROWCONT + 1) + " <br/> ";
                                                         flag = false;
                                                         break;
                                                     }
                                                 }
                                                 else
                                                 {
-                                                    txtToDt.WriteToLogFile("validate" + strFileType + "File ", "Invalid Date 5, " + de + " less than 01/Jan/1900 in " + filename + "  at column=" + dtSales.Columns[COLUMNCOUNT].ColumnName + " : row= " + Convert.ToString(DATAROWCONT + 1));
-                                                    MailErrorBody = MailErrorBody + distName + ": Invalid Date 5," + de + " less than 01/Jan/1900 in " + filename + "  at column=" + dtSales.Columns[COLUMNCOUNT].ColumnName + " : row= " + Convert.ToString(DATAROWCONT + 1) + " <br/> ";
+                                                    txtToDt.WriteToLogFile("validate" + strFileType + "File ", "Invalid Date 5, " + strCellDate + " less than 01/Jan/1900 in " + filename + "  at column=" + dtSales.Columns[COLUMNCOUNT].ColumnName + " : row= " + Convert.ToString(DATAROWCONT + 1));
+                                                    MailErrorBody = MailErrorBody + distName + ": Invalid Date 5," + strCellDate + " less than 01/Jan/1900 in " + filename + "  at column=" + dtSales.Columns[COLUMNCOUNT].ColumnName + " : row= " + Convert.ToString(DATAROWCONT + 1) + " <br/> ";
                                                     flag = false;
                                                     break;
                                                 }
@@ -484,7 +483,7 @@ namespace FileInspection
                                             if (dtSales.Rows[DATAROWCONT][COLUMNCOUNT].ToString().Trim() != "")
                                             {
                                                 DateTime salesDate;
-                                                string de = dtSales.Rows[DATAROWCONT][COLUMNCOUNT].ToString();
+                                                string strCellDate = dtSales.Rows[DATAROWCONT][COLUMNCOUNT].ToString();
                                                 // The literal "01/01/1900" is accepted without any
                                                 // length or format check, whatever DISTDATEFORMAT
                                                 // is.
@@ -502,8 +501,8 @@ namespace FileInspection
                                                         DateTime dtTest = new DateTime(1900, 01, 01);
                                                         if (salesDate.Date < dtTest)
                                                         {
-                                                            txtToDt.WriteToLogFile("validate" + strFileType + "File ", "Invalid Date 5, " + de + " less than 01/Jan/1900 in " + filename + "  at column=" + dtSales.Columns[COLUMNCOUNT].ColumnName + " : row= " + Convert.ToString(DATAROWCONT + 1));
-                                                            MailErrorBody = MailErrorBody + distName + ": Invalid Date 5," + de + " less than 01/Jan/1900 in " + filename + "  at column=" + dtSales.Columns[COLUMNCOUNT].ColumnName + " : row= " + Convert.ToString(DATAROWCONT + 1) + " <br/> ";
+                                                            txtToDt.WriteToLogFile("validate" + strFileType + "File ", "Invalid Date 5, " + strCellDate + " less than 01/Jan/1900 in " + filename + "  at column=" + dtSales.Columns[COLUMNCOUNT].ColumnName + " : row= " + Convert.ToString(DATAROWCONT + 1));
+                                                            MailErrorBody = MailErrorBody + distName + ": Invalid Date 5," + strCellDate + " less than 01/Jan/1900 in " + filename + "  at column=" + dtSales.Columns[COLUMNCOUNT].ColumnName + " : row= " + Convert.ToString(DATAROWCONT + 1) + " <br/> ";
                                                             flag = false;
                                                             break;
                                                         }
@@ -601,7 +600,7 @@ namespace FileInspection
         /// is no date-range header handling here. With no try/catch, a parse failure in the spec or
         /// a read error propagates to the caller.
         /// </summary>
-        public bool validateBILLFileCSV(string FOLDERPATH, string sales, string filename, DataTable dtCommon, string strFileType)
+        public bool validateBILLFileCSV(string folderpath, string sales, string filename, DataTable dtCommon, string strFileType)
         {
             bool flag = true;
             string getEncoding = "";
@@ -623,64 +622,64 @@ namespace FileInspection
             strArrVERIFYNUMERIC = VERIFYNUMERIC.Split(',');
             strArrDATEFORMATVERIFY = DATEFORMATVERIFY.Split(',');
             strArrDATEVERIFY = DATEVERIFY.Split(',');
-            DataTable dtPurchase = new DataTable();
+            DataTable dtBill = new DataTable();
 
             if (flag)
             {
-                txtToDt.iniFileCreationBILLCSV(FOLDERPATH, filename, FIELDSEPARATOR);
+                txtToDt.iniFileCreationBILLCSV(folderpath, filename, FIELDSEPARATOR);
 
-                string csvFormat = "";
-                using (r = new StreamReader(FOLDERPATH + "/" + filename, Encoding.GetEncoding(1252)))
+                string allTextInFile = "";
+                using (r = new StreamReader(folderpath + "/" + filename, Encoding.GetEncoding(1252)))
                 {
                     // The whole file is read only so the reader settles its encoding. The text
                     // itself is discarded.
-                    csvFormat = r.ReadToEnd();
+                    allTextInFile = r.ReadToEnd();
                     _Detected = r.CurrentEncoding;
                     getEncoding = _Detected.WebName;
                 }
                 r.Close();
                 r.Dispose();
 
-                csvFormat = "";
+                allTextInFile = "";
 
                 if (getEncoding == "Windows-1252")
                 {
-                    dtPurchase = txtToDt.ReadCSVToTable(FOLDERPATH, filename, strFileType, DISTDATEFORMAT);
+                    dtBill = txtToDt.ReadCSVToTable(folderpath, filename, strFileType, DISTDATEFORMAT);
                 }
                 else
                 {
-                    dtPurchase = null;
+                    dtBill = null;
                 }
 
             }
 
-            if (dtPurchase != null)
+            if (dtBill != null)
             {
                 for (int COLUMNCOUNT = 0; COLUMNCOUNT < dtCommon.Rows.Count; COLUMNCOUNT++)
                 {
-                    for (int DATAROWCONT = 0; DATAROWCONT < dtPurchase.Rows.Count; DATAROWCONT++)
+                    for (int DATAROWCONT = 0; DATAROWCONT < dtBill.Rows.Count; DATAROWCONT++)
                     {
-                        bool flag2 = true;
+                        bool flagBlankMandatory = true;
                         string required = dtCommon.Rows[COLUMNCOUNT]["REQUIRED"].ToString();
-                        string str2 = dtPurchase.Rows[DATAROWCONT][COLUMNCOUNT].ToString().Trim();
+                        string strCellValue = dtBill.Rows[DATAROWCONT][COLUMNCOUNT].ToString().Trim();
 
                         // A blank voucher number with a blank cell, or one equal to test_string,
                         // fails here whether or not the column is required. It is logged only, not
                         // mailed.
-                        if (dtPurchase.Rows[DATAROWCONT]["VOUCHERNUMBER"].ToString() == "" && (str2 == "" || str2 == test_string))
+                        if (dtBill.Rows[DATAROWCONT]["VOUCHERNUMBER"].ToString() == "" && (strCellValue == "" || strCellValue == test_string))
                         {
-                            flag2 = false;
+                            flagBlankMandatory = false;
                             flag = false;
                             txtToDt.WriteToLogFile("validate" + strFileType + "File ", "Voucher Number is blank at row= " + Convert.ToString(DATAROWCONT + 1));
                             break;
                         }
-                        if (flag2)
+                        if (flagBlankMandatory)
                         {
                             // Only the exact text "YES" in REQUIRED makes a blank cell fail.
-                            if (dtPurchase.Rows[DATAROWCONT][COLUMNCOUNT].ToString().Trim() == "" && dtCommon.Rows[COLUMNCOUNT]["REQUIRED"].ToString() == "YES")
+                            if (dtBill.Rows[DATAROWCONT][COLUMNCOUNT].ToString().Trim() == "" && dtCommon.Rows[COLUMNCOUNT]["REQUIRED"].ToString() == "YES")
                             {
-                                txtToDt.WriteToLogFile("validate" + strFileType + "File ", "Required data blank in " + filename + " is at column=" + dtPurchase.Columns[COLUMNCOUNT].ColumnName + " : row= " + Convert.ToString(DATAROWCONT + 1));
-                                MailErrorBody = MailErrorBody + distName + ": Required data blank in " + filename + " is at column=" + dtPurchase.Columns[COLUMNCOUNT].ColumnName + " : row= " + Convert.ToString(DATAROWCONT + 1) + " <br/> ";
+                                txtToDt.WriteToLogFile("validate" + strFileType + "File ", "Required data blank in " + filename + " is at column=" + dtBill.Columns[COLUMNCOUNT].ColumnName + " : row= " + Convert.ToString(DATAROWCONT + 1));
+                                MailErrorBody = MailErrorBody + distName + ": Required data blank in " + filename + " is at column=" + dtBill.Columns[COLUMNCOUNT].ColumnName + " : row= " + Convert.ToString(DATAROWCONT + 1) + " <br/> ";
                                 flag = false;
                                 break;
                             }
@@ -699,7 +698,7 @@ namespace FileInspection
                 if (flag)
                 {
                     // The validated table is stored in dtBILL only when every check passed.
-                    dtBILL = dtPurchase;
+                    dtBILL = dtBill;
                 }
             }
             else
