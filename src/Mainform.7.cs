@@ -22,53 +22,49 @@ namespace FileInspection
         public bool validateCLFile(string folderpath, string customer, string filename, DataTable dtCommon, string strFileType)
         {
 
-            int wLength = 0;
             bool blIsValid = true;
             try
             {
 
 
-                string workingDirectory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-                string strArrVERIFYINTEGER = "";
-                string strArrVERIFYDECIMAL = "";
-                string strArrVERIFYDATE = "";
+                string strVERIFYINTEGER = "";
+                string strVERIFYDECIMAL = "";
+                string strVERIFYDATE = "";
                 // These build comma lists of column indexes by data type, each ending in a comma.
                 // For DECIMAL at columns 2 and 5 the list is "2,5,", which splits to "2","5","".
                 // That empty last item is why the loops below stop at Length - 1.
                 for (int i = 0; i < dtCommon.Rows.Count; i++)
                 {
-                    if (dtCommon.Rows[i]["DATATYPE"].ToString() == "INTEGER") strArrVERIFYINTEGER = strArrVERIFYINTEGER + Convert.ToString(i) + ",";
-                    if (dtCommon.Rows[i]["DATATYPE"].ToString() == "DECIMAL") strArrVERIFYDECIMAL = strArrVERIFYDECIMAL + Convert.ToString(i) + ",";
-                    if (dtCommon.Rows[i]["DATATYPE"].ToString() == "DATE") strArrVERIFYDATE = strArrVERIFYDATE + Convert.ToString(i) + ",";
+                    if (dtCommon.Rows[i]["DATATYPE"].ToString() == "INTEGER") strVERIFYINTEGER = strVERIFYINTEGER + Convert.ToString(i) + ",";
+                    if (dtCommon.Rows[i]["DATATYPE"].ToString() == "DECIMAL") strVERIFYDECIMAL = strVERIFYDECIMAL + Convert.ToString(i) + ",";
+                    if (dtCommon.Rows[i]["DATATYPE"].ToString() == "DATE") strVERIFYDATE = strVERIFYDATE + Convert.ToString(i) + ",";
                 }
 
 
-                string[] arrayVERYFYINTEGER = strArrVERIFYINTEGER.Split(',');
-                string[] arrayVERYFYDECIMAL = strArrVERIFYDECIMAL.Split(',');
-                string[] arrayVERYFYDATE = strArrVERIFYDATE.Split(',');
+                string[] arrayVERYFYINTEGER = strVERIFYINTEGER.Split(',');
+                string[] arrayVERYFYDECIMAL = strVERIFYDECIMAL.Split(',');
+                string[] arrayVERYFYDATE = strVERIFYDATE.Split(',');
 
                 if (ClosingStockFileFormat.ToUpper().Equals("FORMAT2"))
                     txtToDt.iniFileCreationCLCSVFormat2(FOLDERPATH, filename, FIELDSEPARATOR);
                 else
                     txtToDt.iniFileCreationCLCSV(FOLDERPATH, filename, FIELDSEPARATOR);
 
-                DataTable dtNewTable = new DataTable();
+                DataTable dtNewTable;
 
                 string strOSDates = "";
                 string _Encoding = "";
-                string s;
 
                 // CurrentEncoding only reflects a byte order mark after the reader has read, so
                 // ReadToEnd has to come first. The content itself is discarded.
-                using (StreamReader sr = r = new StreamReader(FOLDERPATH + "/" + filename, Encoding.GetEncoding(1252)))
+                using (r = new StreamReader(FOLDERPATH + "/" + filename, Encoding.GetEncoding(1252)))
                 {
-                    s = r.ReadToEnd();
+                    r.ReadToEnd();
                     _Detected = r.CurrentEncoding;
                     _Encoding = _Detected.WebName;
                 }
                 r.Close();
                 r.Dispose();
-                s = "";
                 // The delimiter is set on the shared txtToDt before reading, because the
                 // outstanding path sets it to COLUMNSEPARATOR instead.
                 txtToDt.delimiter = "\"";
@@ -221,7 +217,6 @@ namespace FileInspection
         public bool validateOSFile(string folderpath, string customer, string filename, DataTable dtCommon, string strFileType)
         {
 
-            int wLength = 0;
             bool blIsValid = true;
 
             // Only CSV files are validated; any other FILETYPE returns true.
@@ -240,7 +235,7 @@ namespace FileInspection
 
             DataTable dtNewTable;
 
-            string strReadLine, _Encoding;
+            string _Encoding;
             for (int i = 0; i < dtCommon.Rows.Count; i++)
             {
                 // WIDTH must be an integer. This method has no try block, so a bad WIDTH throws to
@@ -260,15 +255,13 @@ namespace FileInspection
                 else
                     txtToDt.iniFileCreationCLCSV(FOLDERPATH, filename, FIELDSEPARATOR);
             }
-            dtNewTable = new DataTable();
 
-            strReadLine = "";
             _Encoding = "";
 
-            using (StreamReader sr = r = new StreamReader(FOLDERPATH + "/" + filename, Encoding.GetEncoding(1252)))
+            using (r = new StreamReader(FOLDERPATH + "/" + filename, Encoding.GetEncoding(1252)))
             {
 
-                strReadLine = r.ReadToEnd();
+                r.ReadToEnd();
 
                 _Detected = r.CurrentEncoding;
                 _Encoding = _Detected.WebName;
@@ -276,7 +269,6 @@ namespace FileInspection
             r.Close();
             r.Dispose();
 
-            strReadLine = "";
             txtToDt.delimiter = COLUMNSEPARATOR;
             if (_Encoding == "Windows-1252")
             {
@@ -295,7 +287,7 @@ namespace FileInspection
                     {
                         bool blCheckRequired = true;
 
-                        string missingCheckProhibited = dtCommon.Rows[j]["REQUIRED"].ToString();
+                        string strRequired = dtCommon.Rows[j]["REQUIRED"].ToString();
                         string strValue = dtNewTable.Rows[i][j].ToString().Trim();
 
                         if (dtNewTable.Rows[i]["CODE"].ToString() == "")
@@ -354,7 +346,7 @@ namespace FileInspection
 
         public bool isAlpha(string str, string filename)
         {
-            int wLength = 0;
+            int intControlChars = 0;
             if (str == null)
             {
                 return false;
@@ -364,22 +356,21 @@ namespace FileInspection
                 int strLength = str.Length;
                 for (int i = 0; i < strLength; i++)
                 {
-                    UnicodeCategory uc = UnicodeCategory.UppercaseLetter;
                     // Any character in the Control category makes the result false. Each one is
                     // logged with context starting up to 5 characters before it, 20 at most. At
                     // i=28 in a 30-character string, the context starts at 23 and is 7 characters
                     // long.
-                    uc = char.GetUnicodeCategory(str, i);
+                    UnicodeCategory uc = char.GetUnicodeCategory(str, i);
                     if (uc.ToString() == "Control")
                     {
-                        wLength++;
+                        intControlChars++;
                         int start = Math.Max(0, i - 5);
                         txtToDt.WriteToLogFile("Invalid Character in " + filename, " " + str.Substring(start, Math.Min(20, strLength - start)));
 
                     }
                 }
 
-                if (wLength > 0) return false;
+                if (intControlChars > 0) return false;
                 else return true;
             }
         }
@@ -606,20 +597,18 @@ namespace FileInspection
                     else
                         txtToDt.iniFileCreationCLCSV(FOLDERPATH, filename, FIELDSEPARATOR);
                 }
-                DataTable dtNewTable = new DataTable();
+                DataTable dtNewTable;
 
                 string _Encoding = "";
-                string s;
-                using (StreamReader sr = r = new StreamReader(FOLDERPATH + "/" + filename, Encoding.GetEncoding(1252)))
+                using (r = new StreamReader(FOLDERPATH + "/" + filename, Encoding.GetEncoding(1252)))
                 {
-                    s = r.ReadToEnd();
+                    r.ReadToEnd();
 
                     _Detected = r.CurrentEncoding;
                     _Encoding = _Detected.WebName;
                 }
                 r.Close();
                 r.Dispose();
-                s = "";
 
                 if (_Encoding == "Windows-1252")
                 {
@@ -692,8 +681,8 @@ namespace FileInspection
                         // 0..dtCommon.Rows.Count-1 and expects them to line up with dtCommon rows.
                         dtNewTable.Columns.Remove("DateStr");
 
-                        DateTime FromDate = new DateTime(); ;
-                        DateTime ToDate = new DateTime(); ;
+                        DateTime FromDate = new DateTime();
+                        DateTime ToDate = new DateTime();
 
                         if (strFromDate != "")
                         {
