@@ -35,15 +35,14 @@ namespace FileInspection
             OdbcCommand dCmd;
             OdbcCommand cmd;
             string strMachAddr = "";
-            string strExcep;
+            string strMonthFilter;
 
             string fYear = filename.Substring(filename.LastIndexOf('_') + 1);
             fYear = fYear.Substring(0, fYear.IndexOf('.'));
-            var containsAlphabets = Regex.IsMatch(fYear, "^[^0-9]+$");
-            var containsAlphaNumeric = Regex.IsMatch(fYear, @"\d");
+            var containsDigit = Regex.IsMatch(fYear, @"\d");
 
 
-            if (!containsAlphaNumeric)
+            if (!containsDigit)
             {
                 if (distId.Contains("_"))
                 {
@@ -63,19 +62,17 @@ namespace FileInspection
 
                         distId = distId.PadLeft(15, '0');
 
-                        string strEncod = "";
                         string strDistFileData = "";
                         string sqlExc = "";
                         string strLastHashCode = "";
                         string strFileSize = "";
-                        double CMPurchase = 0, LMPurchase = 0;
+                        double CMFileSale = 0, LMFileSale = 0;
                         FileInfo fInfo = new FileInfo(Path.Combine(ReceivePath, filename));
 
                         using (r = new StreamReader(Path.Combine(ReceivePath, filename), Encoding.GetEncoding(1252)))
                         {
                             strDistFileData = r.ReadToEnd();
                             _Detected = r.CurrentEncoding;
-                            strEncod = _Detected.WebName;
                         }
                         r.Close();
                         r.Dispose();
@@ -83,14 +80,14 @@ namespace FileInspection
                         String strCurFileHash = getMd5Hash(strDistFileData);
 
                         dCmd = new OdbcCommand("SELECT HASHCODE FROM FileWiseHashCode WHERE FileName = '" + SqlText(filename) + "' and FileType='" + SqlText(selection) + "' and CONVERT(varchar(10),lastimportdate,120) = CONVERT(varchar(10),getdate(),120) order by LastImportDate desc", conn1);
-                        Object t = dCmd.ExecuteScalar();
-                        if (t == null || t == System.DBNull.Value)
+                        Object objScalar = dCmd.ExecuteScalar();
+                        if (objScalar == null || objScalar == System.DBNull.Value)
                         {
                             strLastHashCode = "";
                         }
                         else
                         {
-                            strLastHashCode = t.ToString();
+                            strLastHashCode = objScalar.ToString();
                         }
 
                         if (flagValidFile == false)
@@ -121,25 +118,21 @@ namespace FileInspection
                         else
                         {
 
-                            DateTime Fromdate = new DateTime();
-                            DateTime Todate = new DateTime();
 
-                            Fromdate = DateTime.Today;
-                            Todate = DateTime.Today;
 
 
                             cmd = new OdbcCommand();
                             if (strLastHashCode != strCurFileHash)
                             {
                                 dCmd = new OdbcCommand("SELECT top 1 FileSize FROM FileWiseHashCode where filename='" + SqlText(filename) + "' and distributorid='" + SqlText(distId) + "' and FileType='" + SqlText(selection) + "' order by LastImportDate desc ", conn1);
-                                t = dCmd.ExecuteScalar();
-                                if (t == null || t == System.DBNull.Value)
+                                objScalar = dCmd.ExecuteScalar();
+                                if (objScalar == null || objScalar == System.DBNull.Value)
                                 {
                                     strFileSize = "";
                                 }
                                 else
                                 {
-                                    strFileSize = t.ToString();
+                                    strFileSize = objScalar.ToString();
                                     if (!strFileSize.Contains("-"))
                                     {
                                         strFileSize = " - " + strFileSize;
@@ -149,16 +142,14 @@ namespace FileInspection
                                         strFileSize = " - " + strFileSize.Substring(strFileSize.IndexOf('-') + 1).Trim();
                                     }
                                 }
-                                string CMMDStr;
-                                string LMMDStr;
+                                string strCMFileSale = "0";
+                                string strLMFileSale = "0";
 
-                                CMMDStr = "0";
-                                LMMDStr = "0";
 
                                 String strMinDate = "''";
                                 String strMaxDate = "''";
 
-                                if (strDistFileData.ToString() != "")
+                                if (strDistFileData != "")
                                 {
                                     if (dtData != null)
                                     {
@@ -182,34 +173,32 @@ namespace FileInspection
                                                     strMinDate = Convert.ToDateTime(dtData.Compute("MIN(DateStr)", "").ToString()).ToString(strCommonDateFormat, CultureInfo.InvariantCulture);
                                                     strMaxDate = Convert.ToDateTime(dtData.Compute("MAX(DateStr)", "").ToString()).ToString(strCommonDateFormat, CultureInfo.InvariantCulture);
 
-                                                    DateTime dtMS = new DateTime();
-                                                    DateTime dtMX = new DateTime();
 
-                                                    dtMS = DateTime.ParseExact(strMinDate, strCommonDateFormat, CultureInfo.InvariantCulture);
-                                                    dtMX = DateTime.ParseExact(strMaxDate, strCommonDateFormat, CultureInfo.InvariantCulture);
+                                                    DateTime dtMinDate = DateTime.ParseExact(strMinDate, strCommonDateFormat, CultureInfo.InvariantCulture);
+                                                    DateTime dtMaxDate = DateTime.ParseExact(strMaxDate, strCommonDateFormat, CultureInfo.InvariantCulture);
 
-                                                    strMinDate = "'" + dtMS.ToString(strCommonDateFormat, CultureInfo.InvariantCulture) + "'";
-                                                    strMaxDate = "'" + dtMX.ToString(strCommonDateFormat, CultureInfo.InvariantCulture) + "'";
+                                                    strMinDate = "'" + dtMinDate.ToString(strCommonDateFormat, CultureInfo.InvariantCulture) + "'";
+                                                    strMaxDate = "'" + dtMaxDate.ToString(strCommonDateFormat, CultureInfo.InvariantCulture) + "'";
 
                                                     DateTime dtCM = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
-                                                    DateTime dtLM = dtCM.AddMonths(1).AddDays(-1);
+                                                    DateTime dtCMEnd = dtCM.AddMonths(1).AddDays(-1);
 
-                                                    strExcep = "DateStrMonth = '" + DateTime.Today.Month.ToString().PadLeft(2, '0') + "/" + DateTime.Today.Year.ToString() + "' ";
+                                                    strMonthFilter = "DateStrMonth = '" + DateTime.Today.Month.ToString().PadLeft(2, '0') + "/" + DateTime.Today.Year.ToString() + "' ";
 
-                                                    CMMDStr = (dtData.Compute("sum(SQty)", strExcep)).ToString();
+                                                    strCMFileSale = (dtData.Compute("sum(SQty)", strMonthFilter)).ToString();
 
-                                                    if (CMMDStr != "")
-                                                        CMPurchase = double.Parse(CMMDStr);
+                                                    if (strCMFileSale != "")
+                                                        CMFileSale = double.Parse(strCMFileSale);
                                                     else
-                                                        CMPurchase = 0;
+                                                        CMFileSale = 0;
                                                     DateTime month = DateTime.Today.AddMonths(-1);
-                                                    strExcep = "DateStrMonth = '" + month.ToString("MM/yyyy", CultureInfo.InvariantCulture) + "'  ";
-                                                    LMMDStr = (dtData.Compute("sum(SQty)", strExcep)).ToString();
+                                                    strMonthFilter = "DateStrMonth = '" + month.ToString("MM/yyyy", CultureInfo.InvariantCulture) + "'  ";
+                                                    strLMFileSale = (dtData.Compute("sum(SQty)", strMonthFilter)).ToString();
 
-                                                    if (LMMDStr != "")
-                                                        LMPurchase = double.Parse(LMMDStr);
+                                                    if (strLMFileSale != "")
+                                                        LMFileSale = double.Parse(strLMFileSale);
                                                     else
-                                                        LMPurchase = 0;
+                                                        LMFileSale = 0;
 
                                                     dtData.Columns.Remove("DateStr");
                                                     dtData.Columns.Remove("DateStrMonth");
@@ -287,11 +276,11 @@ namespace FileInspection
 
                                 if (IsApprovalRequired)
                                 {
-                                    sqlExcNew1 = "update FileWiseHashCode set fileSize='" + len.ToString() + "" + sizes[order] + "" + SqlText(strFileSize) + "', LM_FileSale= " + LMPurchase.ToString() + ", CM_FileSale= " + CMPurchase.ToString() + " where filename='" + SqlText(filename) + "' and hashcode='" + strCurFileHash + "' and distributorid='" + SqlText(distId) + "' and FileType='" + SqlText(selection) + "' and Approved='false' and Rejected='false' and WinAppImportTime is null";
+                                    sqlExcNew1 = "update FileWiseHashCode set fileSize='" + len.ToString() + "" + sizes[order] + "" + SqlText(strFileSize) + "', LM_FileSale= " + LMFileSale.ToString() + ", CM_FileSale= " + CMFileSale.ToString() + " where filename='" + SqlText(filename) + "' and hashcode='" + strCurFileHash + "' and distributorid='" + SqlText(distId) + "' and FileType='" + SqlText(selection) + "' and Approved='false' and Rejected='false' and WinAppImportTime is null";
                                 }
                                 else
                                 {
-                                    sqlExcNew1 = "update FileWiseHashCode set fileSize='" + len.ToString() + "" + sizes[order] + "" + SqlText(strFileSize) + "', LM_FileSale= " + LMPurchase.ToString() + ", CM_FileSale= " + CMPurchase.ToString() + " where filename='" + SqlText(filename) + "' and hashcode='" + strCurFileHash + "' and distributorid='" + SqlText(distId) + "' and FileType='" + SqlText(selection) + "' and Approved='true' and Rejected='false' and WinAppImportTime is null";
+                                    sqlExcNew1 = "update FileWiseHashCode set fileSize='" + len.ToString() + "" + sizes[order] + "" + SqlText(strFileSize) + "', LM_FileSale= " + LMFileSale.ToString() + ", CM_FileSale= " + CMFileSale.ToString() + " where filename='" + SqlText(filename) + "' and hashcode='" + strCurFileHash + "' and distributorid='" + SqlText(distId) + "' and FileType='" + SqlText(selection) + "' and Approved='true' and Rejected='false' and WinAppImportTime is null";
 
                                 }
 
@@ -300,14 +289,14 @@ namespace FileInspection
                                 cmd.ExecuteNonQuery();
 
                                 dCmd = new OdbcCommand("SELECT top 1 HASHCODE FROM FileWiseHashCode WHERE FileName = '" + SqlText(filename) + "' and FileType='" + SqlText(selection) + "' and CONVERT(varchar(10),lastimportdate,120) < CONVERT(varchar(10),getdate(),120) and WinAppImportTime is not null order by LastImportDate desc", conn1);
-                                t = dCmd.ExecuteScalar();
-                                if (t == null || t == System.DBNull.Value)
+                                objScalar = dCmd.ExecuteScalar();
+                                if (objScalar == null || objScalar == System.DBNull.Value)
                                 {
                                     strLastHashCode = "";
                                 }
                                 else
                                 {
-                                    strLastHashCode = t.ToString();
+                                    strLastHashCode = objScalar.ToString();
                                 }
                                 
                                 if (strLastHashCode != strCurFileHash)
@@ -377,17 +366,17 @@ namespace FileInspection
                             else
                             {
                                 dCmd = new OdbcCommand("SELECT WinAppImportTime FROM FileWiseHashCode WHERE distributorid='" + SqlText(distId) + "' and FileType='" + SqlText(selection) + "'  and filename='" + SqlText(filename) + "' and HashCode='" + SqlText(strLastHashCode) + "' order by LastImportDate desc", conn1);
-                                t = dCmd.ExecuteScalar();
+                                objScalar = dCmd.ExecuteScalar();
 
-                                if (t == null || t == System.DBNull.Value)
+                                if (objScalar == null || objScalar == System.DBNull.Value)
                                 {
                                     string sqlExcNew = "";
 
                                     OdbcCommand dCmd1 = new OdbcCommand("SELECT Rejected FROM FileWiseHashCode WHERE distributorid='" + SqlText(distId) + "' and FileType='" + SqlText(selection) + "'  and filename='" + SqlText(filename) + "' and HashCode='" + SqlText(strLastHashCode) + "' order by LastImportDate desc", conn1);
-                                    Object t1 = dCmd1.ExecuteScalar();
-                                    if (t1 != null && t1 != System.DBNull.Value)
+                                    Object objFlag = dCmd1.ExecuteScalar();
+                                    if (objFlag != null && objFlag != System.DBNull.Value)
                                     {
-                                        if (bool.Parse(t1.ToString()) == true)
+                                        if (bool.Parse(objFlag.ToString()) == true)
                                         {
                                             if (IsApprovalRequired)
                                             {
@@ -421,10 +410,10 @@ namespace FileInspection
                                     string sqlExcNew = "";
 
                                     OdbcCommand dCmd1 = new OdbcCommand("SELECT HasPostDatedData FROM FileWiseHashCode WHERE distributorid='" + SqlText(distId) + "' and FileType='" + SqlText(selection) + "'  and filename='" + SqlText(filename) + "' and HashCode='" + SqlText(strLastHashCode) + "' order by LastImportDate desc", conn1);
-                                    Object t1 = dCmd1.ExecuteScalar();
-                                    if (t1 != null && t1 != System.DBNull.Value)
+                                    Object objFlag = dCmd1.ExecuteScalar();
+                                    if (objFlag != null && objFlag != System.DBNull.Value)
                                     {
-                                        if (bool.Parse(t1.ToString()) == true)
+                                        if (bool.Parse(objFlag.ToString()) == true)
                                         {
                                             if (IsApprovalRequired)
                                             {
@@ -535,26 +524,23 @@ namespace FileInspection
                 txtToDt.WriteToLogFile("EntryInFileWiseHashCode Error ", fYear + " File not allowed");
         }
 
-        public void CLFileBackup(string filename)    // Closing stock backup path
+        public void CLFileBackup(string filePath)    // Closing stock backup path
         {
             //Backup file for Closing stock
-            string dtPath;
-            string newFilename;
-            DateTime dt = DateTime.Now;
-            dt = dt.Date;
-            dtPath = dt.ToString("ddMMMyyyy");
+            DateTime dt = DateTime.Now.Date;
+            string dtPath = dt.ToString("ddMMMyyyy");
             if (!Directory.Exists(CLOSINGFILEPATH + "\\BACKUP\\" + dtPath))
             {
                 Directory.CreateDirectory(CLOSINGFILEPATH + "\\BACKUP\\" + dtPath);
             }
-            string name = filename.Substring(0, filename.Length - 4);
-            string newName = "_";
+            string name = filePath.Substring(0, filePath.Length - 4);
+            string strSeparator = "_";
 
-            newFilename = name + newName + DateTime.Now.ToString("yyyyMMddHHmm") + ".txt";
+            string newFilename = name + strSeparator + DateTime.Now.ToString("yyyyMMddHHmm") + ".txt";
             newFilename = newFilename.Substring(newFilename.LastIndexOf("\\") + 1);
-            System.IO.File.Copy(filename, CLOSINGFILEPATH + "\\BACKUP\\" + dtPath + "\\" + newFilename, true);
+            System.IO.File.Copy(filePath, CLOSINGFILEPATH + "\\BACKUP\\" + dtPath + "\\" + newFilename, true);
 
-            File.Delete(filename);
+            File.Delete(filePath);
         }
 
     }
