@@ -43,22 +43,20 @@ namespace FileInspection
                     if (selection == "RT") txtToDt.iniFileCreationRTCSV(FOLDERPATH, filename, FIELDSEPARATOR);
                     if (selection == "CP") txtToDt.iniFileCreationCOMDNCSV(FOLDERPATH, filename, FIELDSEPARATOR);
 
-                    DataTable dtble = new DataTable();
+                    DataTable dtble;
 
                     string strFileEncoding = "";
-                    string strCharSet = "";
                     // The whole file is read once only to learn its encoding. StreamReader reports
                     // the encoding from a byte-order mark only after reading; without one it keeps
                     // code page 1252. The reader chosen below depends on this.
                     using (r = new StreamReader(FOLDERPATH + "/" + filename, Encoding.GetEncoding(1252)))
                     {
-                        strCharSet = r.ReadToEnd();
+                        r.ReadToEnd();
                         _Detected = r.CurrentEncoding;
                         strFileEncoding = _Detected.WebName;
                     }
                     r.Close();
                     r.Dispose();
-                    strCharSet = "";
 
                     // Windows-1252 means no byte-order mark was found. Every other result,
                     // including a BOM-marked UTF-8 or UTF-16 file, goes to the Unicode reader.
@@ -87,44 +85,41 @@ namespace FileInspection
 
                         if (dtble.Rows.Count > 0)
                         {
-                            // This is a typed helper column so that MIN and MAX at 115 compare
+                            // This is a typed helper column so that MIN and MAX below compare
                             // real dates. voucherdate is text and is rewritten below. A
                             // voucherdate that does not fit DISTDATEFORMAT throws here, and the
                             // catch ends the whole split for this file.
                             dtble.Columns.Add("DateStr", typeof(DateTime));
 
-                            foreach (DataRow row1 in dtble.Rows)
+                            foreach (DataRow dr in dtble.Rows)
                             {
-                                DateTime dd = new DateTime();
-                                dd = DateTime.ParseExact(row1["voucherdate"].ToString(), DISTDATEFORMAT, CultureInfo.InvariantCulture);
-                                row1["DateStr"] = dd;
-                                if (row1["vendorcode"].ToString().Contains("'"))
+                                DateTime dVoucherDate = DateTime.ParseExact(dr["voucherdate"].ToString(), DISTDATEFORMAT, CultureInfo.InvariantCulture);
+                                dr["DateStr"] = dVoucherDate;
+                                if (dr["vendorcode"].ToString().Contains("'"))
                                 {
-                                    string logerr = row1["vendorcode"].ToString();
-                                    row1["vendorcode"] = row1["vendorcode"].ToString().Replace("'", "``");
-                                    logerr = row1["vendorcode"].ToString();
+                                    dr["vendorcode"] = dr["vendorcode"].ToString().Replace("'", "``");
                                 }
 
                                 // Voucherdate is rewritten into strCommonDateFormat because the
-                                // per-day Select at 202 matches it as text against day formatted
+                                // per-day Select below matches it as text against day formatted
                                 // the same way. Values that fail to parse are left as they are and
                                 // so match no day.
-                                DateTime transdtstr;
-                                if (DateTime.TryParseExact(row1["Voucherdate"].ToString(), strDistDateFormat,
+                                DateTime dTransDate;
+                                if (DateTime.TryParseExact(dr["Voucherdate"].ToString(), strDistDateFormat,
                                     System.Globalization.CultureInfo.InvariantCulture, DateTimeStyles.None,
-                                    out transdtstr))
-                                    row1["Voucherdate"] = transdtstr.ToString(strCommonDateFormat, CultureInfo.InvariantCulture);
+                                    out dTransDate))
+                                    dr["Voucherdate"] = dTransDate.ToString(strCommonDateFormat, CultureInfo.InvariantCulture);
 
-                                if (DateTime.TryParseExact(row1["chalandate"].ToString(), strDistDateFormat,
+                                if (DateTime.TryParseExact(dr["chalandate"].ToString(), strDistDateFormat,
                                     System.Globalization.CultureInfo.InvariantCulture, DateTimeStyles.None,
-                                    out transdtstr))
-                                    row1["chalandate"] = transdtstr.ToString(strCommonDateFormat, CultureInfo.InvariantCulture);
+                                    out dTransDate))
+                                    dr["chalandate"] = dTransDate.ToString(strCommonDateFormat, CultureInfo.InvariantCulture);
                             }
 
 
 
                             // The minimum and maximum are formatted to strCommonDateFormat and
-                            // parsed back at 126 and 131. This drops any part of the date that the
+                            // parsed back below. This drops any part of the date that the
                             // format does not carry.
                             string MinDateRange = (Convert.ToDateTime(dtble.Compute("MIN(DateStr)", "").ToString())).ToString(strCommonDateFormat, CultureInfo.InvariantCulture);
                             string MaxDateRange = (Convert.ToDateTime(dtble.Compute("MAX(DateStr)", "").ToString())).ToString(strCommonDateFormat, CultureInfo.InvariantCulture);
@@ -213,20 +208,20 @@ namespace FileInspection
                             // string.
                             foreach (DateTime day in EachDay(vMinDate, vMaxDate))
                             {
-                                DirectoryInfo d1 = new DirectoryInfo(VERIFIEDFOLDERPATH);
+                                DirectoryInfo TargetFolder = new DirectoryInfo(VERIFIEDFOLDERPATH);
                                 // Any existing file for this type, distributor and day is matched
                                 // whatever its hash. Only the first match is deleted before the
                                 // file is recreated. int.Parse drops leading zeros from DIST_ID,
                                 // so "007" becomes "7", and a non-numeric DIST_ID throws.
-                                string name2 = selection + "_" + int.Parse(DIST_ID).ToString() + "_" + day.Date.ToString("yyyyMMdd") + "_*." + FILEEXTENSION;
-                                FileInfo[] Files2 = d1.GetFiles(name2);
-                                if (Files2.Length == 0)
+                                string strPattern = selection + "_" + int.Parse(DIST_ID).ToString() + "_" + day.Date.ToString("yyyyMMdd") + "_*." + FILEEXTENSION;
+                                FileInfo[] MatchFiles = TargetFolder.GetFiles(strPattern);
+                                if (MatchFiles.Length == 0)
                                 {
                                     fs = File.Create(VERIFIEDFOLDERPATH + "\\" + selection + "_" + int.Parse(DIST_ID).ToString() + "_" + day.Date.ToString("yyyyMMdd") + "." + FILEEXTENSION);
                                 }
                                 else
                                 {
-                                    File.Delete(VERIFIEDFOLDERPATH + "\\" + Files2[0].Name);
+                                    File.Delete(VERIFIEDFOLDERPATH + "\\" + MatchFiles[0].Name);
                                     fs = File.Create(VERIFIEDFOLDERPATH + "\\" + selection + "_" + int.Parse(DIST_ID).ToString() + "_" + day.Date.ToString("yyyyMMdd") + "." + FILEEXTENSION);
                                 }
 
@@ -313,22 +308,21 @@ namespace FileInspection
                         {
                             Directory.CreateDirectory(@VERIFIEDFOLDERPATH);
                         }
-                        DataTable dtTemp = new DataTable();
                         if (dtble.Rows.Count > 0)
                         {
-                            DirectoryInfo d1 = new DirectoryInfo(VERIFIEDFOLDERPATH);
+                            DirectoryInfo TargetFolder = new DirectoryInfo(VERIFIEDFOLDERPATH);
                             // Types without a voucher date are not split. One file per type and
                             // distributor is written under today's date, and the first existing
                             // file of that type for the distributor is deleted, whatever its date.
-                            string name2 = selection + "_" + int.Parse(DIST_ID).ToString() + "_*." + FILEEXTENSION;
-                            FileInfo[] Files2 = d1.GetFiles(name2);
-                            if (Files2.Length == 0)
+                            string strPattern = selection + "_" + int.Parse(DIST_ID).ToString() + "_*." + FILEEXTENSION;
+                            FileInfo[] MatchFiles = TargetFolder.GetFiles(strPattern);
+                            if (MatchFiles.Length == 0)
                             {
                                 fs = File.Create(VERIFIEDFOLDERPATH + "\\" + selection + "_" + int.Parse(DIST_ID).ToString() + "_" + System.DateTime.Today.Date.ToString("yyyyMMdd") + "." + FILEEXTENSION);
                             }
                             else
                             {
-                                File.Delete(VERIFIEDFOLDERPATH + "\\" + Files2[0].Name);
+                                File.Delete(VERIFIEDFOLDERPATH + "\\" + MatchFiles[0].Name);
                                 fs = File.Create(VERIFIEDFOLDERPATH + "\\" + selection + "_" + int.Parse(DIST_ID).ToString() + "_" + System.DateTime.Today.Date.ToString("yyyyMMdd") +  "." + FILEEXTENSION);
                             }
 
@@ -400,21 +394,16 @@ namespace FileInspection
             string fileMD5Hashname = "";
             string content = "";
             txtToDt.WriteToLogFile("splitFileDaywise ", " called ");
-            DataTable dtble = new DataTable();
-            dtble = txtToDt.returnTable(FOLDERPATH, filename, DIST_ID, selection, DISTDATEFORMAT);
+            DataTable dtble = txtToDt.returnTable(FOLDERPATH, filename, DIST_ID, selection, DISTDATEFORMAT);
             // voucherdate is text in DISTDATEFORMAT. DateStr holds it as a date so the month
             // filter below compares dates, not text.
             dtble.Columns.Add("DateStr", typeof(DateTime));
             foreach (DataRow dateRow in dtble.Rows)
                 dateRow["DateStr"] = DateTime.ParseExact(dateRow["voucherdate"].ToString(), DISTDATEFORMAT, CultureInfo.InvariantCulture);
-            DateTime StartDate = new DateTime();
-            StartDate = new DateTime();
-            StartDate = DateTime.Parse(FINYEARMONTH);
-            DateTime EndDate = new DateTime();
-            EndDate = new DateTime();
+            DateTime StartDate = DateTime.Parse(FINYEARMONTH);
             // EndDate is the last day of the twelve months from FINYEARMONTH. For 01-04-2023 it is
             // 31-03-2024, so the loop runs twelve times, April to March.
-            EndDate = StartDate.AddMonths(12).AddDays(-1);
+            DateTime EndDate = StartDate.AddMonths(12).AddDays(-1);
             filename = filename.Substring(0, filename.IndexOf('.'));
             if (!Directory.Exists(VERIFIEDFOLDERPATH))
             {
@@ -422,19 +411,19 @@ namespace FileInspection
             }
             for (DateTime day = StartDate; day < EndDate; day = day.AddMonths(1))
             {
-                // FirstState is the last day of the month that starts at day. For 01-02-2024 it is
+                // MonthEnd is the last day of the month that starts at day. For 01-02-2024 it is
                 // 29-02-2024.
-                DateTime FirstState = day.AddMonths(1).AddDays(-1);
-                if (!File.Exists(VERIFIEDFOLDERPATH + "\\" + filename + "_" + FirstState.Date.ToString("dd-MM-yyyy") + ".txt"))
-                    fs = File.Create(VERIFIEDFOLDERPATH + "\\" + filename + "_" + FirstState.Date.ToString("dd-MM-yyyy") + ".txt");
+                DateTime MonthEnd = day.AddMonths(1).AddDays(-1);
+                if (!File.Exists(VERIFIEDFOLDERPATH + "\\" + filename + "_" + MonthEnd.Date.ToString("dd-MM-yyyy") + ".txt"))
+                    fs = File.Create(VERIFIEDFOLDERPATH + "\\" + filename + "_" + MonthEnd.Date.ToString("dd-MM-yyyy") + ".txt");
                 else
                 {
-                    File.Delete(VERIFIEDFOLDERPATH + "\\" + filename + "_" + FirstState.Date.ToString("dd-MM-yyyy") + ".txt");
-                    fs = File.Create(VERIFIEDFOLDERPATH + "\\" + filename + "_" + FirstState.Date.ToString("dd-MM-yyyy") + ".txt");
+                    File.Delete(VERIFIEDFOLDERPATH + "\\" + filename + "_" + MonthEnd.Date.ToString("dd-MM-yyyy") + ".txt");
+                    fs = File.Create(VERIFIEDFOLDERPATH + "\\" + filename + "_" + MonthEnd.Date.ToString("dd-MM-yyyy") + ".txt");
                 }
 
                 streamWriter = new StreamWriter(fs);
-                string filter = " DateStr >= #" + day.Date.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture) + "# and  DateStr <= #" + FirstState.Date.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture) + "#";
+                string filter = " DateStr >= #" + day.Date.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture) + "# and  DateStr <= #" + MonthEnd.Date.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture) + "#";
                 // The filtered rows are copied sorted by voucherdate, so each month file lists its
                 // rows in that order.
                 DataTable dt_copy = new DataView(dtble, filter, "voucherdate", DataViewRowState.CurrentRows).ToTable();
@@ -456,17 +445,17 @@ namespace FileInspection
                 streamWriter.Close();
                 fs.Close();
                 fileMD5Hashname = getMd5Hash(content);
-                File.Move(VERIFIEDFOLDERPATH + "\\" + filename + "_" + FirstState.Date.ToString("dd-MM-yyyy") + ".txt", VERIFIEDFOLDERPATH + "\\" + filename + "_" + FirstState.Date.ToString("dd-MM-yyyy") + "_" + fileMD5Hashname + ".txt");
+                File.Move(VERIFIEDFOLDERPATH + "\\" + filename + "_" + MonthEnd.Date.ToString("dd-MM-yyyy") + ".txt", VERIFIEDFOLDERPATH + "\\" + filename + "_" + MonthEnd.Date.ToString("dd-MM-yyyy") + "_" + fileMD5Hashname + ".txt");
                 content = "";
                 row = "";
                 // The renamed file is read back and hashed again with line breaks removed. This
                 // matches how the first hash was built.
-                StreamReader r = File.OpenText(VERIFIEDFOLDERPATH + "\\" + filename + "_" + FirstState.Date.ToString("dd-MM-yyyy") + "_" + fileMD5Hashname + ".txt");
-                while ((row = r.ReadLine()) != null)
+                StreamReader rd = File.OpenText(VERIFIEDFOLDERPATH + "\\" + filename + "_" + MonthEnd.Date.ToString("dd-MM-yyyy") + "_" + fileMD5Hashname + ".txt");
+                while ((row = rd.ReadLine()) != null)
                 {
                     content += row;
                 }
-                r.Close();
+                rd.Close();
                 fileMD5Hashname = getMd5Hash(content);
                 content = "";
             }
@@ -476,20 +465,20 @@ namespace FileInspection
             string baseName = strPrefix;
             try
             {
-                DirectoryInfo d1 = new DirectoryInfo(sourcePath);
+                DirectoryInfo sourceFolder = new DirectoryInfo(sourcePath);
                 // Only files named COMPANYALIAS_prefix_ in sourcePath are taken. When none match,
                 // no archive is written.
-                string name2 = COMPANYALIAS + "_" + strPrefix + "_*.*";
-                FileInfo[] Files2 = d1.GetFiles(name2);
-                if (Files2.Length != 0)
+                string strPattern = COMPANYALIAS + "_" + strPrefix + "_*.*";
+                FileInfo[] MatchFiles = sourceFolder.GetFiles(strPattern);
+                if (MatchFiles.Length != 0)
                 {
                     using (Ionic.Zip.ZipFile Zip = new Ionic.Zip.ZipFile())
                     {
-                        foreach (var filePath in Files2)
+                        foreach (var fileInfo in MatchFiles)
                         {
                             // An empty directory argument puts every entry at the archive root, so
                             // two source files with the same name would collide.
-                            Zip.AddFile(filePath.FullName, "");
+                            Zip.AddFile(fileInfo.FullName, "");
                         }
                         // The archive is named by the prefix alone, so each call with the same
                         // prefix and zipPath targets the same file.
