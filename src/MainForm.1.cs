@@ -56,7 +56,7 @@ namespace FileInspection
         bool IsCustomerLinkWithoutLocation, IsAlertSystem, isExecuteProcedureForFITBulkImport, isNonFWHCImportStart;
         bool returnPeriodFlag, isDiffImportDist, isFileForDiff, isFileForOld, IsPostDatedData, isDateRangeInTransFile;
         bool flagAllFiles, flagAD, flagPR, flagIN, flagDN, flagOT, flagOS, flagBL, flagCL, flagINReturn, flagCOMDN;
-        bool DataflagIN, DataFlagOT;
+        bool DataFlagIN, DataFlagOT;
 
         int intADUNKLimit, intPRUNKLimit, intSessionIdActivityLog, noOfFiles;
         DateTime FileStartDate, FileToDate;
@@ -71,7 +71,7 @@ namespace FileInspection
         // The settings XML, DistSettings.xml and their layout tables.
         DataSet dsXML = new DataSet(), dsDistXML = new DataSet();
         DataTable dtXML, dtDistXML, dtXMLRetailer, dtXMLProduct, dtXMLPurchase, dtXMLSales, dtXMLOtherTrans;
-        DataTable dtXMLOutstanding, dtXMLBill, dtXMLClosingStock, dtXMLReturn, dtXMLCompanyPurcahse;
+        DataTable dtXMLOutstanding, dtXMLBill, dtXMLClosingStock, dtXMLReturn, dtXMLCompanyPurchase;
         // The validated files of the set in hand.
         DataTable dtSALES, dtPRODUCT, dtRETAILER, dtBILL, dtOUTSTANDING, dtCLOSINGS, dtRETURN;
 

@@ -1971,7 +1971,7 @@ namespace FileInspection
                                 dtXMLBill = dsXML.Tables["BILL"];
                                 dtXMLClosingStock = dsXML.Tables["CLOSINGSTOCK"];
                                 dtXMLReturn = dsXML.Tables["RETURNS"];
-                                dtXMLCompanyPurcahse = dsXML.Tables["COMPANYPURCHASE"];
+                                dtXMLCompanyPurchase = dsXML.Tables["COMPANYPURCHASE"];
                                 IMPORTAT = dtXML.Rows[0]["IMPORTAT"].ToString();
 
                                 FINYEARMONTH = dtXML.Rows[0]["FINYEARMONTH"].ToString();

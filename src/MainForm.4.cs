@@ -63,11 +63,11 @@ namespace FileInspection
                                 {
                                     case "RETAILER":
                                         // RETAILER is validated directly only once SALE or BILL
-                                        // has set DataflagIN, or ADJUSTMENT has set DataFlagOT.
+                                        // has set DataFlagIN, or ADJUSTMENT has set DataFlagOT.
                                         // Those flags come only from cases that already ran, so a
                                         // RETAILER entry placed before them in the sequence falls
                                         // to the CHECKBYPRODUCT rule below.
-                                        if (DataflagIN || DataFlagOT)
+                                        if (DataFlagIN || DataFlagOT)
                                             flagAD = validateADPRFile(FOLDERPATH, CUSTOMER, fsiNew.Name, dtXMLRetailer, "AD");
                                         else
                                         {
@@ -135,7 +135,7 @@ namespace FileInspection
                                         // second time.
                                         if (flagAD)
                                         {
-                                            if (DataflagIN)
+                                            if (DataFlagIN)
                                             {
                                                 var fileLines = System.IO.File.ReadAllLines(FOLDERPATH + "/" + fsiNew.Name);
                                                 txtToDt.WriteToLogFile("MainForm_Load ", "Perfect RETAILER file");
@@ -271,11 +271,11 @@ namespace FileInspection
                                             csvPassedTypes += "SALE,";
                                             var fileLines = System.IO.File.ReadAllLines(FOLDERPATH + "/" + fsiNew.Name);
                                             // Three or more lines mark the sale file as carrying
-                                            // data. DataflagIN is set before the CSV and
+                                            // data. DataFlagIN is set before the CSV and
                                             // unique-invoice checks, so it stays true even if
                                             // those checks then fail.
                                             if (fileLines.Length >= 3)
-                                                DataflagIN = true;
+                                                DataFlagIN = true;
                                             // Both results are taken before the test, so the CSV
                                             // step and the invoice check each run even when the
                                             // other one fails.
@@ -636,11 +636,11 @@ namespace FileInspection
                                                 csvPassedTypes += "BILL,";
                                                 var fileLines = System.IO.File.ReadAllLines(FOLDERPATH + "/" + fsiNew.Name);
                                                 // A bill of three or more lines also sets
-                                                // DataflagIN, even when the unique-bill check below
+                                                // DataFlagIN, even when the unique-bill check below
                                                 // fails, and that lets a later RETAILER file be
                                                 // validated.
                                                 if (fileLines.Length >= 3)
-                                                    DataflagIN = true;
+                                                    DataFlagIN = true;
                                                 bool flagUniqueBill = validateForUniqueBILL(fsiNew.Name.ToString());
                                                 if (flagUniqueBill)
                                                 {
@@ -839,13 +839,13 @@ namespace FileInspection
                     foreach (FileSystemInfo fsi in di.GetFileSystemInfos(COMPANYALIAS + "_" +
                                         DIST_ERPCODE + "*." + FILEEXTENSION))
                     {
-                        flagCOMDN = validateINOTDNFile(FOLDERPATH, PURCHASE, fsi.Name, dtXMLCompanyPurcahse, "CP");
+                        flagCOMDN = validateINOTDNFile(FOLDERPATH, PURCHASE, fsi.Name, dtXMLCompanyPurchase, "CP");
                         if (flagCOMDN)
                         {
                             txtToDt.WriteToLogFile("MainForm_Load ", "Perfect COMPANY PURCHASE file");
                             countFiles++;
                             if (SPLITFILEPERIOD == "DAY")
-                                splitFileDaywiseNewNaming(FOLDERPATH, fsi.Name, validName, dtXMLCompanyPurcahse, "CP");
+                                splitFileDaywiseNewNaming(FOLDERPATH, fsi.Name, validName, dtXMLCompanyPurchase, "CP");
                         }
                         // Every file moves to WHOLEFILEFOLDERPATH whether it passed or not, and no
                         // server record is written for this naming.

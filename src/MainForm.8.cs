@@ -324,7 +324,7 @@ namespace FileInspection
                                                 if (selection == "RT")
                                                     splitFileDaywiseNewNaming(FOLDERPATH, filename, validName, dtXMLReturn, selection);
                                                 if (selection == "CP")
-                                                    splitFileDaywiseNewNaming(FOLDERPATH, filename, validName, dtXMLCompanyPurcahse, selection);
+                                                    splitFileDaywiseNewNaming(FOLDERPATH, filename, validName, dtXMLCompanyPurchase, selection);
 
 
 

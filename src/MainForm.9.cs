@@ -273,8 +273,8 @@ namespace FileInspection
                             // known.
                             if (DIST_ERPCODE != strCMP_PRIMARYFILE)
                             {
-                                string stFromDate = txtToDt.GetBlnakFileFromDate();
-                                string stToDate = txtToDt.GetBlnakFileToDate();
+                                string stFromDate = txtToDt.GetBlankFileFromDate();
+                                string stToDate = txtToDt.GetBlankFileToDate();
                                 if (stFromDate != "" && stToDate != "")
                                 {
                                     txtToDt.WriteToLogFile("splitFileDaywiseNewNaming ", "Blank File with DATERANGE '" + stFromDate + "' To '" + stToDate + "' in " + filename + ".txt ");

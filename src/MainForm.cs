@@ -51,7 +51,7 @@ namespace FileInspection
                 dtXMLBill = dsXML.Tables["BILL"];
                 dtXMLClosingStock = dsXML.Tables["CLOSINGSTOCK"];
                 dtXMLReturn = dsXML.Tables["RETURNS"];
-                dtXMLCompanyPurcahse = dsXML.Tables["COMPANYPURCHASE"];
+                dtXMLCompanyPurchase = dsXML.Tables["COMPANYPURCHASE"];
 
                 // Only the first row of the Settings table is used. A missing table or row throws
                 // and ends the run in the catch below.

@@ -110,12 +110,12 @@ namespace FileInspection.Tests
             Assert.True(reader.isDateRange);
             Assert.Equal("01/Mar/2026", reader.strFileFromDate);
             Assert.Equal("31/Mar/2026", reader.strFileToDate);
-            Assert.Equal("", reader.GetBlnakFileFromDate());
+            Assert.Equal("", reader.GetBlankFileFromDate());
 
             reader.iniFileCreationINCSV(dir, "blank.csv", ",");
             Assert.Equal(0, reader.ReadCSVToTable(dir, "blank.csv", "IN", "dd/MM/yyyy").Rows.Count);
-            Assert.Equal("02/03/2026", reader.GetBlnakFileFromDate());
-            Assert.Equal("03/03/2026", reader.GetBlnakFileToDate());
+            Assert.Equal("02/03/2026", reader.GetBlankFileFromDate());
+            Assert.Equal("03/03/2026", reader.GetBlankFileToDate());
 
             Assert.Null(reader.ReadCSVToTable(dir, "missing.csv", "IN", "dd/MM/yyyy"));
             Assert.False(reader.isDateRange);

@@ -225,7 +225,7 @@ namespace FileInspectionLibrary
         /// The DATERANGE "from" date, as written, of the last file read when that file held the
         /// DATERANGE line and no data rows; otherwise "".
         /// </summary>
-        public string GetBlnakFileFromDate()
+        public string GetBlankFileFromDate()
         {
             return lastFileBlankWithDateRange ? strDateRangeFromDate : "";
         }
@@ -234,7 +234,7 @@ namespace FileInspectionLibrary
         /// The DATERANGE "to" date, as written, of the last file read when that file held the
         /// DATERANGE line and no data rows; otherwise "".
         /// </summary>
-        public string GetBlnakFileToDate()
+        public string GetBlankFileToDate()
         {
             return lastFileBlankWithDateRange ? strDateRangeToDate : "";
         }
