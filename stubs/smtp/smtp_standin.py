@@ -1,5 +1,5 @@
 #!/usr/bin/python3
-# Stand-in for the mail server that sendMail (src/Mainform.7.cs) sends through.
+# Stand-in for the mail server that sendMail (src/MainForm.StockFileValidationAndMail.cs) sends through.
 # Debian's python3-aiosmtpd does the SMTP work: it listens on 127.0.0.1:<port>, offers STARTTLS
 # with the localhost certificate that make_cert.sh makes, accepts any AUTH LOGIN/PLAIN login
 # (only after STARTTLS), and writes each message as a .eml file into <mail folder>, headed by an
