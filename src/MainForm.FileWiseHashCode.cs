@@ -117,10 +117,6 @@ namespace FileInspection
                         }
                         else
                         {
-
-
-
-
                             cmd = new OdbcCommand();
                             if (strLastHashCode != strCurFileHash)
                             {
